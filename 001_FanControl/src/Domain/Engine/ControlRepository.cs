@@ -1,0 +1,29 @@
+using System.Collections.Generic;
+using System.Linq;
+using FanControl.Domain.Interfaces;
+using FanControl.Domain.Systems.DataAccess;
+using FanControl.Serializable.Interfaces;
+
+namespace FanControl.Domain.Engine
+{
+    /// <summary>
+    /// Keeps controls in their stored order and exposes them as configured sensors.
+    /// </summary>
+    public class ControlRepository : OrderedCollectionRepository<Control>, 
+        ISensorRepository<IConfiguredSensor<IControlConfig>>
+    {
+        public ControlRepository(OrderedCollection<Control> sensors) : base(sensors)
+        {
+        }
+
+        /// <summary>
+        /// Explicit implementation, so the configured-sensor view of GetAll is reached only through
+        /// that interface.
+        /// </summary>
+        IEnumerable<IConfiguredSensor<IControlConfig>> IRepository<IConfiguredSensor<IControlConfig>,
+            ISensorId>.GetAll()
+        {
+            return _sensors.AsEnumerable();
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using FanControl.Domain.Interfaces;
+using FanControl.Domain.Systems.DataAccess;
+using FanControl.Serializable.Interfaces;
+using FanControl.Domain.CustomSensors;
+
+namespace FanControl.Domain.Engine
+{
+    /// <summary>
+    /// Keeps user-defined sensors in their stored order, with no behaviour added to the base store.
+    /// </summary>
+    public class CustomSensorRepository : OrderedCollectionRepository<BaseCustomSensor>
+    {
+        public CustomSensorRepository(OrderedCollection<BaseCustomSensor> sensors) : base(sensors)
+        {
+        }
+    }
+}

@@ -1,0 +1,99 @@
+using MaterialDesignThemes.Wpf;
+using FanControl.Domain;
+using FanControl.Domain.Engine;
+using FanControl.Domain.Interfaces;
+using FanControl.Domain.Service;
+using FanControl.MVVM;
+using FanControl.Serializable;
+using FanControl.Serializable.Interfaces;
+using System;
+using System.Linq;
+using System.Reflection;
+
+namespace FanControl.ViewModels
+{
+    public partial class MainWindowViewModel
+    {
+        /// <summary>
+        /// The collections, factories and synchronizers are built in dependency order. Event
+        /// handlers are attached last, so no handler runs on a partly built instance.
+        /// </summary>
+        public MainWindowViewModel(IFanControlEngine fanControl, IApplicationContext context, IMainWindowService mainWindowService, ILogger logger, IComputerAccessLayer computerAccessLayer, IApplicationState state, IPluginService pluginService, IApplicationClock applicationClock, IFanCurveFactory fanCurveFactory, ICustomSensorFactory customSensorFactory, IIsButtonHidden isButtonHidden, IDialogService dialogService, IWindowsSettings windowSettings, ITrayIcon trayIcon) : base(context)
+        {
+            // Read from the entry assembly's AssemblyMetadataAttribute.
+            DotnetVersion = Assembly.GetEntryAssembly().GetCustomAttribute<AssemblyMetadataAttribute>().Value;
+
+            // One choice per enum value, so a new FanCurveType or CustomSensorType appears here
+            // without further changes.
+            AvailableFanCurves = new System.Collections.ObjectModel.ObservableCollection<ChoiceViewModel>(((FanCurveType[])Enum.GetValues(typeof(FanCurveType))).Select(t => ChoiceViewModel.FanCurveChoice(context, t, fanControl)));
+            AvailableCustomSensors = new System.Collections.ObjectModel.ObservableCollection<ChoiceViewModel>(((CustomSensorType[])Enum.GetValues(typeof(CustomSensorType))).Select(t => ChoiceViewModel.CustomSensorChoice(context, t, fanControl)));
+
+            _logger = logger;
+            _computerAccessLayer = computerAccessLayer;
+            _engine = fanControl;
+            _context = context;
+            _mainWindowService = mainWindowService;
+            _windowSettings = windowSettings;
+            _state = state;
+            _pluginService = pluginService;
+            _applicationClock = applicationClock;
+            _dialogService = dialogService;
+            MessageQueue = windowSettings.MessageQueue;
+
+            // Created before WindowSettings, which gets a deferred OfType view of it and so sees
+            // sensors added later.
+            TempSensors = new System.Collections.ObjectModel.ObservableCollection<ISensorSourceViewModel>();
+
+            WindowSettings = new WindowSettingsViewModel(context, _dialogService, isButtonHidden, windowSettings, trayIcon, MessageQueue, this, _state, TempSensors.OfType<TemperatureSensorViewModel>());
+            SensorSettings = new SensorSettingsViewModel(context, _dialogService, _state, MessageQueue, _engine, this, _logger);
+
+            _fanCurveViewModelFactory = new FanCurveViewModelFactory(context, windowSettings, _state, _applicationClock, this, _dialogService, _logger, fanCurveFactory);
+            _customSensorViewModelFactory = new CustomSensorViewModelFactory(context, windowSettings, _state, _applicationClock, this, _dialogService, _logger, customSensorFactory);
+
+            FanSensors = new System.Collections.ObjectModel.ObservableCollection<FanSensorViewModel>();
+            Controls = new Views.Utilities.ExtendedObservableCollection<ControlViewModel>();
+            FanCurves = new Views.Utilities.ExtendedObservableCollection<IFanCurveViewModel>();
+            CustomSensors = new Views.Utilities.ExtendedObservableCollection<ISensorSourceViewModel>();
+
+            // The synchronizers match domain objects to view models by id and keep the bound
+            // collections in step with the engine.
+            _fanCurveSynchronizer = new CollectionSynchronizer<IConfiguredFanCurve<IFanCurveConfig>, IFanCurveViewModel>(fanControl.FanCurves, FanCurves, (domainCurve) =>
+            {
+                return _fanCurveViewModelFactory.CreateViewModel(domainCurve);
+            }, new DomainObjectComparerById<IConfiguredFanCurve<IFanCurveConfig>, IFanCurveId>());
+
+            _customSensorSynchronizer = new CollectionSynchronizer<IConfigured<ISensorConfig>, ISensorSourceViewModel>(fanControl.CustomSensors, CustomSensors, (domainCurve) =>
+            {
+                return _customSensorViewModelFactory.CreateViewModel(domainCurve);
+            }, new DomainObjectComparerById<IConfigured<ISensorConfig>, ISensorId>());
+
+            // FanCurves and FanSensors must exist first, because each ControlViewModel is given
+            // them as sources to choose from.
+            _controlSynchronizer = new CollectionSynchronizer<IConfigurableControl, ControlViewModel>(fanControl.Controls, Controls, (domainControl) =>
+            {
+                return new ControlViewModel(domainControl, FanCurves, FanSensors, _applicationClock, new Utilities.ControlUtilities(_context, _state, _dialogService, FanSensors, Controls, _logger), _context);
+            }, new DomainObjectComparerById<IConfigurableControl, IControlId>());
+
+            // Besides hardware temperatures, custom sensors of the listed types also appear in
+            // TempSensors so they can drive curves.
+            _temperatureSynchronizer = new TemperatureAndCustomSensorsCollectionSynchronizer<ISensorSourceViewModel>(fanControl.Sensors, TempSensors, (domainSensor) =>
+            {
+                return new TemperatureSensorViewModel(_context, domainSensor, _applicationClock, WindowSettings.TemperatureUnitProvider);
+            }, (domainCustomSensor) =>
+            {
+                return _customSensorViewModelFactory.CreateViewModel(domainCustomSensor);
+            }, CustomSensorType.File, CustomSensorType.Merge, CustomSensorType.Mix, CustomSensorType.Offset, CustomSensorType.TimeAverage);
+
+            _fanSpeedSynchronizer = new CollectionSynchronizer<IConfigurableSensor<ISensorConfig>, FanSensorViewModel>(fanControl.FanSensors, FanSensors, (domainSensor) =>
+            {
+                return new FanSensorViewModel(_context, domainSensor, _applicationClock);
+            }, new DomainObjectComparerById<IConfigurableSensor<ISensorConfig>, ISensorId>());
+
+            _computerAccessLayer.InternalRefresh += ComputerAccessLayer_InternalRefresh;
+            _state.CurrentConfigFileNameChanged += ApplicationContext_CurrentApplicationStateFileNameChanged;
+            _applicationClock.EnabledChanged += ApplicationClock_EnabledChanged;
+            _engine.ConfigLoaded += Engine_ConfigLoaded;
+            _logger.OnLog += Logger_OnLog;
+        }
+    }
+}

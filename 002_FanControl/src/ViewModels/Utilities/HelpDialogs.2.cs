@@ -1,0 +1,139 @@
+using FanControl.Domain;
+using FanControl.Resources;
+using FanControl.Views;
+using MaterialDesignThemes.Wpf;
+using System.Threading.Tasks;
+using System.Windows;
+
+namespace FanControl.ViewModels.Utilities
+{
+    /// <summary>
+    /// Builds the donation and help message dialogs from localized resource strings.
+    /// </summary>
+    public class HelpDialogs
+    {
+        private readonly IDispatcher _dispatcher;
+        private readonly IDialogService _dialogService;
+
+        public HelpDialogs(
+            IDispatcher dispatcher,
+            IDialogService dialogService)
+        {
+            _dispatcher = dispatcher;
+            _dialogService = dialogService;
+        }
+
+        /// <summary>
+        /// Part three of the text depends on whether any fan curves exist.
+        /// </summary>
+        public async Task<MessageViewModel> DonationMessageDialog(bool hasFanCurves)
+        {
+            var message = TextFormatter.Paragraphs(
+                Dialogs.PaypalDialogPart1,
+                Dialogs.PaypalDialogPart2,
+                hasFanCurves ? Dialogs.PaypalDialogPart3a : Dialogs.PaypalDialogPart3b,
+                Dialogs.PaypalDialogPart4,
+                Dialogs.PaypalDialogPart5,
+                Dialogs.PaypalDialogPart6,
+                Dialogs.PaypalDialogPart7);
+
+            var dialogViewModel = new MessageViewModel(_dispatcher, _dialogService)
+            {
+                Title = AboutPage.Donate,
+                Text = message,
+                Icon = PackIconKind.HandHeart,
+                OkText = AboutPage.Donate,
+                OptionalText = HomePage.About,
+                CancelText = Common.Close,
+                CancelVisible = true
+            };
+
+            // Opt-out checkbox, unticked at the start; the caller reads it from the returned view
+            // model after the dialog has closed.
+            dialogViewModel.Items.Add(new CheckboxViewModel(_dispatcher)
+            {
+                IsChecked = false,
+                Text = Dialogs.HidePopup
+            });
+
+            // The dialog is awaited before returning, so the result and checkbox state are final
+            // once this method completes.
+            await _dialogService.ShowDialog<MessageDialog>(dialogViewModel);
+
+            return dialogViewModel;
+        }
+
+        /// <summary>
+        /// Explains the control card settings, one bullet point per setting with its help text;
+        /// only a single button is shown.
+        /// </summary>
+        public Task Controls()
+        {
+            return _dialogService.ShowDialog<MessageDialog>(new MessageViewModel(_dispatcher, _dialogService)
+            {
+                Title = HomePage.Controls,
+                Icon = PackIconKind.AssistantOutline,
+                Alignment = TextAlignment.Justify,
+                CancelVisible = false,
+                Text = TextFormatter.Paragraphs(
+                    Dialogs.ControlHelpPart1,
+                    Dialogs.ControlHelpPart2,
+                    Dialogs.ControlHelpPart3,
+                    Dialogs.ControlHelpPart4,
+                    TextFormatter.BulletPoints(
+                       (ControlCard.StepUp, ControlCard.StepHelp),
+                       (ControlCard.StepDown, ControlCard.StepHelp),
+                       (ControlCard.StartPercent, ControlCard.StartPercentHelp),
+                       (ControlCard.StopPercent, ControlCard.StopPercentHelp),
+                       (ControlCard.Offset, ControlCard.OffsetHelp),
+                       (ControlCard.MinimumPercent, ControlCard.MinPercentHelp)))
+            });
+        }
+
+        public Task Speeds()
+        {
+            return _dialogService.ShowDialog<MessageDialog>(new MessageViewModel(_dispatcher, _dialogService)
+            {
+                Title = HomePage.Speeds,
+                Icon = PackIconKind.HandHeart,
+                Alignment = TextAlignment.Justify,
+                CancelVisible = false,
+                Text = TextFormatter.Paragraphs(
+                    Dialogs.SpeedHelpPart1,
+                    Dialogs.SpeedHelpPart2,
+                    Dialogs.SpeedHelpPart3,
+                    Dialogs.SpeedHelpPart4)
+            });
+        }
+
+        public Task Curves()
+        {
+            return _dialogService.ShowDialog<MessageDialog>(new MessageViewModel(_dispatcher, _dialogService)
+            {
+                Title = HomePage.Curves,
+                Icon = PackIconKind.TimelineAlertOutline,
+                Alignment = TextAlignment.Justify,
+                CancelVisible = false,
+                Text = TextFormatter.Paragraphs(
+                    Dialogs.CurveHelpPart1,
+                    Dialogs.CurveHelpPart2,
+                    Dialogs.CurveHelpPart3)
+            });
+        }
+
+        public Task CustomSensors()
+        {
+            return _dialogService.ShowDialog<MessageDialog>(new MessageViewModel(_dispatcher, _dialogService)
+            {
+                Title = HomePage.CustomSensors,
+                Icon = PackIconKind.FileCodeOutline,
+                Alignment = TextAlignment.Justify,
+                CancelVisible = false,
+                Text = TextFormatter.Paragraphs(
+                    Dialogs.CustomSensorsHelpPart1,
+                    Dialogs.CustomSensorsHelpPart2,
+                    Dialogs.CustomSensorsHelpPart3)
+            });
+        }
+    }
+}
