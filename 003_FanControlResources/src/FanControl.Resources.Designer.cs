@@ -1638,7 +1638,7 @@ namespace FanControl.Resources
             if (!string.IsNullOrEmpty(defaultString))
                 return defaultString;
 
-            throw new KeyNotFoundException(nameof(key));
+            throw new KeyNotFoundException(key);
         }
 
         private void LoadResource(string resourcePath)
@@ -1668,7 +1668,7 @@ namespace FanControl.Resources
         {
             using var resourceStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(_resourcePath);
             if(resourceStream == null)
-                throw new FileNotFoundException($"Default resource file '{_resourcePath}.json' not found.");
+                throw new FileNotFoundException($"Default resource file '{_resourcePath}' not found.");
 
             using var reader = new StreamReader(resourceStream);
             var resourceString = reader.ReadToEnd();
