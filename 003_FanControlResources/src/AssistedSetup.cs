@@ -26,11 +26,32 @@ namespace FanControl.Resources
                 return _manager.GetString("AllControlsNoSensors", Culture);
             }
         }
+        public static string AllDone
+        {
+            get
+            {
+                return _manager.GetString("AllDone", Culture);
+            }
+        }
+        public static string AssistedSetupAllComplete
+        {
+            get
+            {
+                return _manager.GetString("AssistedSetupAllComplete", Culture);
+            }
+        }
         public static string AssistedSetupDescription
         {
             get
             {
                 return _manager.GetString("AssistedSetupDescription", Culture);
+            }
+        }
+        public static string AssistedSetupTitle
+        {
+            get
+            {
+                return _manager.GetString("AssistedSetupTitle", Culture);
             }
         }
         public static string AvoidRunningOtherPrograms
@@ -238,6 +259,27 @@ namespace FanControl.Resources
             get
             {
                 return _manager.GetString("Testing", Culture);
+            }
+        }
+        public static string Testing100
+        {
+            get
+            {
+                return _manager.GetString("Testing100", Culture);
+            }
+        }
+        public static string Testing40
+        {
+            get
+            {
+                return _manager.GetString("Testing40", Culture);
+            }
+        }
+        public static string Testing50
+        {
+            get
+            {
+                return _manager.GetString("Testing50", Culture);
             }
         }
         /// <summary>

@@ -148,11 +148,25 @@ namespace FanControl.Resources
                 return _manager.GetString("Name", Culture);
             }
         }
+        public static string Next
+        {
+            get
+            {
+                return _manager.GetString("Next", Culture);
+            }
+        }
         public static string No
         {
             get
             {
                 return _manager.GetString("No", Culture);
+            }
+        }
+        public static string NotNow
+        {
+            get
+            {
+                return _manager.GetString("NotNow", Culture);
             }
         }
         public static string Ok

@@ -232,6 +232,20 @@ namespace FanControl.Resources
                 return _manager.GetString("MatchSpeedSensor", Culture);
             }
         }
+        public static string MaximumPercent
+        {
+            get
+            {
+                return _manager.GetString("MaximumPercent", Culture);
+            }
+        }
+        public static string MaxPercentHelp
+        {
+            get
+            {
+                return _manager.GetString("MaxPercentHelp", Culture);
+            }
+        }
         public static string MinimumPercent
         {
             get

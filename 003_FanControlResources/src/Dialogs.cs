@@ -339,6 +339,20 @@ namespace FanControl.Resources
                 return _manager.GetString("PaypalDialogPart3b", Culture);
             }
         }
+        public static string PaypalDialogPart3c
+        {
+            get
+            {
+                return _manager.GetString("PaypalDialogPart3c", Culture);
+            }
+        }
+        public static string PaypalDialogPart3d
+        {
+            get
+            {
+                return _manager.GetString("PaypalDialogPart3d", Culture);
+            }
+        }
         public static string PaypalDialogPart4
         {
             get
