@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace FanControl.Domain
 {
@@ -25,11 +26,16 @@ namespace FanControl.Domain
     /// </summary>
     public class CompositeDisposable : IDisposable
     {
-        private readonly IDisposable[] _disposables;
+        private readonly List<IDisposable> _disposables;
 
         public CompositeDisposable(params IDisposable[] disposables)
         {
-            _disposables = disposables;
+            _disposables = new List<IDisposable>(disposables);
+        }
+
+        public void Add(IDisposable disposable)
+        {
+            _disposables.Add(disposable);
         }
 
         public void Dispose()
@@ -38,6 +44,18 @@ namespace FanControl.Domain
             {
                 disposable.Dispose();
             }
+        }
+    }
+
+    public static class DisposableExtensions
+    {
+        /// <summary>
+        /// Hands the object to the composite, which disposes it with the others, and returns it.
+        /// </summary>
+        public static T DisposeWith<T>(this T disposable, CompositeDisposable composite) where T : IDisposable
+        {
+            composite.Add(disposable);
+            return disposable;
         }
     }
 }
