@@ -564,7 +564,7 @@ namespace FanControl.Domain
             }
         }
 
-        public IEnumerable<(string Name, ISensorProvider Provider)> LoadedPlugins => _plugins.Select(plugin =>
+        public IEnumerable<(string PluginName, ISensorProvider SensorProvider)> LoadedPlugins => _plugins.Select(plugin =>
         {
             ISensorProvider sensorProvider = plugin;
             var result = (plugin.Name, sensorProvider);

@@ -15,9 +15,9 @@ namespace FanControl.Domain
         /// <summary>
         /// The tuple holds a name, a running task and an action.
         /// </summary>
-        event Action<(string, Task, Action)> InternalRefresh;
+        event Action<(string Source, Task RunningTask, Action Cancel)> InternalRefresh;
 
-        IEnumerable<(string PluginName, ISensorProvider)> LoadedPlugins { get; }
+        IEnumerable<(string PluginName, ISensorProvider SensorProvider)> LoadedPlugins { get; }
         event Action Initialized;
         event Action Closing;
 

@@ -1,3 +1,5 @@
+using FanControl.Serializable.Interfaces;
+
 namespace FanControl.Serializable
 {
     /// <summary>

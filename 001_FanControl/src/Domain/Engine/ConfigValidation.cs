@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using FanControl.Domain.Interfaces;
-using FanControl.Domain.Systems.DataAccess;
 using FanControl.Plugins;
 using FanControl.Serializable.Interfaces;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using FanControl.Domain.Interfaces;
-using FanControl.Domain.Systems.DataAccess;
 using FanControl.Serializable.Interfaces;
 
 namespace FanControl.Domain.Engine
@@ -25,5 +24,7 @@ namespace FanControl.Domain.Engine
         {
             return _sensors.AsEnumerable();
         }
+
+        IConfiguredSensor<IControlConfig> IRepository<IConfiguredSensor<IControlConfig>, ISensorId>.Get(ISensorId id) => Get(id);
     }
 }

@@ -1,5 +1,4 @@
 using FanControl.Domain.Interfaces;
-using FanControl.Domain.Systems.DataAccess;
 using FanControl.Serializable.Interfaces;
 using FanControl.Domain.CustomSensors;
 

@@ -1,5 +1,6 @@
 using FanControl.Domain.CustomSensors;
 using FanControl.Domain.FanCurves;
+using FanControl.Domain.Interfaces;
 using FanControl.Domain.Utilities;
 using FanControl.Serializable;
 using FanControl.Serializable.Interfaces;

@@ -6,7 +6,6 @@ using FanControl.Serializable;
 using FanControl.Serializable.Interfaces;
 using System;
 using System.Collections.Generic;
-using System.Collections.Immutable;
 
 namespace FanControl.Domain.Engine
 {

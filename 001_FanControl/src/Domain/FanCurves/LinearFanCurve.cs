@@ -1,5 +1,4 @@
 using FanControl.Domain.Interfaces;
-using FanControl.Domain.Support;
 using FanControl.Domain.Utilities;
 using FanControl.Serializable;
 using FanControl.Serializable.Interfaces;

@@ -1,5 +1,4 @@
 using FanControl.Domain.Interfaces;
-using FanControl.Domain.Support;
 using FanControl.Serializable.Interfaces;
 using System;
 

@@ -3,7 +3,6 @@ using FanControl.Models;
 using FanControl.Serializable;
 using FanControl.Serializable.Interfaces;
 using FanControl.Domain;
-using FanControl.Managers;
 using Newtonsoft.Json;
 
 namespace FanControl.Domain.Interfaces

@@ -1,4 +1,4 @@
-using FanControl.Serializable;
+using FanControl.Serializable.Interfaces;
 
 namespace FanControl.Domain.Interfaces
 {
