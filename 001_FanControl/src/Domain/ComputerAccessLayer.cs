@@ -196,7 +196,7 @@ namespace FanControl.Domain
 
         public IResult<InitializationResult> Refresh()
         {
-            var result = Result.Default<InitializationResult>();
+            IResult<InitializationResult> result = Result.Default<InitializationResult>();
             try
             {
                 result = Close()
@@ -204,7 +204,7 @@ namespace FanControl.Domain
 
                 if (!result.IsSuccess)
                 {
-                    _logger.Log(result.GetMessage(), push: true);
+                    _logger.Log(result.GetMessage(), true);
                 }
             }
             catch (Exception e)
@@ -220,7 +220,7 @@ namespace FanControl.Domain
             return Task.Run(async () =>
             {
                 var retry = tryCount;
-                var result = Result.Default<InitializationResult>();
+                IResult<InitializationResult> result = Result.Default<InitializationResult>();
                 try
                 {
                     // Pre-decrement means tryCount 3 gives two Close/Initialize attempts. A
@@ -263,7 +263,7 @@ namespace FanControl.Domain
                 {
                     if (!result.IsSuccess())
                     {
-                        _logger.Log(result.GetMessage(), push: false);
+                        _logger.Log(result.GetMessage(), false);
                     }
                 }
                 return result;
@@ -628,7 +628,7 @@ namespace FanControl.Domain
                                 // the next Close/Initialize tries it again.
                                 _backendProviders.Remove(driver);
                                 driver.Close();
-                                _logger.Log($"{driver.Name} failed and was stopped. Refresh (CTRL+R) to attempt to restart it.", push: true);
+                                _logger.Log($"{driver.Name} failed and was stopped. Refresh (CTRL+R) to attempt to restart it.", true);
                                 _backendProviderUpdateFailCount.Remove(driver.Name);
                             }
                         }

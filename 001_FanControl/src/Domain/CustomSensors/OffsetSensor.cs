@@ -89,13 +89,13 @@ namespace FanControl.Domain.CustomSensors
             {
                 // Offset is a percentage, for example an Offset of 10 turns 50 into 55, and -10
                 // turns it into 45.
-                float proportion = 1f + Config.Offset / 100f;
+                float proportion = 1f + (float)Config.Offset / 100f;
 
                 return speedValue * proportion;
             }
             else
             {
-                float offset = Config.Offset;
+                float offset = (float)Config.Offset;
                 return speedValue + offset;
             }
         }

@@ -608,7 +608,7 @@ namespace FanControl.Domain.Engine
                 {
                     Controls = _controls.Select(c => c.Config).ToArray(),
                     FanCurves = _fanCurves.Select(fc => fc.Config).ToArray(),
-                    CustomSensors = _customSensors.Select(cs => cs.Config).ToArray(),
+                    CustomSensors = _customSensors.Select(cs => ((IConfigured<ISensorConfig>)cs).Config).ToArray(),
                     // Save only temp sensors that have been configured.
                     // A sensor is configured if its name have been changed or it has been hidden.
                     TemperatureSensors = _tempSensors.Where(ShouldSaveSensor).Select(x => x.Config).ToArray(),

@@ -9,7 +9,7 @@ namespace FanControl.Domain.Utilities
         /// <summary>
         /// Only drops need the response time; rises are applied immediately.
         /// </summary>
-        private readonly ResponseTime _down = new(applyOnFirst: true);
+        private readonly ResponseTime _down = new(triggerOnce: true);
 
         private double _previousValue = double.MinValue;
 

@@ -9,8 +9,8 @@ namespace FanControl.Domain.Utilities
         /// <summary>
         /// Separate timers for each direction; a move in one direction restarts the other.
         /// </summary>
-        private readonly ResponseTime _up = new (applyOnFirst: true);
-        private readonly ResponseTime _down = new (applyOnFirst: true);
+        private readonly ResponseTime _up = new (triggerOnce: true);
+        private readonly ResponseTime _down = new (triggerOnce: true);
 
         private double _previousValue = double.MinValue;
 

@@ -73,9 +73,9 @@ namespace FanControl.Serializable.Interfaces
     }
 
     /// <summary>
-    /// Marker only; specific curve configs add their own fields.
+    /// Carries the curve's name only; specific curve configs add their own fields.
     /// </summary>
-    public interface IFanCurveConfig
+    public interface IFanCurveConfig : IFanCurveId
     { }
 
     public interface ILinearFanCurveConfig : IFanCurveConfig, IFanCurveId, IHidden, ICommandMode, ITempSource

@@ -41,7 +41,7 @@ namespace FanControl.Domain.BackendProviders.ADLX
         /// <summary>
         /// Null when the provider has no intake reading.
         /// </summary>
-        public override float? Value => _metricsProvider.GPUIntakeTemperature;
+        public override float? Value => (float)_metricsProvider.GPUIntakeTemperature;
     }
 
     public sealed class HotspotTemperatureSensor : ADLXTemperatureSensor
@@ -53,7 +53,7 @@ namespace FanControl.Domain.BackendProviders.ADLX
             _metricsProvider = metricsProvider;
         }
         
-        public override float? Value => _metricsProvider.GPUHotspotTemperature;
+        public override float? Value => (float)_metricsProvider.GPUHotspotTemperature;
     }
     
     public sealed class GPUTemperatureSensor : ADLXTemperatureSensor
@@ -65,7 +65,7 @@ namespace FanControl.Domain.BackendProviders.ADLX
             _metricsProvider = metricsProvider;
         }
         
-        public override float? Value => _metricsProvider.GPUTemperature;
+        public override float? Value => (float)_metricsProvider.GPUTemperature;
     }
     
     public sealed class GPUMemoryTemperatureSensor : ADLXTemperatureSensor
@@ -77,6 +77,6 @@ namespace FanControl.Domain.BackendProviders.ADLX
             _metricsProvider = metricsProvider;
         }
         
-        public override float? Value => _metricsProvider.GPUMemoryTemperature;
+        public override float? Value => (float)_metricsProvider.GPUMemoryTemperature;
     }
 }

@@ -1,4 +1,5 @@
 using ADLXWrapper;
+using Bindings = ADLXWrapper.Bindings;
 
 namespace FanControl.Domain.BackendProviders.ADLX
 {
