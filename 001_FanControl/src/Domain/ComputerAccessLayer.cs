@@ -223,10 +223,9 @@ namespace FanControl.Domain
                 IResult<InitializationResult> result = Result.Default<InitializationResult>();
                 try
                 {
-                    // Pre-decrement means tryCount 3 gives two Close/Initialize attempts. A
-                    // tryCount of 1 or less makes no attempt and ends with the retry-exceeded
-                    // failure.
-                    while (--retry > 0)
+                    // tryCount 3 gives three Close/Initialize attempts. A tryCount of 0 or less
+                    // makes no attempt and ends with the retry-exceeded failure.
+                    while (retry-- > 0)
                     {
                         result = Close().Then(Initialize);
                         if (result.IsSuccess())

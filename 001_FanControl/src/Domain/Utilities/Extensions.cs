@@ -162,7 +162,7 @@ namespace FanControl.Domain.Utilities
 
         public static void Unsubscribe(this IApplicationClock applicationClock, IUpdate update)
         {
-            applicationClock.Subscribe(update.Update);
+            applicationClock.Unsubscribe(update.Update);
         }
 
         public static bool IsValid(this ISensorSource sensorSource)
@@ -173,7 +173,7 @@ namespace FanControl.Domain.Utilities
             return false;
         }
 
-        public static bool TryGetRetryTaskIfRequired(this IComputerAccessLayer computerAccessLayer, IReadOnlyCollection<ISensorId> expectedIds, IResult<InitializationResult> initialResult, out (Func<CancellationToken, Task<IResult<InitializationResult>>>, string) retry)
+        public static bool TryGetRetryTaskIfRequired(this IComputerAccessLayer computerAccessLayer, IReadOnlyCollection<ISensorId> expectedIds, IResult<InitializationResult> initialResult, out (Func<CancellationToken, Task<IResult<InitializationResult>>> retryTask, string reason) retry)
         {
             // Default is a task returning the initial result unchanged, with an empty reason.
             retry = (_ => Task.FromResult(initialResult), "");
