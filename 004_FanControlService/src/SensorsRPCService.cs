@@ -134,7 +134,7 @@ public sealed class SensorsRPCService : SensorsRPCBase, IDisposable
                     Identifier = s.Identifier ?? string.Empty,
                     Name = name,
                     Origin = s.Origin ?? string.Empty,
-                    Type = s.Type,
+                    Type = (SensorMessageType)s.Type,
                     Value = value
                 };
 

@@ -122,7 +122,7 @@ namespace FanControl.Service
                 // Stored before awaiting so the finally block disposes the handle even when the
                 // wait times out or throws.
                 mutexRelease = mutexHandle;
-                if (!await mutexResult) throw new TimeoutException("Failed to acquire exclusive mutex within timeout.");
+                if (!await mutexResult) throw new System.TimeoutException("Failed to acquire exclusive mutex within timeout.");
     
                 // The RPC server starts before hardware initialization, so clients can connect
                 // while sensors are still being opened.
@@ -281,9 +281,9 @@ namespace FanControl.Service
                 await Task.Delay(initialDelay, _stoppingToken);
                 // Worked numbers: after a resume this is 5 s initial delay plus up to 6 attempts
                 // spaced 5 s apart. Any attempt is cut short when the service stops.
-                var initializationResult = await _computerAccessLayer.TryRefresh(maxAttempts: 6,
-                    delayPerAttempt: TimeSpan.FromSeconds(5),
-                    cancellationToken: _stoppingToken,
+                var initializationResult = await _computerAccessLayer.TryRefresh(tryCount: 6,
+                    delay: TimeSpan.FromSeconds(5),
+                    token: _stoppingToken,
                     sensorValidation: new SensorValidation(expectedSensors));
                 if (!initializationResult.IsSuccess)
                 {
