@@ -1,10 +1,13 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using FanControl.Domain;
 using FanControl.Domain.Engine;
 using FanControl.Domain.Interfaces;
 using FanControl.Serializable;
 using FanControl.Serializable.Interfaces;
+using Newtonsoft.Json;
 using Xunit;
 
 namespace FanControl.Tests.Domain
@@ -22,19 +25,33 @@ namespace FanControl.Tests.Domain
 
         private readonly ManualClock _clock = new ManualClock();
         private readonly ComputerAccessLayer _computer;
+        private readonly ApplicationState _state;
         private readonly FanControlEngine _engine;
 
         public ControlTests()
         {
             _computer = new ComputerAccessLayer(new NullLogger(), new NoPlugins(), _clock);
             _computer.Initialize();
-            _engine = new FanControlEngine(_computer, null, _clock, new NullLogger());
+            var settings = new JsonSerializerSettings
+            {
+                Converters =
+                {
+                    InterfaceDeserializationMap<IFanCurveId>.GetBuilder().AddType<SerializableFlatFanCurve>().AddType<SerializableFanCurve>().Build(),
+                    InterfaceDeserializationMap<IControlConfig>.GetBuilder().AddType<SerializableControlConfig>().Build(),
+                    InterfaceDeserializationMap<ISensorConfig>.GetBuilder().AddType<SerializableSensorConfig>().Build(),
+                    InterfaceDeserializationMap<ISensorId>.GetBuilder().AddType<SerializableSensorId>().Build(),
+                },
+            };
+            _state = new ApplicationState("domain-tests.json", settings, new NullLogger(), "test");
+            File.Delete(Path.Combine(_state.ConfigFolder, "domain-tests.json"));
+            _engine = new FanControlEngine(_computer, _state, _clock, new NullLogger());
         }
 
         public void Dispose()
         {
             _engine.Dispose();
             _computer.Dispose();
+            File.Delete(Path.Combine(_state.ConfigFolder, "domain-tests.json"));
         }
 
         private IConfigurableControl Control(string identifier) => _engine.Controls.Single(c => c.Identifier == identifier);
@@ -135,6 +152,27 @@ namespace FanControl.Tests.Domain
             _clock.Tick(3);
 
             Assert.Equal(expectedRpm, Rpm(SystemFan));
+        }
+
+        [Fact]
+        public void LoadConfiguration_AppliesTheSavedControlsAndReportsWhatIsMissing()
+        {
+            File.WriteAllText(Path.Combine(_state.ConfigFolder, "domain-tests.json"), @"{ ""FanControl"": {
+                ""FanCurves"": [ { ""Name"": ""Flat"", ""Percent"": 60 } ],
+                ""FanSensors"": [ { ""Identifier"": ""/lpc/nct6798d/fan/9"", ""NickName"": ""Old fan"" } ],
+                ""Controls"": [
+                    { ""Identifier"": """ + CpuFanControl + @""", ""NickName"": ""CPU"", ""Enable"": true, ""SelectedFanCurve"": { ""Name"": ""Flat"" },
+                      ""PairedFanSensor"": { ""Identifier"": ""/lpc/nct6798d/fan/8"" }, ""SelectedCommandStepUp"": 100 },
+                    { ""Identifier"": ""/lpc/nct6798d/control/9"", ""NickName"": ""Gone"" } ] } }");
+            var errors = new List<Error>();
+            _engine.ConfigLoaded += errors.AddRange;
+
+            _engine.LoadConfiguration();
+            _clock.Tick(2);
+
+            Assert.Equal(new[] { "MissingFanSensor /lpc/nct6798d/fan/9 Old fan", "MissingFanSensor /lpc/nct6798d/fan/8 " + CpuFanControl, "MissingControlSensor /lpc/nct6798d/control/9 Gone" },
+                errors.Select(e => e.Type + " " + string.Join(" ", e.Args)));
+            Assert.Equal(1200, Rpm(CpuFan));
         }
     }
 }
