@@ -75,7 +75,7 @@ namespace FanControl.Tests.Service
             File.WriteAllText(TemperatureFile, "");
             await using (await StartAsync(("userConfig.json", FileSensorConfig())))
             {
-                var values = await ReadAsync("File/Room");
+                var values = await ServiceHost.WaitForAsync(() => ReadAsync("File/Room"), v => v.ContainsKey("File/Room"));
 
                 Assert.Null(values["File/Room"]);
             }
@@ -112,7 +112,7 @@ namespace FanControl.Tests.Service
             File.WriteAllText(TemperatureFile, "30");
             await using (await StartAsync(("userConfig.json", FileSensorConfig())))
             {
-                var sensors = await GetAllSensorsAsync();
+                var sensors = await ServiceHost.WaitForAsync(GetAllSensorsAsync, all => all.Any(x => x.Identifier == "File/Room"));
 
                 SensorMessage cpuPackage = sensors.Single(s => s.Identifier == "/intelcpu/0/temperature/0");
                 Assert.Equal("CPU Package", cpuPackage.Name);
@@ -177,7 +177,7 @@ namespace FanControl.Tests.Service
             };
             await using (await StartAsync(("userConfig.json", config)))
             {
-                var sensors = await GetAllSensorsAsync();
+                var sensors = await ServiceHost.WaitForAsync(GetAllSensorsAsync, all => disabled || all.Any(x => x.Identifier == "TestPlugin/Temperature" && x.Value.HasValue));
 
                 SensorMessage plugin = sensors.SingleOrDefault(s => s.Identifier == "TestPlugin/Temperature");
                 Assert.Equal(disabled, plugin == null);
