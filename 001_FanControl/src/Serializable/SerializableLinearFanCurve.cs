@@ -39,7 +39,6 @@ namespace FanControl.Serializable
 
         /// <summary>
         /// Converts an old curve: the separate hysteresis fields are folded into one config object.
-        /// IsHidden is not carried over, so converted curves start visible.
         /// </summary>
         public SerializableLinearFanCurve(ILinearFanCurveConfigLegacy legacyFanCurve)
         {
@@ -51,6 +50,7 @@ namespace FanControl.Serializable
             SelectedTempSource = legacyFanCurve.SelectedTempSource;
             HysteresisConfig = new SerializableHysteresisConfig(legacyFanCurve);
             CommandMode = legacyFanCurve.CommandMode;
+            IsHidden = legacyFanCurve.IsHidden;
         }
 
         public ISensorId SelectedTempSource { get; set; }

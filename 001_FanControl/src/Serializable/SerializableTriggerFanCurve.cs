@@ -40,7 +40,7 @@ namespace FanControl.Serializable
 
         /// <summary>
         /// Converts an old trigger curve; the bare SelectedResponseTime is wrapped in a
-        /// response-time config. IsHidden is kept here, unlike the linear and mix conversions.
+        /// response-time config. IsHidden is kept here, unlike the mix conversion (the old mix has none).
         /// </summary>
         public SerializableTriggerFanCurve(ITriggerFanCurveLegacyConfig triggerFanCurveLegacy)
         {
