@@ -6,6 +6,8 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows.Threading;
 
+using FanControl.Domain;
+
 namespace FanControl.MVVM
 {
     /// <summary>
@@ -15,6 +17,20 @@ namespace FanControl.MVVM
     public class ViewModel : INotifyPropertyChanged
     {
         public event PropertyChangedEventHandler? PropertyChanged;
+
+        private readonly IDispatcher? _dispatcher;
+
+        public ViewModel()
+        {
+        }
+
+        /// <summary>
+        /// BeginInvoke and InvokeAsync then run on <paramref name="dispatcher"/> instead of the current Application's.
+        /// </summary>
+        public ViewModel(IDispatcher dispatcher)
+        {
+            _dispatcher = dispatcher;
+        }
 
         protected delegate void OnChanged<T>(T oldValue, T newValue);
 
@@ -130,12 +146,12 @@ namespace FanControl.MVVM
         /// </summary>
         protected DispatcherOperation BeginInvoke(Action action)
         {
-            return Application.Current?.Dispatcher.BeginInvoke(action);
+            return _dispatcher != null ? _dispatcher.BeginInvoke(action) : Application.Current?.Dispatcher.BeginInvoke(action);
         }
 
         protected DispatcherOperation<Task> InvokeAsync(Func<Task> action)
         {
-            return Application.Current?.Dispatcher.InvokeAsync(action);
+            return _dispatcher != null ? _dispatcher.InvokeAsync(action) : Application.Current?.Dispatcher.InvokeAsync(action);
         }
     }
 }
