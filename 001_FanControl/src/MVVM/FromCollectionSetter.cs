@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using System.Windows;
 using System.Windows.Threading;
 
 namespace FanControl.MVVM
@@ -35,6 +36,14 @@ namespace FanControl.MVVM
         {
             _raisePropertyChanged = raisePropertyChanged;
             _beginInvoke = beginInvoke;
+        }
+
+        /// <summary>
+        /// The deferred sets run on the current Application's dispatcher.
+        /// </summary>
+        public FromCollectionSetter(Action<string> raisePropertyChanged)
+            : this(raisePropertyChanged, action => Application.Current?.Dispatcher.BeginInvoke(action))
+        {
         }
 
         /// <summary>
