@@ -8,6 +8,14 @@ using System.Windows.Media;
 namespace FanControl.Serializable
 {
     /// <summary>
+    /// Base of the saved "MainWindow" formats: the current one and the older ones with a single
+    /// tray icon or the tray colour as text, read through the same properties.
+    /// </summary>
+    public class LegacySerializableMainWindow : SerializableMainWindow
+    {
+    }
+
+    /// <summary>
     /// The current format adds nothing on top of the base.
     /// </summary>
     public class CurrentSerializableMainWindow : LegacySerializableMainWindow
