@@ -10,18 +10,20 @@ using FanControl.Serializable.Interfaces;
 using FanControl.ViewModels;
 using FanControl.ViewModels.Utilities;
 using FanControl.Views;
-using FanControlRPC;
+using static FanControlRPC;
 using MaterialDesignThemes.Wpf;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Security.Principal;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
+using ServiceTrayIcon = FanControl.Views.ServiceTrayIcon;
 
 namespace FanControl;
 
@@ -208,6 +210,183 @@ public sealed partial class Bootstrap : IDisposable
         await EnterFullAppMode(arguments, skipIpcCheck: false, forceShowMainWindow: false);
     }
 
+    /// <summary>
+    /// Runs the engine and the main window in this process. Unless <paramref name="skipIpcCheck"/>, a running instance
+    /// of the program is handed this start's requests (show, exit, refresh, load config) and this process ends, and a
+    /// running service is asked to hand the engine over. Then, with the engine mutex held: the RPC server, the
+    /// hardware (with the saved "Sensors" settings, retried while sensors the config uses are missing), the view
+    /// model and the engine's configuration, the clock, and the window (unless started minimized).
+    /// </summary>
+    private async Task EnterFullAppMode(CommandLineArguments arguments, bool skipIpcCheck, bool forceShowMainWindow)
+    {
+        if (!skipIpcCheck && await ForwardToRunningInstance(arguments))
+        {
+            _context.Exit();
+            return;
+        }
+
+        if (arguments.Exit)
+        {
+            _context.Exit();
+            return;
+        }
+
+        if (!IsElevated())
+        {
+            StartElevatedApplication(arguments);
+            _context.Exit();
+            return;
+        }
+
+        if (!_engineMutex.WaitOne(TimeSpan.FromSeconds(15)))
+        {
+            _logger.Log("Another process did not release the engine mutex in time; cannot enter full app mode.", false);
+            MessageBox.Show(FanControl.Resources.Dialogs.UnexpectedErrorSeeLog, "Fan Control", MessageBoxButton.OK, MessageBoxImage.Error);
+            _context.Exit();
+            return;
+        }
+
+        _serverHost = IPCFactory.StartServer(_container.Resolve<FanControlRPCService>());
+
+        _computerAccessLayer = _container.Resolve<ComputerAccessLayer>();
+        _stateToComputerSubscription = _state.SubscribeToCurrentConfig<SerializableStartupSettings>("Sensors", ApplySensorsSettings);
+        var initializationResult = _computerAccessLayer.Initialize();
+        if (_computerAccessLayer.TryGetRetryTaskIfRequired(GetNonCustomSensorsUsedByCurrentConfig(_state), initializationResult, out var retry))
+        {
+            var retryResult = await retry.retryTask(CancellationToken.None);
+            if (retryResult.Exception is not null)
+                _logger.Log(retryResult.Exception, nameof(EnterFullAppMode));
+        }
+
+        _viewModel = _container.Resolve<MainWindowViewModel>();
+        _viewModel.LoadConfiguration();
+        _container.Resolve<IFanControlEngine>().LoadConfiguration();
+        _container.Resolve<ApplicationClock>().Start();
+
+        if (!string.IsNullOrEmpty(arguments.ConfigToLoad))
+            _state.LoadFromPath(Path.GetFullPath(arguments.ConfigToLoad));
+        if (arguments.Refresh)
+            _viewModel.RefreshCommand.Execute(null);
+
+        _state.CurrentConfigFileNameChanged += OnCurrentConfigFileNameChanged;
+        SystemEvents.PowerModeChanged += SystemEvents_PowerModeChanged;
+
+        if (forceShowMainWindow || !(arguments.Minimized || _viewModel.WindowSettings.StartMinimized))
+            _mainWindowService.ShowMainWindow();
+        else
+            EmptyWorkingSet();
+
+        await OnFirstLaunch();
+        await DonationMessageDialog();
+
+        if (!_isDebug)
+            await _updaterService.CheckForUpdateAsync();
+    }
+
+    /// <summary>
+    /// Asks whoever serves the RPC endpoint. Another instance of the program (ProcessType.Tray) gets this start's
+    /// requests, and true is returned: this process is not needed. A running service is asked to hand the engine
+    /// over (it stops), and false is returned. No answer: false.
+    /// </summary>
+    private async Task<bool> ForwardToRunningInstance(CommandLineArguments arguments)
+    {
+        var client = IPCFactory.GetFanControlClient();
+        ProcessInfoReply processInfo;
+        try
+        {
+            processInfo = await client.GetProcessInfoAsync(new ProcessInfoRequest(), deadline: DateTime.UtcNow.AddSeconds(1));
+        }
+        catch (Grpc.Core.RpcException)
+        {
+            return false;
+        }
+
+        try
+        {
+            if (processInfo.Process == ProcessType.Tray)
+            {
+                if (arguments.Exit)
+                {
+                    await client.ExitAsync(new ExitRequest(), deadline: DateTime.UtcNow.AddSeconds(5));
+                    return true;
+                }
+
+                if (!string.IsNullOrEmpty(arguments.ConfigToLoad))
+                    await client.LoadConfigAsync(new LoadConfigRequest { Path = Path.GetFullPath(arguments.ConfigToLoad) }, deadline: DateTime.UtcNow.AddSeconds(30));
+                if (arguments.Refresh)
+                    await client.RefreshAsync(new RefreshRequest(), deadline: DateTime.UtcNow.AddSeconds(5));
+                if (!arguments.Minimized)
+                    await client.ShowWindowAsync(new ShowWindowRequest(), deadline: DateTime.UtcNow.AddSeconds(5));
+                return true;
+            }
+
+            if (processInfo.Process == ProcessType.Service && !arguments.Exit)
+            {
+                await client.RequestTakeoverAsync(new TakeoverRequest
+                {
+                    Requester = ProcessType.Tray,
+                    User = Environment.UserName
+                }, deadline: DateTime.UtcNow.AddSeconds(10));
+            }
+        }
+        catch (Grpc.Core.RpcException ex)
+        {
+            _logger.Log(ex, nameof(ForwardToRunningInstance));
+        }
+
+        return false;
+    }
+
+    private static bool IsElevated()
+    {
+        using var identity = WindowsIdentity.GetCurrent();
+        return new WindowsPrincipal(identity).IsInRole(WindowsBuiltInRole.Administrator);
+    }
+
+    /// <summary>
+    /// Hands the saved "Sensors" settings of the current configuration to the hardware access; a config without them
+    /// leaves the settings it has.
+    /// </summary>
+    private void ApplySensorsSettings(SerializableStartupSettings settings)
+    {
+        if (settings == null)
+            return;
+
+        _computerAccessLayer.SetLHMSettings(settings.LibreHardwareMonitorSettings);
+        _computerAccessLayer.SetDisabledPlugins(settings.DisabledPlugins);
+        _computerAccessLayer.SetNvAPIWrapperSettings(settings.NvAPIWrapperSettings);
+        _computerAccessLayer.SetAdlxWrapperSettings(settings.AdlxWrapperSettings);
+    }
+
+    /// <summary>
+    /// After a resume the hardware is opened again (up to 6 tries, 5 s apart, until the sensors the config uses are
+    /// back) while the clock and unsaved changes are held.
+    /// </summary>
+    private void SystemEvents_PowerModeChanged(object sender, PowerModeChangedEventArgs e)
+    {
+        if (e.Mode != PowerModes.Resume)
+            return;
+
+        _ = _context.InvokeAsync(async () =>
+        {
+            try
+            {
+                using (HoldOnResume())
+                {
+                    var expectedSensors = GetNonCustomSensorsUsedByCurrentConfig(_state);
+                    await Task.Delay(TimeSpan.FromSeconds(5));
+                    var result = await _computerAccessLayer.TryRefresh(tryCount: 6, delay: TimeSpan.FromSeconds(5), sensorValidation: new SensorValidation(expectedSensors));
+                    if (!result.IsSuccess && result.Exception is not null)
+                        LogResumeException(result.Exception);
+                }
+            }
+            catch (Exception ex)
+            {
+                LogResumeException(ex);
+            }
+        });
+    }
+
     private async Task EnterFullAppModeFromServiceTray()
     {
         // Both flags are set because the service was already told to exit and the user asked for
@@ -238,7 +417,7 @@ public sealed partial class Bootstrap : IDisposable
                 Text = FanControl.Resources.Dialogs.ReadEULA,
                 OptionalText = FanControl.Resources.Dialogs.EULALicenses,
                 CancelVisible = false,
-                Icon = (PackIconKind)2784,
+                Icon = PackIconKind.ScaleBalance,
                 Alignment = TextAlignment.Center
             };
 
@@ -252,7 +431,7 @@ public sealed partial class Bootstrap : IDisposable
                 {
                     SelectedOption = _viewModel.WindowSettings.CultureSymbol
                 };
-                PropertyChangedEventHandler onLanguageChanged = (s, e) =>
+                System.ComponentModel.PropertyChangedEventHandler onLanguageChanged = (s, e) =>
                 {
                     if (e.PropertyName == nameof(langOption.SelectedOption))
                     {
@@ -289,7 +468,7 @@ public sealed partial class Bootstrap : IDisposable
             if (_viewModel.FanCurves.Count == 0)
             {
                 // Add flat fan curves as default
-                _viewModel.AvailableFanCurves.FirstOrDefault(fc => fc.Enum.HasFlag(FanCurveType.Constant))?.Command.Execute(null);
+                _viewModel.AvailableFanCurves.FirstOrDefault(fc => fc.Enum.HasFlag(FanCurveType.Flat))?.Command.Execute(null);
                 var flatFanCurve = _viewModel.FanCurves.OfType<FlatFanCurveViewModel>().FirstOrDefault();
                 if (flatFanCurve != null)
                     flatFanCurve.Percent = 50;

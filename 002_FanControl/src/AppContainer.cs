@@ -1,0 +1,135 @@
+using System;
+using System.Globalization;
+using System.Reflection;
+using System.Windows;
+
+using Autofac;
+
+using FanControl.Domain;
+using FanControl.Domain.Engine;
+using FanControl.Domain.Service;
+using FanControl.Serializable;
+using FanControl.Serializable.Interfaces;
+using FanControl.ViewModels;
+using FanControl.Views;
+
+using Newtonsoft.Json;
+
+namespace FanControl;
+
+/// <summary>
+/// The program's services, each one instance for the program's life; the main window's view model too, since the
+/// main window service asks for it again each time it builds the window.
+/// </summary>
+public sealed class AppContainer
+{
+    private readonly Application _application;
+
+    public AppContainer(Application application)
+    {
+        _application = application;
+    }
+
+    public IContainer GetContainer()
+    {
+        var builder = new ContainerBuilder();
+        var logger = new FileLogger("log");
+        var applicationClock = new ApplicationClock(TimeSpan.FromSeconds(1));
+        var serializerSettings = GetSerializerSettings();
+        string appVersion = Assembly.GetExecutingAssembly().GetName().Version?.Major.ToString() ?? "0";
+
+        builder.RegisterInstance(_application).As<Application>().ExternallyOwned();
+        builder.RegisterInstance(serializerSettings).ExternallyOwned();
+        builder.RegisterInstance(logger).As<ILogger>().ExternallyOwned();
+        builder.RegisterInstance(applicationClock).As<ApplicationClock>().As<IApplicationClock>().ExternallyOwned();
+        builder.Register(c => new ApplicationState("userConfig.json", serializerSettings, c.Resolve<ILogger>(), appVersion))
+            .As<IApplicationState>().SingleInstance();
+
+        builder.RegisterType<ApplicationContext>().As<IApplicationContext>().As<IDispatcher>().SingleInstance();
+        builder.RegisterType<MainWindowService>().As<IMainWindowService>().SingleInstance();
+        builder.RegisterType<DialogService>().As<IDialogService>().SingleInstance();
+        builder.RegisterType<WindowsSettings>().As<IWindowsSettings>().SingleInstance();
+        builder.RegisterType<WindowsNotificationService>().As<IWindowsNotificationService>().SingleInstance();
+        builder.RegisterType<UpdaterService>().As<IUpdaterService>().SingleInstance();
+        builder.RegisterType<PluginService>().As<IPluginService>().SingleInstance();
+        builder.RegisterType<ComputerAccessLayer>().AsSelf().As<IComputerAccessLayer>().SingleInstance();
+        builder.RegisterType<FanControlEngine>().As<IFanControlEngine>().SingleInstance();
+        builder.RegisterType<FanControlRPCService>().SingleInstance();
+
+        builder.RegisterType<FanCurveFactory>().As<IFanCurveFactory>().SingleInstance();
+        builder.RegisterType<CustomSensorFactory>().As<ICustomSensorFactory>().SingleInstance();
+        builder.RegisterType<TrayIconView>().As<ITrayIcon>().SingleInstance();
+        builder.RegisterType<MainWindowViewModel>().SingleInstance();
+
+        return builder.Build();
+    }
+
+    /// <summary>
+    /// The configuration files' format, the same as the service's: the saved sections are read back through their
+    /// interfaces, older formats included.
+    /// </summary>
+    private static JsonSerializerSettings GetSerializerSettings()
+    {
+        return new JsonSerializerSettings
+        {
+            TypeNameHandling = TypeNameHandling.None,
+            MissingMemberHandling = MissingMemberHandling.Ignore,
+            Formatting = Formatting.Indented,
+            Converters =
+            {
+                new G17DoubleConverter(),
+                new G9FloatConverter(),
+                new CalibrationPointJsonConverter(),
+                InterfaceDeserializationMap<IFanCurveId>.GetBuilder()
+                    .AddType<SerializableLinearFanCurveLegacy>()
+                    .AddType<SerializableLinearFanCurve>()
+                    .AddType<SerializableGraphFanCurveLegacy>()
+                    .AddType<SerializableGraphFanCurve>()
+                    .AddType<SerializableTriggerFanCurve>()
+                    .AddType<SerializableTriggerFanCurveLegacy>()
+                    .AddType<SerializableFlatFanCurve>()
+                    .AddType<SerializableMixFanCurveLegacy>()
+                    .AddType<SerializableMixFanCurve>()
+                    .AddType<SerializableSyncFanCurve>()
+                    .AddType<SerializableAutoFanCurveLegacy>()
+                    .AddType<SerializableAutoFanCurve>()
+                    .AddType<SerializableFanCurve>()
+                    .Build(),
+                InterfaceDeserializationMap<IControlConfig>.GetBuilder()
+                    .AddType<SerializableControlConfig>()
+                    .AddType<LegacySerializableControl>()
+                    .Build(),
+                InterfaceDeserializationMap<SerializableMainWindow>.GetBuilder()
+                    .AddType<CurrentSerializableMainWindow>()
+                    .AddType<LegacySingleTrayIconSerializableMainWindow>()
+                    .AddType<LegacyColorAsTextSerializableMainWindow>()
+                    .Build(),
+                new InterfaceDeserializationMap<SerializableSensorId, ISensorId>(),
+                new InterfaceDeserializationMap<SerializableHysteresisConfig, IHysteresisConfig>(),
+                new InterfaceDeserializationMap<SerializableResponseTimeConfig, IResponseTimeConfig>(),
+                InterfaceDeserializationMap<ISensorConfig>.GetBuilder()
+                    .AddType<SerializableSensorConfig>()
+                    .AddType<SerializableMixSensor>()
+                    .AddType<SerializableTimeAverageSensor>()
+                    .AddType<SerializableFileSensor>()
+                    .AddType<SerializableOffsetSensor>()
+                    .Build(),
+                new InterfaceContractJsonConverter<IGraphFanCurveConfig>(),
+                new InterfaceContractJsonConverter<ILinearFanCurveConfig>(),
+                new InterfaceContractJsonConverter<IFlatFanCurveConfig>(),
+                new InterfaceContractJsonConverter<IMixFanCurveConfig>(),
+                new InterfaceContractJsonConverter<ITriggerFanCurveConfig>(),
+                new InterfaceContractJsonConverter<ISyncFanCurveConfig>(),
+                new InterfaceContractJsonConverter<IAutoFanCurveConfig>(),
+                new InterfaceContractJsonConverter<IMixSensorConfig>(),
+                new InterfaceContractJsonConverter<ITimeAverageSensorConfig>(),
+                new InterfaceContractJsonConverter<IFileSensorConfig>(),
+                new InterfaceContractJsonConverter<IOffsetSensorConfig>(),
+                new InterfaceContractJsonConverter<IControlConfig>(),
+                new InterfaceContractJsonConverter<ISensorConfig>(),
+                new InterfaceContractJsonConverter<ISensorId>(),
+            },
+            Culture = CultureInfo.InvariantCulture
+        };
+    }
+}
