@@ -58,7 +58,18 @@ public sealed class AppContainer
 
         builder.RegisterType<FanCurveFactory>().As<IFanCurveFactory>().SingleInstance();
         builder.RegisterType<CustomSensorFactory>().As<ICustomSensorFactory>().SingleInstance();
-        builder.RegisterType<TrayIconView>().As<ITrayIcon>().SingleInstance();
+        // The tray icons show the main window and exit through the view model, which itself takes the tray icon: both
+        // are resolved when the tray icon uses them.
+        builder.Register(c =>
+        {
+            var context = c.Resolve<IComponentContext>();
+            return new TrayIconView(
+                () => context.Resolve<IMainWindowService>().ShowMainWindow(),
+                () => context.Resolve<MainWindowViewModel>().ExitUI(),
+                c.Resolve<IApplicationContext>(),
+                c.Resolve<IApplicationState>(),
+                c.Resolve<ILogger>());
+        }).As<ITrayIcon>().SingleInstance();
         builder.RegisterType<MainWindowViewModel>().SingleInstance();
 
         return builder.Build();

@@ -10,6 +10,7 @@ using FanControl.Serializable.Interfaces;
 using FanControl.ViewModels;
 using FanControl.ViewModels.Utilities;
 using FanControl.Views;
+using FanControl.Views.Converters;
 using static FanControlRPC;
 using MaterialDesignThemes.Wpf;
 using Microsoft.Win32;
@@ -259,6 +260,8 @@ public sealed partial class Bootstrap : IDisposable
         }
 
         _viewModel = _container.Resolve<MainWindowViewModel>();
+        // Temperature bindings convert through this provider: it is set before any window is built.
+        TemperatureUnitConverter.TemperatureUnitProvider = _viewModel.WindowSettings.TemperatureUnitProvider;
         _viewModel.LoadConfiguration();
         _container.Resolve<IFanControlEngine>().LoadConfiguration();
         _container.Resolve<ApplicationClock>().Start();
