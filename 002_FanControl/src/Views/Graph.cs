@@ -396,7 +396,7 @@ public partial class Graph : Canvas
         _movingPoint = new MovingPoint(movingEllipse, (point, fe) =>
         {
             SetPosition(fe, point);
-        }, pointIndex, fillPolyline, curvePolyline);
+        }, pointIndex, curvePolyline, fillPolyline);
     }
 
     private void FinishDrag()
@@ -754,6 +754,42 @@ public partial class Graph : Canvas
     private static double Normalize(double value, double min, double max)
     {
         return (value - min) / (max - min);
+    }
+
+    /// <summary>
+    /// Curve units to canvas pixels: MinX..MaxX spans the width, and MinY..MaxY the height from the
+    /// bottom up.
+    /// </summary>
+    private Point PointToViewPoint(Point point)
+    {
+        return ReverseRelativeToHeight(Normalize(point.X, MinX, MaxX) * ActualWidth, Normalize(point.Y, MinY, MaxY) * ActualHeight);
+    }
+
+    private Point ViewPointToPoint(Point viewPoint)
+    {
+        var relative = ReverseRelativeToHeight(viewPoint.X, viewPoint.Y);
+        return new Point(MinX + relative.X / ActualWidth * (MaxX - MinX), MinY + relative.Y / ActualHeight * (MaxY - MinY));
+    }
+
+    /// <summary>
+    /// Moves the dragged point with the mouse, kept inside the graph and between its neighbours'
+    /// X, so the points stay ordered. The point is written back to Points only when the drag ends.
+    /// </summary>
+    private void MovePoint(Point mouse)
+    {
+        var position = _dragState!.Move(mouse,
+            Keyboard.Modifiers.HasFlag(ModifierKeys.Shift),
+            Keyboard.Modifiers.HasFlag(ModifierKeys.Control));
+        var point = ViewPointToPoint(position);
+
+        var minX = _dragIndex > 0 ? Points[_dragIndex - 1].X : MinX;
+        var maxX = _dragIndex < Points.Count - 1 ? Points[_dragIndex + 1].X : MaxX;
+        point = new Point(Math.Min(Math.Max(point.X, minX), maxX), Math.Min(Math.Max(point.Y, MinY), MaxY));
+
+        _dragPoint = point;
+        var viewPoint = PointToViewPoint(point);
+        _dragState.SetPosition(viewPoint);
+        _movingPoint!.Move(viewPoint);
     }
     #endregion
 }

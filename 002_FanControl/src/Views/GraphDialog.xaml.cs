@@ -95,13 +95,13 @@ namespace FanControl.Views
             // Thus we have to do the ListBox.SelectedValue work ourselves
             CommandMode previousMode;
             // Only two modes are assumed, so the mode to revert to is always the other one.
-            if (selectedMode == CommandMode.MANUAL)
+            if (selectedMode == CommandMode.Percent)
             {
-                previousMode = CommandMode.DEFAULT_CURVE;
+                previousMode = CommandMode.RPM;
             }
             else
             {
-                previousMode = CommandMode.MANUAL;
+                previousMode = CommandMode.Percent;
             }
 
             // The close action targets "GraphDialogHost", the same host the confirmation is shown
@@ -109,7 +109,7 @@ namespace FanControl.Views
             var confirmationViewModel = new MessageViewModel(viewModel.Dispatcher, () => DialogHost.Close("GraphDialogHost"))
             {
                 Title = FanControl.Resources.Parameters.Mode,
-                Icon = (PackIconKind)190,
+                Icon = PackIconKind.Warning,
                 Text = FanControl.Resources.FanCurves.RpmModeWarning,
                 OkText = FanControl.Resources.Common.Yes,
                 CancelText = FanControl.Resources.Common.No

@@ -1,11 +1,13 @@
 using Autofac.Core;
 using FanControl.Domain;
-using FanControl.ILoggerExtensions;
 using FanControl.IPC;
 using FanControl.Resources;
 using FanControl.Serializable;
 using FanControl.ViewModels;
 using Grpc.Core;
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -24,6 +26,7 @@ internal sealed partial class ServiceTrayIcon : IDisposable
     private readonly MenuItem _configsMenuItem;
     private readonly MenuItem _startServiceItem;
     private readonly MenuItem _exitServiceItem;
+    private readonly MenuItem _restartSensorsItem;
     private readonly MenuItem _openAppItem;
     private readonly MenuItem _exitClientItem;
     private readonly DispatcherTimer _refreshTimer;
@@ -56,6 +59,82 @@ internal sealed partial class ServiceTrayIcon : IDisposable
     private SensorsRPC.SensorsRPCClient? _sensorClient;
     private FanControlRPC.FanControlRPCClient? _fanControlClient;
 
+    /// <summary>
+    /// The tray client of the Windows service: the app icon with the service menu, then one icon per
+    /// sensor of the service's current config. The state is polled from the service once a second.
+    /// </summary>
+    public ServiceTrayIcon(
+        Func<bool> startService,
+        Func<Task> openStandaloneApp,
+        Action exitClient,
+        IApplicationState applicationState,
+        IDispatcher dispatcher,
+        IWindowsNotificationService windowsNotificationService,
+        ILogger logger)
+    {
+        _startService = startService;
+        _openStandaloneApp = openStandaloneApp;
+        _exitClient = exitClient;
+        _applicationState = applicationState;
+        _dispatcher = dispatcher;
+        _windowsNotificationService = windowsNotificationService;
+        _logger = logger;
+
+        _lock = new object();
+        _traySensorIcons = new Dictionary<string, TraySensorIconEntry>(StringComparer.OrdinalIgnoreCase);
+        _sensorMetadata = SensorMetadataState.Empty;
+        _cachedTrayIconSettings = Array.Empty<(string Id, System.Windows.Media.Color? Color)>();
+        _syncTrayIconColorWithWindows = true;
+        _selectedTrayIconColor = System.Windows.Media.Colors.White;
+
+        _fanControlClient = IPCFactory.GetFanControlClient();
+        _sensorClient = IPCFactory.GetSensorsClient();
+
+        // Until the first refresh answers, only the client's own items can be used.
+        _serviceStatusItem = new MenuItem { Header = ServiceTrayIconRes.ServiceChecking, IsEnabled = false };
+        _currentConfigItem = new MenuItem { Header = ServiceTrayIconRes.CurrentConfigUnknown, IsEnabled = false };
+        _configsMenuItem = new MenuItem { Header = ServiceTrayIconRes.ChangeConfiguration, IsEnabled = false };
+        _startServiceItem = new MenuItem { Header = ServiceTrayIconRes.StartService, IsEnabled = false };
+        _exitServiceItem = new MenuItem { Header = ServiceTrayIconRes.ExitService, IsEnabled = false };
+        _restartSensorsItem = new MenuItem { Header = ServiceTrayIconRes.RestartSensorDetection, IsEnabled = false };
+        _openAppItem = new MenuItem { Header = ServiceTrayIconRes.OpenFanControlStopService, IsEnabled = false };
+        _exitClientItem = new MenuItem { Header = ServiceTrayIconRes.ExitClient };
+
+        _startServiceItem.Click += StartServiceItem_Click;
+        _exitServiceItem.Click += ExitServiceItem_Click;
+        _restartSensorsItem.Click += RestartSensorsItem_Click;
+        _openAppItem.Click += OpenAppItem_Click;
+        _exitClientItem.Click += ExitClientItem_Click;
+
+        _menu = new ContextMenu();
+        _menu.SetResourceReference(Control.FontFamilyProperty, "GlobalFontFamily");
+        _menu.Items.Add(_serviceStatusItem);
+        _menu.Items.Add(_currentConfigItem);
+        _menu.Items.Add(new Separator());
+        _menu.Items.Add(_configsMenuItem);
+        _menu.Items.Add(_startServiceItem);
+        _menu.Items.Add(_exitServiceItem);
+        _menu.Items.Add(_restartSensorsItem);
+        _menu.Items.Add(new Separator());
+        _menu.Items.Add(_openAppItem);
+        _menu.Items.Add(_exitClientItem);
+
+        _uiSettings = new UISettings();
+        _iconFactory = new IconFactory();
+        _notifyIcon = CreateNotifyIcon(_iconFactory.GetAppIcon(), ServiceTrayIconRes.Tooltip);
+        ApplyTrayIconAppearance();
+
+        _uiSettings.ColorValuesChanged += UiSettings_ColorValuesChanged;
+        _windowsNotificationService.NotificationActivated += WindowsNotificationService_NotificationActivated;
+        // Subscribed once the icon exists, since the current config's window settings recolour it.
+        _mainWindowConfigSubscription = _applicationState.SubscribeToCurrentConfig<SerializableMainWindow>("MainWindow", OnMainWindowConfigChanged);
+
+        _refreshTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(1) };
+        _refreshTimer.Tick += RefreshTimer_Tick;
+        _refreshTimer.Start();
+        RefreshTimer_Tick(_refreshTimer, EventArgs.Empty);
+    }
+
     public void Dispose()
     {
         // Dispose is idempotent. Later calls return at once, and the flag also stops pending
@@ -72,6 +151,7 @@ internal sealed partial class ServiceTrayIcon : IDisposable
 
         _startServiceItem.Click -= StartServiceItem_Click;
         _exitServiceItem.Click -= ExitServiceItem_Click;
+        _restartSensorsItem.Click -= RestartSensorsItem_Click;
         _openAppItem.Click -= OpenAppItem_Click;
         _exitClientItem.Click -= ExitClientItem_Click;
 
@@ -164,6 +244,7 @@ internal sealed partial class ServiceTrayIcon : IDisposable
         _configsMenuItem.IsEnabled = true;
         _startServiceItem.IsEnabled = false;
         _exitServiceItem.IsEnabled = true;
+        _restartSensorsItem.IsEnabled = true;
         _openAppItem.IsEnabled = true;
 
         // Detach handlers before clearing, so removed items keep no reference to this instance.
@@ -200,6 +281,7 @@ internal sealed partial class ServiceTrayIcon : IDisposable
         _startServiceItem.IsEnabled = true;
         _exitServiceItem.IsEnabled = false;
         _configsMenuItem.IsEnabled = false;
+        _restartSensorsItem.IsEnabled = false;
         _openAppItem.IsEnabled = false;
 
         RemoveConfigurationItemHandlers();
@@ -443,6 +525,108 @@ internal sealed partial class ServiceTrayIcon : IDisposable
         _exitClient();
     }
 
+    private async void StartServiceItem_Click(object sender, RoutedEventArgs e)
+    {
+        try
+        {
+            await StartServiceAsync();
+        }
+        catch (Exception ex)
+        {
+            LogStartServiceItemError(ex);
+        }
+    }
+
+    private async void ExitServiceItem_Click(object sender, RoutedEventArgs e)
+    {
+        try
+        {
+            await ExitServiceAsync();
+        }
+        catch (Exception ex)
+        {
+            LogExitServiceItemError(ex);
+        }
+    }
+
+    private async void RestartSensorsItem_Click(object sender, RoutedEventArgs e)
+    {
+        try
+        {
+            await RefreshSensorsAsync();
+        }
+        catch (Exception ex)
+        {
+            LogRestartSensorsItemError(ex);
+        }
+    }
+
+    private async void OpenAppItem_Click(object sender, RoutedEventArgs e)
+    {
+        try
+        {
+            await OpenStandaloneAppAsync();
+        }
+        catch (Exception ex)
+        {
+            LogOpenAppItemError(ex);
+        }
+    }
+
+    /// <summary>
+    /// Each configuration item carries its file name in Tag.
+    /// </summary>
+    private async void ConfigurationItem_Click(object sender, RoutedEventArgs e)
+    {
+        try
+        {
+            if (sender is MenuItem { Tag: string config })
+            {
+                await ChangeConfigAsync(config);
+            }
+        }
+        catch (Exception ex)
+        {
+            LogConfigurationItemError(ex);
+        }
+    }
+
+    private async void RefreshTimer_Tick(object? sender, EventArgs e)
+    {
+        try
+        {
+            await RefreshServiceStateAsync();
+        }
+        catch (Exception ex)
+        {
+            LogRefreshTimerError(ex);
+        }
+    }
+
+    /// <summary>
+    /// A click on one of the program's notifications (its action is handled by the service that
+    /// showed it) refreshes the menu at once. Notifications are activated off the UI thread.
+    /// </summary>
+    private async void WindowsNotificationService_NotificationActivated(object? sender, string action)
+    {
+        try
+        {
+            await await _dispatcher.InvokeAsync(RefreshServiceStateAsync);
+        }
+        catch (Exception ex)
+        {
+            LogNotificationActivatedError(ex);
+        }
+    }
+
+    private void LogNotificationActivatedError(Exception ex) { _logger.Log(ex, nameof(WindowsNotificationService_NotificationActivated)); }
+    private void LogStartServiceItemError(Exception ex) { _logger.Log(ex, nameof(StartServiceItem_Click)); }
+    private void LogExitServiceItemError(Exception ex) { _logger.Log(ex, nameof(ExitServiceItem_Click)); }
+    private void LogRestartSensorsItemError(Exception ex) { _logger.Log(ex, nameof(RestartSensorsItem_Click)); }
+    private void LogOpenAppItemError(Exception ex) { _logger.Log(ex, nameof(OpenAppItem_Click)); }
+    private void LogRefreshTimerError(Exception ex) { _logger.Log(ex, nameof(RefreshTimer_Tick)); }
+    private void LogConfigurationItemError(Exception ex) { _logger.Log(ex, nameof(ConfigurationItem_Click)); }
+
     private void ApplyTraySensorIconUpdates(IReadOnlyCollection<TraySensorIconState> updates)
     {
         lock (_lock)
@@ -481,7 +665,7 @@ internal sealed partial class ServiceTrayIcon : IDisposable
 
                     if (entry.Tooltip != update.Tooltip)
                     {
-                        entry.NotifyIcon.SetNotifyIconText(update.Tooltip);
+                        TrayIconFormatting.SetNotifyIconText(entry.NotifyIcon, update.Tooltip);
                     }
 
                     // An entry without a menu borrows the app icon's menu, so every icon opens the
@@ -518,7 +702,7 @@ internal sealed partial class ServiceTrayIcon : IDisposable
             ContextMenu = _menu!,
         };
         notifyIcon.MouseUp += NotifyIcon_MouseUp;
-        notifyIcon.SetNotifyIconText(toolTip);
+        TrayIconFormatting.SetNotifyIconText(notifyIcon, toolTip);
         return notifyIcon;
     }
 
@@ -723,6 +907,26 @@ internal sealed partial class ServiceTrayIcon : IDisposable
         catch (Exception ex)
         {
             _logger.Log(ex, nameof(ChangeConfigAsync));
+        }
+
+        await RefreshServiceStateAsync();
+    }
+
+    private async Task RefreshSensorsAsync()
+    {
+        // The metadata is cleared before asking the service to refresh, so the next refresh
+        // refetches names and types.
+        ClearSensorMetadata();
+
+        try
+        {
+            await _fanControlClient!.RefreshAsync(
+                new RefreshRequest(),
+                deadline: DateTime.UtcNow.AddSeconds(2));
+        }
+        catch (Exception ex)
+        {
+            _logger.Log(ex, nameof(RefreshSensorsAsync));
         }
 
         await RefreshServiceStateAsync();

@@ -1,4 +1,5 @@
 using FanControl.Domain;
+using FanControl.Domain.Service;
 using FanControl.ViewModels;
 using System;
 using System.Collections.Generic;
@@ -13,7 +14,7 @@ namespace FanControl.Views;
 /// Owns the main app icon and one TrayIcon per sensor view model; the main icon shows only while
 /// there are no sensor icons.
 /// </summary>
-public class TrayIconView : IDisposable
+public class TrayIconView : ITrayIcon
 {
     private readonly IconFactory _iconFactory;
     private readonly IApplicationState _state;

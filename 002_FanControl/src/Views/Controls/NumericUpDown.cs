@@ -458,6 +458,17 @@ namespace FanControl.Views.Controls
             return result;
         }
 
+        /// <summary>
+        /// Pulls Value into the bounds after a bound moved; a null bound leaves that side open.
+        /// </summary>
+        private void ClampValueWithMinMax()
+        {
+            if (MinValue is double min && Value < min)
+                Value = min;
+            else if (MaxValue is double max && Value > max)
+                Value = max;
+        }
+
         private static string GetTextAndPad(TextCompositionEventArgs e, TextBox textBox)
         {
             var result = GetText(e, textBox);

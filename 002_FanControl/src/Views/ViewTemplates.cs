@@ -1,0 +1,34 @@
+using FanControl.ViewModels;
+
+namespace FanControl.Views
+{
+    /// <summary>
+    /// Which card or dialog part shows which view model: the home page's curve and custom-sensor lists and the items of
+    /// a message dialog pick their view by the item's type.
+    /// </summary>
+    public static class ViewTemplates
+    {
+        /// <summary>
+        /// Called once, before the first template control is built (MainWindow's static constructor).
+        /// </summary>
+        public static void Register()
+        {
+            FanCurvesTemplateControl.RegisterTemplate<GraphFanCurveViewModel, GraphFanCurveCard>();
+            FanCurvesTemplateControl.RegisterTemplate<LinearFanCurveViewModel, LinearFanCurveCard>();
+            FanCurvesTemplateControl.RegisterTemplate<MixFanCurveViewModel, MixFanCurveCard>();
+            FanCurvesTemplateControl.RegisterTemplate<SyncFanCurveViewModel, SyncFanCurveCard>();
+            FanCurvesTemplateControl.RegisterTemplate<TriggerFanCurveViewModel, TriggerFanCurveCard>();
+            FanCurvesTemplateControl.RegisterTemplate<FlatFanCurveViewModel, FlatFanCurveCard>();
+            FanCurvesTemplateControl.RegisterTemplate<AutoFanCurveViewModel, AutoFanCurveCard>();
+
+            CustomSensorsTemplateControl.RegisterTemplate<FileSensorViewModel, FileSensorCard>();
+            CustomSensorsTemplateControl.RegisterTemplate<MixSensorViewModel, MixSensorCard>();
+            CustomSensorsTemplateControl.RegisterTemplate<OffsetSensorViewModel, OffsetSensorCard>();
+            CustomSensorsTemplateControl.RegisterTemplate<TimeAverageSensorViewModel, TimeAverageSensorCard>();
+
+            DialogItemsTemplateControl.RegisterTemplate<CheckboxViewModel, CheckboxDialogItem>();
+            DialogItemsTemplateControl.RegisterTemplate<AssistedSetupSettingsViewModel, AssistedSetupSettings>();
+            DialogItemsTemplateControl.RegisterTemplate<FanIdentificationViewModel, FanIdentificationView>();
+        }
+    }
+}
