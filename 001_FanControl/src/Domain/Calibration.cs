@@ -57,6 +57,16 @@ namespace FanControl.Domain
         /// </summary>
         public int StopCommand => Math.Max(_stop, Measured.Where(p => p.Rpm <= 0).Select(p => p.Command).DefaultIfEmpty(0).Max());
 
+        /// <summary>
+        /// The start the calibration gives the control: the command a stopped fan needs to start.
+        /// </summary>
+        public float Start => _start;
+
+        /// <summary>
+        /// The stop the calibration gives the control: <see cref="StopCommand"/>.
+        /// </summary>
+        public float Stop => StopCommand;
+
         public float MaximumRpm => Measured.Select(p => p.Rpm!.Value).DefaultIfEmpty(0).Max();
 
         private IEnumerable<CalibrationPoint> Measured => Points.Where(p => p.Rpm.HasValue).OrderBy(p => p.Command);

@@ -44,6 +44,8 @@ namespace FanControl.ViewModels
             });
         }
 
+        public bool OkVisible { get => _okVisible; set => SetProperty(ref _okVisible, value); }
+
         public bool CancelVisible { get => _cancelVisible; set => SetProperty(ref _cancelVisible, value); }
 
         public bool OptionalVisible { get => _optionalVisible; set => SetProperty(ref _optionalVisible, value); }
@@ -92,6 +94,8 @@ namespace FanControl.ViewModels
         private string _optionalText;
 
         private bool _optionalVisible;
+
+        private bool _okVisible = true;
 
         private bool _cancelVisible = true;
 

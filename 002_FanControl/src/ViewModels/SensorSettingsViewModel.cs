@@ -390,7 +390,7 @@ namespace FanControl.ViewModels
             /// </summary>
             private static PackIconKind GetIcon(BackendSensorType type) => type switch
             {
-                BackendSensorType.Fan => PackIconKind.FanSpeed1,
+                BackendSensorType.RPM => PackIconKind.FanSpeed1,
                 BackendSensorType.Temperature => PackIconKind.Thermometer,
                 BackendSensorType.Control => PackIconKind.SlidersHorizontal,
                 _ => PackIconKind.QuestionMark

@@ -3,6 +3,7 @@ using FanControl.MVVM;
 using FanControl.Resources;
 using FanControl.Views;
 using MaterialDesignThemes.Wpf;
+using HomePage = FanControl.Resources.HomePage;
 using System.Threading.Tasks;
 
 namespace FanControl.ViewModels.Commands

@@ -4,6 +4,7 @@ using FanControl.Resources;
 using FanControl.ViewModels.Utilities;
 using FanControl.Views;
 using MaterialDesignThemes.Wpf;
+using AssistedSetup = FanControl.Resources.AssistedSetup;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -55,7 +56,7 @@ namespace FanControl.ViewModels.Commands
             if (message.CancelPressed)
                 return;
 
-            var result = await new FanCalibrationUtility(_controls).HoldStateAndRunInProgressDialog(_dialogService, _applicationState);
+            var result = await new FanCalibrationUtility(controls).HoldStateAndRunInProgressDialog(_dialogService, _applicationState);
 
             if (result.IsSuccess)
             {

@@ -3,18 +3,17 @@ namespace FanControl.ViewModels.Commands
     using MaterialDesignThemes.Wpf;
     using System;
     using System.Collections.Generic;
+    using System.Linq;
     using System.Threading.Tasks;
     using FanControl.MVVM;
     using FanControl.Domain;
     using FanControl.Resources;
-    using FanControl.Views;
     using FanControl.ViewModels.Utilities;
-    using FanControl.Models;
+    using AssistedSetup = FanControl.Resources.AssistedSetup;
 
     /// <summary>
-    /// Holds the dialogs, application state, controls, fan speed sensors, error callback and
-    /// dispatcher for the fan identification flow. Only the constructor is part of this class here,
-    /// so no behaviour beyond storing these dependencies follows from it.
+    /// Lets the user spin each paired fan and name its control. The names are applied after the
+    /// dialog, once the state hold that undoes the test speeds has been released.
     /// </summary>
     class IdentifyFansCommand : AsyncCommandBuilder
     {
@@ -37,6 +36,30 @@ namespace FanControl.ViewModels.Commands
             this._speeds = speeds;
             this._showErrorMessage = showErrorMessage;
             this._dispatcher = dispatcher;
+        }
+
+        protected override async Task Execute()
+        {
+            // Only controls paired with a fan sensor can be identified by their fan spinning.
+            var controls = this._controls.Where(c => c.PairedFanSensor is not null).ToArray();
+
+            if (controls.Length == 0)
+            {
+                await this._showErrorMessage(AssistedSetup.NoControlPairedSensor);
+                return;
+            }
+
+            IDictionary<ControlViewModel, string> names;
+            using (this._applicationState.Hold())
+            {
+                names = await new FanIdentificationUtility(this._dispatcher, controls).Run(this._dialogService);
+            }
+
+            // Empty when the dialog was cancelled, so nothing is renamed.
+            foreach (var name in names)
+            {
+                name.Key.NickName = name.Value;
+            }
         }
     }
 }

@@ -4,7 +4,7 @@ using FanControl.Models;
 using FanControl.Resources;
 using FanControl.ViewModels.Utilities;
 using FanControl.Views;
-using LibreHardwareMonitor.Hardware;
+using AssistedSetup = FanControl.Resources.AssistedSetup;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 

@@ -1,11 +1,10 @@
 namespace FanControl.ViewModels.Commands
 {
     using FanControl.Domain;
+    using FanControl.Domain.Utilities;
     using FanControl.MVVM;
     using FanControl.Models;
     using FanControl.Resources;
-    using FanControl.Views;
-    using LibreHardwareMonitor.Hardware;
     using System;
     using System.Threading;
     using System.Threading.Tasks;
@@ -27,6 +26,32 @@ namespace FanControl.ViewModels.Commands
             this._dialogService = dialogService;
             this._computerAccessLayer = computerAccessLayer;
             this._showError = showError;
+        }
+
+        /// <summary>
+        /// Cancel in the save prompt refreshes nothing. A refresh cancelled in its progress dialog
+        /// shows no error; a failed one, or one where a backend failed, shows why.
+        /// </summary>
+        protected override async Task Execute()
+        {
+            var saveResult = await this._askForSaveIfChanged(false);
+
+            if (saveResult == SaveResult.Cancel)
+            {
+                return;
+            }
+
+            var result = (await this._dialogService.ProgressDialog<IResult<InitializationResult>>(RefreshHardware)).Unwrap();
+
+            if (result.Exception is OperationCanceledException)
+            {
+                return;
+            }
+
+            if (!IResultExtensions.IsSuccess(result))
+            {
+                await this._showError(result.GetMessage());
+            }
         }
 
         /// <summary>

@@ -13,9 +13,9 @@ namespace FanControl.ViewModels.Utilities
         {
             // Uses Add, so a key that is already present throws ArgumentException, and pairs added
             // before it stay in the dictionary.
-            foreach (var (key, value) in keyValuePairs)
+            foreach (var keyValuePair in keyValuePairs)
             {
-                dictionary.Add(key, value);
+                dictionary.Add(keyValuePair.Key, keyValuePair.Value);
             }
         }
     }

@@ -4,8 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using FanControl.Domain;
-using FanControl.Helpers;
-using FanControl.Resources;
+using FanRes = FanControl.Resources.AssistedSetup;
 
 namespace FanControl.ViewModels.Utilities
 {
@@ -31,7 +30,7 @@ namespace FanControl.ViewModels.Utilities
 
         protected override string Text => string.Empty;
 
-        protected override string Title => AssistedSetup.CalibrationTitle;
+        protected override string Title => FanRes.CalibrationTitle;
 
         /// <summary>
         /// Steps the fan through 40, 50, 60, 78, 85 and 100 percent. Only the 100 point carries a
@@ -41,7 +40,7 @@ namespace FanControl.ViewModels.Utilities
         {
             var currentStep = string.Empty;
             // 创建标定结果
-            var calibration = new Domain.Calibration(control.PairedFanSensor.Id);
+            var calibration = new Domain.Calibration(control.PairedFanSensor.Identifier);
             // 转矩标定点
             var calibrationPoints = new List<Domain.CalibrationPoint>();
             // 转矩标定专用显示循环
@@ -56,16 +55,16 @@ namespace FanControl.ViewModels.Utilities
             {
                 while (messageLoop)
                 {
-                    var str = string.Format(AssistedSetup.TestingAt, currentStep, currentVal, $"{control.PairedFanSensor.Value:N0}");
+                    var str = string.Format(FanRes.TestingAt, currentStep, currentVal, $"{control.PairedFanSensor.Value:N0}");
                     setState(str, null);
                     // Cancelling the token ends this loop by throwing out of the delay.
                     await Task.Delay(500, cancellationToken);
                 }
             }, cancellationToken);
             var valueStability =
-                new ValueStabilityUtility(STABILIZE_COUNT, null, 32);
+                new ValueStabilityUtility(STABILIZE_COUNT, STABILIZE_COUNT, 32);
             {
-                currentStep = AssistedSetup.Testing40;
+                currentStep = FanRes.Testing40;
                 control.ManualController.SetValue(40);
                 // The start wait of up to 4000 ms runs only when the fan is now reported spinning
                 // but read zero before the command.
@@ -82,7 +81,7 @@ namespace FanControl.ViewModels.Utilities
                 {
                     // The 50 and 60 points are only held for 300 ms each, with no wait for a
                     // steady speed.
-                    currentStep = AssistedSetup.Testing50;
+                    currentStep = FanRes.Testing50;
                     control.ManualController.SetValue(50); calibrationPoints.Add(new Domain.CalibrationPoint(50));
                     await Task.Delay(300, cancellationToken);
                     control.ManualController.SetValue(60); calibrationPoints.Add(new Domain.CalibrationPoint(60));
@@ -95,7 +94,7 @@ namespace FanControl.ViewModels.Utilities
                     control.ManualController.SetValue(85); calibrationPoints.Add(new Domain.CalibrationPoint(85));
                 }
                 {
-                    currentStep = AssistedSetup.Testing100;
+                    currentStep = FanRes.Testing100;
                     // Blocks for up to 80000 ms while the fan settles at full command.
                     control.ManualController.SetValue(100); calibrationPoints.Add(new Domain.CalibrationPoint(100, await GetMaxValue(control, cancellationToken)));
                 }

@@ -1,5 +1,5 @@
 using FanControl.Domain;
-using FanControl.Resources;
+using FanRes = FanControl.Resources.AssistedSetup;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
@@ -45,8 +45,8 @@ namespace FanControl.ViewModels.Utilities
                 FanTaskUtilities.ResetAllControls(_allControls);
             });
 
-            progress.Title = AssistedSetup.ControlSpeedPairing;
-            progress.Text = string.Format(AssistedSetup.PairingUtilityDescription, COMMAND_BASELINE);
+            progress.Title = FanRes.ControlSpeedPairing;
+            progress.Text = string.Format(FanRes.PairingUtilityDescription, COMMAND_BASELINE);
 
             // All controls, not just the tested ones, go to the baseline so that other fans do not
             // move the readings.
@@ -85,12 +85,12 @@ namespace FanControl.ViewModels.Utilities
                 cancellationToken.ThrowIfCancellationRequested();
                 await Task.Delay(INTERVAL, cancellationToken);
 
-                progress.Text = TextFormatter.TrailingPeriod($"{AssistedSetup.Testing} \"{control.NickName}\"", 3);
+                progress.Text = TextFormatter.TrailingPeriod($"{FanRes.Testing} \"{control.NickName}\"", 3);
                 // Sensors already paired are excluded, so no two controls receive the same sensor.
                 var currentResult = await StartSingle(control.ControlSensor, allResults.Values, cancellationToken);
                 var text = currentResult != null
-                           ? string.Format(AssistedSetup.ControlSensorPairsWithSpeedSensor, control.NickName, currentResult.NickName)
-                           : string.Format(AssistedSetup.NoSpeedSensorReacted, control.NickName);
+                           ? string.Format(FanRes.ControlSensorPairsWithSpeedSensor, control.NickName, currentResult.NickName)
+                           : string.Format(FanRes.NoSpeedSensorReacted, control.NickName);
                 progress.Text = text;
 
                 if (currentResult != null)

@@ -4,6 +4,8 @@ using FanControl.Views;
 using MaterialDesignThemes.Wpf;
 using System.Threading.Tasks;
 using System.Windows;
+using AboutPage = FanControl.Resources.AboutPage;
+using HomePage = FanControl.Resources.HomePage;
 
 namespace FanControl.ViewModels.Utilities
 {

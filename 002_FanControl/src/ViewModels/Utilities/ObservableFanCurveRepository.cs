@@ -4,6 +4,8 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using System.Linq;
+using FanControl.Domain.Utilities;
 
 namespace FanControl.ViewModels.Utilities
 {
@@ -34,6 +36,14 @@ namespace FanControl.ViewModels.Utilities
         public void Dispose()
         {
             _fanCurves.CollectionChanged -= FanCurves_CollectionChanged;
+        }
+
+        /// <summary>
+        /// The curve with the same name, or null when there is none.
+        /// </summary>
+        public IFanCurveCommand Get(IFanCurveId id)
+        {
+            return _fanCurves.FirstOrDefault(x => x.IsEquivalentTo(id));
         }
 
         public IEnumerable<IFanCurveCommand> GetAll()

@@ -1,4 +1,5 @@
 using FanControl.Domain;
+using FanControl.Domain.Utilities;
 using FanControl.Serializable.Interfaces;
 using System;
 using System.Collections.Generic;
@@ -57,7 +58,7 @@ namespace FanControl.ViewModels.Utilities
         /// </summary>
         public TSensor? Get(ISensorId id)
         {
-            var idEntity = _sensors.FirstOrDefault(x => x.Matches(id));
+            var idEntity = _sensors.FirstOrDefault(x => x.IsEquivalentTo(id));
 
             if (idEntity == null)
                 return default;

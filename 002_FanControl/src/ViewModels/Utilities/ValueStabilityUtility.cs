@@ -28,7 +28,7 @@ namespace FanControl.ViewModels.Utilities
 
             // Any non-flat reading clears the collected values and restarts the count, so only an
             // unbroken run counts.
-            if (_trend.Update(value.Value) == Trend.Exhausting)
+            if (_trend.Update(value.Value) == Trend.Neutral)
             {
                 _stableValues.Add(value.Value);
 
