@@ -244,8 +244,13 @@ namespace FanControl.ViewModels
 
         /// <summary>
         /// Tray icons follow Windows' background (black or white) instead of SelectedTrayIconColor.
+        /// The tray icons redraw on SelectedTrayIconColor's change notification, so it is raised too.
         /// </summary>
-        public bool SyncTrayIconColorWithWindows { get => _syncTrayIconColorWithWindows; set => SetProperty(ref _syncTrayIconColorWithWindows, value); }
+        public bool SyncTrayIconColorWithWindows
+        {
+            get => _syncTrayIconColorWithWindows;
+            set => SetPropertyAndDo(ref _syncTrayIconColorWithWindows, value, () => RaisePropertyChanged(nameof(SelectedTrayIconColor)));
+        }
 
         /// <summary>
         /// Colour of the default tray icon.
