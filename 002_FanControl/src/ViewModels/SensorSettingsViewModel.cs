@@ -321,13 +321,13 @@ namespace FanControl.ViewModels
 
         private async Task AskForSaveFanControlEngine()
         {
-            bool changed;
-            // Nothing is asked when HasChanged returns false. When it returns true and changed is
-            // also true, the save happens without a prompt. The prompt only appears when
-            // HasChanged is true but changed is false.
-            if (_state.HasChanged("FanControl", out changed))
+            bool isNew;
+            // Nothing is asked when HasChanged returns false. A configuration whose file does not
+            // exist yet (isNew) is saved without a prompt. The prompt only appears when an existing
+            // file differs.
+            if (_state.HasChanged("FanControl", out isNew))
             {
-                if (changed)
+                if (isNew)
                 {
                     _state.SavePartialConfig("FanControl");
                     return;
