@@ -58,6 +58,7 @@ public sealed class AppContainer
 
         builder.RegisterType<FanCurveFactory>().As<IFanCurveFactory>().SingleInstance();
         builder.RegisterType<CustomSensorFactory>().As<ICustomSensorFactory>().SingleInstance();
+        builder.RegisterType<IsButtonHidden>().As<IIsButtonHidden>().SingleInstance();
         // The tray icons show the main window and exit through the view model, which itself takes the tray icon: both
         // are resolved when the tray icon uses them.
         builder.Register(c =>

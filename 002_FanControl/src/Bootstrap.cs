@@ -463,7 +463,7 @@ public sealed partial class Bootstrap : IDisposable
                 _context.OpenFile(@".\Resources\EULA-Licenses.txt");
 
 
-            var assistedSetup = new AssistedSetup(_dialogService, _state, _computerAccessLayer, _context, _logger, _pluginService, _viewModel.Controls, _viewModel.FanSensors, _viewModel.TempSensors.OfType<TemperatureSensorViewModel>(), _viewModel.WindowSettings);
+            var assistedSetup = new ViewModels.Utilities.AssistedSetup(_dialogService, _state, _computerAccessLayer, _context, _logger, _pluginService, _viewModel.Controls, _viewModel.FanSensors, _viewModel.TempSensors.OfType<TemperatureSensorViewModel>(), _viewModel.WindowSettings);
             await assistedSetup.Run();
 
             // If assisted setup produced no curves, one constant curve is added and set to 50
