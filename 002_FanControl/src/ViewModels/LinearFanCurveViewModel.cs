@@ -171,6 +171,22 @@ namespace FanControl.ViewModels
             private set => SetProperty(ref _currentCommandTarget, value);
         }
 
+        protected override void DoUpdateFromConfig(ILinearFanCurveConfig config)
+        {
+            base.DoUpdateFromConfig(config);
+
+            _minimumFanSpeed = config.MinimumFanSpeed;
+            _maximumFanSpeed = config.MaximumFanSpeed;
+            _minimumTemperature = config.MinimumTemperature;
+            _maximumTemperature = config.MaximumTemperature;
+
+            if (!ReferenceEquals(config.HysteresisConfig, _hysteresisConfig))
+                HysteresisConfig = new HysteresisConfigViewModel(config.HysteresisConfig);
+
+            if (config.SelectedTempSource != null)
+                _setter.SetProperty<ISensorSourceViewModel, ISensorId>(v => _selectedTempSource = v, config.SelectedTempSource, TempSources, t => t.Identifier, nameof(SelectedTempSource));
+        }
+
         protected override ILinearFanCurveConfig SerializeConfig() => this;
 
         protected override MessageViewModel GetHelpDialogViewModel(IDispatcher dispatcher, IDialogService dialogService)

@@ -152,61 +152,61 @@ namespace FanControl.ViewModels
             {
                 switch (error.Type)
                 {
-                    case ErrorType.TimeAverageMissingSensor:
+                    case ErrorType.MissingSensorTimeAverage:
                         // error.Args supplies the placeholders of the resource string, so their
                         // count must match what the format expects.
                         errorMessages.Add(string.Format(Resources.CustomSensors.MissingSensorsForTimeAverage, error.Args));
                         break;
-                    case ErrorType.OffsetMissingSensor:
+                    case ErrorType.MissingSensorOffset:
                         errorMessages.Add(string.Format(Resources.CustomSensors.MissingSensorsForOffset, error.Args));
                         break;
-                    case ErrorType.MixMissingSensor:
+                    case ErrorType.MissingSensorsMix:
                         errorMessages.Add(string.Format(Resources.CustomSensors.MissingSensorsForMix, error.Args));
                         break;
-                    case ErrorType.FileNotExists:
+                    case ErrorType.MissingFileSensor:
                         errorMessages.Add(string.Format(Resources.CustomSensors.FileSensorNotExists, error.Args));
                         break;
-                    case ErrorType.DuplicateCustomSensorIdentifier:
+                    case ErrorType.DuplicateCustomSensors:
                         errorMessages.Add(string.Format(Resources.CustomSensors.DuplicateIdentifiers, Utilities.TextFormatter.Join(", ", error.Args)));
                         break;
-                    case ErrorType.FanCurveLinearMissingSensor:
+                    case ErrorType.MissingSensorLinearFanCurve:
                         // Combine puts the curve type name in {0}, so the engine's own arguments
                         // start at {1}.
                         errorMessages.Add(string.Format(Resources.FanCurves.TypeFanCurveMissingSensor, Combine(Resources.FanCurves.Linear, error.Args)));
                         break;
-                    case ErrorType.FanCurveGraphMissingSensor:
+                    case ErrorType.MissingSensorGraphFanCurve:
                         errorMessages.Add(string.Format(Resources.FanCurves.TypeFanCurveMissingSensor, Combine(Resources.FanCurves.Graph, error.Args)));
                         break;
-                    case ErrorType.FanCurveTriggerMissingSensor:
+                    case ErrorType.MissingSensorTriggerFanCurve:
                         errorMessages.Add(string.Format(Resources.FanCurves.TypeFanCurveMissingSensor, Combine(Resources.FanCurves.Trigger, error.Args)));
                         break;
-                    case ErrorType.FanCurveAutoMissingSensor:
+                    case ErrorType.MissingSensorAutoFanCurve:
                         errorMessages.Add(string.Format(Resources.FanCurves.TypeFanCurveMissingSensor, Combine(Resources.FanCurves.Auto, error.Args)));
                         break;
-                    case ErrorType.FanCurveSyncMissingSensor:
+                    case ErrorType.MissingSensorSyncFanCurve:
                         errorMessages.Add(string.Format(Resources.FanCurves.TypeFanCurveMissingSensor, Combine(Resources.FanCurves.Sync, error.Args)));
                         break;
-                    case ErrorType.MixFanCurveMissingFanCurve:
+                    case ErrorType.MissingFanCurvesMixFanCurve:
                         errorMessages.Add(string.Format(Resources.FanCurves.MixFanCurveRestoreError, error.Args));
                         break;
-                    case ErrorType.DuplicateFanCurveIdentifier:
+                    case ErrorType.DuplicateFanCurves:
                         errorMessages.Add(string.Format(Resources.FanCurves.DuplicateIdentifiers, Utilities.TextFormatter.Join(", ", error.Args)));
                         break;
-                    case ErrorType.ControlTemperatureSensorMissing:
+                    case ErrorType.MissingTemperatureSensor:
                         // These formats need at least two arguments, {0} and {1}; fewer makes
                         // string.Format throw.
                         errorMessages.Add(string.Format(Resources.ConfigDialogs.MissingTemperatureSensor + ": {0} - {1}", error.Args));
                         break;
 
-                    case ErrorType.ControlSensorMissing:
+                    case ErrorType.MissingControlSensor:
                         errorMessages.Add(string.Format(Resources.ConfigDialogs.MissingControlSensor + ": {0} - {1}", error.Args));
                         break;
 
-                    case ErrorType.ControlFanSensorMissing:
+                    case ErrorType.MissingFanSensor:
                         errorMessages.Add(string.Format(Resources.ConfigDialogs.MissingSpeedSensor + ": {0} - {1}", error.Args));
                         break;
 
-                    case ErrorType.ControlFanCurveMissing:
+                    case ErrorType.MissingFanCurve:
                         errorMessages.Add(string.Format(Resources.ConfigDialogs.MissingFanCurve + ": {0} - {1}", error.Args));
                         break;
                 }
@@ -442,15 +442,15 @@ namespace FanControl.ViewModels
         }
 
         /// <summary>
-        /// Resolves unsaved changes. If the state already has a file name, it saves without asking.
+        /// Resolves unsaved changes. A config whose file does not exist yet is saved without asking.
         /// Otherwise it asks: Ok saves, Optional discards, and anything else, including closing the
         /// dialog, returns Cancel.
         /// </summary>
         public async Task<SaveResult> AskForSaveIfChanged(bool reloadOnDiscard)
         {
-            if (_state.HasChanged(out var hasFileName))
+            if (_state.HasChanged(out var isNew))
             {
-                if (hasFileName)
+                if (isNew)
                 {
                     SaveConfigCommand.Execute();
                     return SaveResult.Saved;

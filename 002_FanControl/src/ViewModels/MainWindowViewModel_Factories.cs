@@ -6,6 +6,7 @@ using FanControl.Domain.Service;
 using FanControl.MVVM;
 using FanControl.Serializable;
 using FanControl.Serializable.Interfaces;
+using FanControl.ViewModels.Commands;
 using System;
 using System.Linq;
 using System.Reflection;
@@ -45,7 +46,7 @@ namespace FanControl.ViewModels
             TempSensors = new System.Collections.ObjectModel.ObservableCollection<ISensorSourceViewModel>();
 
             WindowSettings = new WindowSettingsViewModel(context, _dialogService, isButtonHidden, windowSettings, trayIcon, MessageQueue, this, _state, TempSensors.OfType<TemperatureSensorViewModel>());
-            SensorSettings = new SensorSettingsViewModel(context, _dialogService, _state, MessageQueue, _engine, this, _logger);
+            SensorSettings = new SensorSettingsViewModel(_dialogService, context, _computerAccessLayer, _state, TempSensors, _pluginService, MessageQueue);
 
             _fanCurveViewModelFactory = new FanCurveViewModelFactory(context, windowSettings, _state, _applicationClock, this, _dialogService, _logger, fanCurveFactory);
             _customSensorViewModelFactory = new CustomSensorViewModelFactory(context, windowSettings, _state, _applicationClock, this, _dialogService, _logger, customSensorFactory);
@@ -74,20 +75,42 @@ namespace FanControl.ViewModels
                 return new ControlViewModel(domainControl, FanCurves, FanSensors, _applicationClock, new Utilities.ControlUtilities(_context, _state, _dialogService, FanSensors, Controls, _logger), _context);
             }, new DomainObjectComparerById<IConfigurableControl, IControlId>());
 
-            // Besides hardware temperatures, custom sensors of the listed types also appear in
-            // TempSensors so they can drive curves.
-            _temperatureSynchronizer = new TemperatureAndCustomSensorsCollectionSynchronizer<ISensorSourceViewModel>(fanControl.Sensors, TempSensors, (domainSensor) =>
+            // Besides hardware temperatures, the custom sensors also appear in TempSensors so they
+            // can drive curves.
+            _temperatureSynchronizer = new TemperatureAndCustomSensorsCollectionSynchronizer<ISensorSourceViewModel>(fanControl.Temperatures, CustomSensors, TempSensors, (domainSensor) =>
             {
                 return new TemperatureSensorViewModel(_context, domainSensor, _applicationClock, WindowSettings.TemperatureUnitProvider);
-            }, (domainCustomSensor) =>
-            {
-                return _customSensorViewModelFactory.CreateViewModel(domainCustomSensor);
-            }, CustomSensorType.File, CustomSensorType.Merge, CustomSensorType.Mix, CustomSensorType.Offset, CustomSensorType.TimeAverage);
+            }, _context);
 
-            _fanSpeedSynchronizer = new CollectionSynchronizer<IConfigurableSensor<ISensorConfig>, FanSensorViewModel>(fanControl.FanSensors, FanSensors, (domainSensor) =>
+            _fanSpeedSynchronizer = new CollectionSynchronizer<IConfigurableSensor<ISensorConfig>, FanSensorViewModel>(fanControl.SpeedSensors, FanSensors, (domainSensor) =>
             {
                 return new FanSensorViewModel(_context, domainSensor, _applicationClock);
             }, new DomainObjectComparerById<IConfigurableSensor<ISensorConfig>, ISensorId>());
+
+            VersionNumber = Assembly.GetEntryAssembly().GetName().Version.Major;
+            DropHandler = new DropHandler();
+
+            CreateNewConfigCommand = new Commands.CreateNewConfigCommand(_state, _dialogService, MessageQueue, context).AsCommand();
+            SaveConfigCommand = new SaveCommand(_state, MessageQueue, _dialogService, context).AsCommand();
+            SaveConfigAsCommand = new SaveAsCommand(_dialogService, _state, MessageQueue, context).AsCommand();
+            LoadConfigCommand = new LoadCommand(AskForSaveIfChanged, _state, _dialogService, context).AsCommand();
+            ImportConfigDialogCommand = new ImportConfigCommand(_state, _engine, _dialogService, context).AsCommand();
+            RefreshCommand = new SaveAndRefreshCommand(AskForSaveIfChanged, _dialogService, _computerAccessLayer, ShowError).AsCommand();
+            PairFanCommand = new Commands.PairFanCommand(Controls, FanSensors, _dialogService, _state, _logger, context).AsCommand();
+            FanCalibrationCommand = new Commands.FanCalibrationCommand(Controls, ShowError, _dialogService, _state, _logger, context).AsCommand();
+            IdentifyCommand = new IdentifyFansCommand(_dialogService, _state, Controls, FanSensors, ShowError, context).AsCommand();
+            AssistedSetupCommand = new AsyncCommand(RunAssistedSetup);
+            ExitApplicationCommand = new AsyncCommand(ExitUI);
+            OpenErrorLogCommand = new Command(_logger.OpenLog, () => _logger.HasLog);
+            OpenUrlCommand = new Command<string>(OpenURLDelegate);
+            OpenDonationUrlCommand = new Command(OpenDonationUrl);
+            OpenGitHubSponsorCommand = new Command(OpenGitHubSponsor);
+            OpenEULACommand = new Command(OpenEULA);
+            ShowDonationMessageDialogCommand = new AsyncCommand(DonationMessage);
+            ShowControlsHelpDialogCommand = new AsyncCommand(() => new Utilities.HelpDialogs(context, _dialogService).Controls());
+            ShowSpeedsHelpDialogCommand = new AsyncCommand(() => new Utilities.HelpDialogs(context, _dialogService).Speeds());
+            ShowCurvesHelpDialogCommand = new AsyncCommand(() => new Utilities.HelpDialogs(context, _dialogService).Curves());
+            ShowSensorsHelpDialogCommand = new AsyncCommand(() => new Utilities.HelpDialogs(context, _dialogService).CustomSensors());
 
             _computerAccessLayer.InternalRefresh += ComputerAccessLayer_InternalRefresh;
             _state.CurrentConfigFileNameChanged += ApplicationContext_CurrentApplicationStateFileNameChanged;

@@ -20,7 +20,7 @@ internal class MissingSensor : ViewModel, ISensorSourceViewModel
         Identifier = sensorId.Identifier;
     }
 
-    public BackendSensorType Type => BackendSensorType.GenericSensor;
+    public BackendSensorType Type => BackendSensorType.Unsupported;
 
     public string DisplayName => Name;
 

@@ -50,7 +50,7 @@ public partial class MixSensorViewModel : CustomSensorViewModel<IMixSensorConfig
     /// <summary>
     /// Lists every SensorMixFunction value, so the picker offers all of them.
     /// </summary>
-    public IReadOnlyList<SensorMixFunction> AvailableMixFunctions { get; } = [.. Enum.GetValues<SensorMixFunction>().Cast<SensorMixFunction>()];
+    public IReadOnlyList<SensorMixFunction> AvailableMixFunctions { get; } = [.. Enum.GetValues(typeof(SensorMixFunction)).Cast<SensorMixFunction>()];
 
     private ISensorSourceViewModel _selectedSensor;
     private SensorMixFunction _selectedMixFunction;

@@ -51,7 +51,25 @@ public class OffsetSensorViewModel : CustomSensorViewModel<IOffsetSensorConfig>,
 
     public ObservableCollection<ISensorSourceViewModel> TempSources { get; }
 
-    public ISensorSourceViewModel SelectedTempSource => _selectedTempSource;
+    /// <summary>
+    /// Resolved by identifier among the temperature sources. A source that leads back to this sensor is refused
+    /// with an error.
+    /// </summary>
+    public ISensorSourceViewModel SelectedTempSource
+    {
+        get => _selectedTempSource;
+        set
+        {
+            if (value != null && CustomSensorsUtilities.SensorContainsLoop(value, this))
+            {
+                _ = ShowError(value);
+                BeginInvoke(() => RaisePropertyChanged(nameof(SelectedTempSource)));
+                return;
+            }
+
+            _setter.SetProperty(SetAndUpdate, value, TempSources, x => x.Identifier);
+        }
+    }
 
     /// <summary>
     /// Explicit implementation gives the config interface the same selected source, typed as
@@ -70,6 +88,25 @@ public class OffsetSensorViewModel : CustomSensorViewModel<IOffsetSensorConfig>,
     {
         get => _proportional;
         set => SetPropertyAndPushConfig(ref _proportional, value);
+    }
+
+    protected override void DoUpdateFromConfig(IOffsetSensorConfig config)
+    {
+        base.DoUpdateFromConfig(config);
+
+        _offset = config.Offset;
+        _proportional = config.Proportional;
+
+        if (config.SelectedTempSource != null)
+        {
+            _setter.SetProperty<ISensorSourceViewModel, ISensorId>(v => _selectedTempSource = v, config.SelectedTempSource, TempSources, x => x.Identifier, nameof(SelectedTempSource));
+            // A source that does not exist (yet) shows as a missing sensor until it appears.
+            _selectedTempSource ??= new MissingSensor(_dispatcher, config.SelectedTempSource);
+        }
+        else
+        {
+            _selectedTempSource = null;
+        }
     }
 
     protected override IOffsetSensorConfig SerializeConfig() => this;

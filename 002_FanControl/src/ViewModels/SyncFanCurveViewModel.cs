@@ -91,9 +91,9 @@ namespace FanControl.ViewModels
         {
             var changed = base.SetCommandMode(setMode, value);
 
-            // Custom mode needs proportional following; switching to it turns Proportional on,
+            // RPM mode needs proportional following; switching to it turns Proportional on,
             // which pushes the config.
-            if (changed && CommandMode == CommandMode.Custom && !Proportional)
+            if (changed && CommandMode == CommandMode.RPM && !Proportional)
             {
                 Proportional = true;
             }

@@ -23,7 +23,7 @@ public class TemperatureAndCustomSensorsCollectionSynchronizer<TViewModel> : IDi
     private readonly Func<IConfigurableSensor<ISensorConfig>, TViewModel> _viewModelFactory;
     private readonly IDispatcher _dispatcher;
     /// <summary>
-    /// Index where combined items begin; -1 until the first source change. Clear uses it as the
+    /// Index where combined items begin; -1 until the first source change. Reset uses it as the
     /// number of source entries to remove.
     /// </summary>
     private int _combinedStartIndex = -1;
@@ -94,7 +94,7 @@ public class TemperatureAndCustomSensorsCollectionSynchronizer<TViewModel> : IDi
                         _targetCollection.Move(args.OldIndex, args.NewIndex);
                     }
                     break;
-                case OrderedCollectionChangeAction.Clear:
+                case OrderedCollectionChangeAction.Reset:
                     foreach (var item in _targetCollection)
                     {
                         (item as IDisposable)?.Dispose();

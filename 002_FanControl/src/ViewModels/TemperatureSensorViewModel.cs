@@ -27,14 +27,14 @@ public class TemperatureSensorViewModel : ConfigurableSensorViewModel<ISensorCon
     /// </summary>
     protected override string Unit => this._temperatureUnitProvider?.Unit == TemperatureUnit.Fahrenheit ? F : C;
 
-    protected override (double? CurrentValue, string Value, string Unit, string Average) FormatDisplay()
+    protected override (double? value, string unit, string nickName, string origin) FormatDisplay()
     {
-        var (currentValue, value, unit, average) = base.FormatDisplay();
-        // Only the numeric current value is converted; the formatted value and average strings
-        // pass through from the base unchanged. With no provider the Celsius value is kept.
-        var convertedValue = _temperatureUnitProvider?.ConvertTemperatureToCurrentUnit(currentValue) ?? currentValue;
+        var (value, unit, nickName, origin) = base.FormatDisplay();
+        // Only the numeric value is converted; the unit, nickname and origin pass through from
+        // the base unchanged. With no provider the Celsius value is kept.
+        var convertedValue = _temperatureUnitProvider?.ConvertTemperatureToCurrentUnit(value) ?? value;
 
-        return (convertedValue, value, unit, average);
+        return (convertedValue, unit, nickName, origin);
     }
 
     protected override ISensorConfig SerializeConfig()

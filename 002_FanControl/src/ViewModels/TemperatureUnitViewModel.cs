@@ -30,7 +30,7 @@ public class TemperatureUnitViewModel(IDispatcher dispatcher) : ViewModel(dispat
         if (celsius == null)
             return null;
 
-        if (Unit == TemperatureUnit.Celsius)
+        if (Unit == TemperatureUnit.Celcius)
             return celsius;
 
         return TemperatureConversion.CelsiusToFahrenheit(celsius.Value);

@@ -62,12 +62,48 @@ public class TimeAverageSensorViewModel : CustomSensorViewModel<ITimeAverageSens
         set => this.SetPropertyAndPushConfig(ref _selectedTime, value);
     }
 
-    public ISensorSourceViewModel SelectedTempSource => _selectedTempSource;
+    /// <summary>
+    /// Resolved by identifier among the temperature sources. A source that leads back to this sensor is refused
+    /// with an error.
+    /// </summary>
+    public ISensorSourceViewModel SelectedTempSource
+    {
+        get => _selectedTempSource;
+        set
+        {
+            if (value != null && CustomSensorsUtilities.SensorContainsLoop(value, this))
+            {
+                _ = ShowError(value);
+                BeginInvoke(() => RaisePropertyChanged(nameof(SelectedTempSource)));
+                return;
+            }
+
+            _setter.SetProperty(SetAndUpdate, value, TempSources, x => x.Identifier);
+        }
+    }
     /// <summary>
     /// The explicit interface member returns the same field, exposed as an ISensorId for the
     /// config.
     /// </summary>
     ISensorId ITempSource.SelectedTempSource => _selectedTempSource;
+
+    protected override void DoUpdateFromConfig(ITimeAverageSensorConfig config)
+    {
+        base.DoUpdateFromConfig(config);
+
+        _selectedTime = config.SelectedTime;
+
+        if (config.SelectedTempSource != null)
+        {
+            _setter.SetProperty<ISensorSourceViewModel, ISensorId>(v => _selectedTempSource = v, config.SelectedTempSource, TempSources, x => x.Identifier, nameof(SelectedTempSource));
+            // A source that does not exist (yet) shows as a missing sensor until it appears.
+            _selectedTempSource ??= new MissingSensor(_dispatcher, config.SelectedTempSource);
+        }
+        else
+        {
+            _selectedTempSource = null;
+        }
+    }
 
     protected override ITimeAverageSensorConfig SerializeConfig()
     {

@@ -115,6 +115,22 @@ namespace FanControl.ViewModels
             get => _currentCommandTarget;
             private set => SetProperty(ref _currentCommandTarget, value);
         }
+        protected override void DoUpdateFromConfig(ITriggerFanCurveConfig config)
+        {
+            base.DoUpdateFromConfig(config);
+
+            _loadFanSpeed = config.LoadFanSpeed;
+            _loadTemperature = config.LoadTemperature;
+            _idleFanSpeed = config.IdleFanSpeed;
+            _idleTemperature = config.IdleTemperature;
+
+            if (!ReferenceEquals(config.ResponseTimeConfig, _responseTimeConfig))
+                ResponseTimeConfig = new HysteresisConfigViewModel(config.ResponseTimeConfig);
+
+            if (config.SelectedTempSource != null)
+                _setter.SetProperty<ISensorSourceViewModel, ISensorId>(v => _selectedTempSource = v, config.SelectedTempSource, TempSources, t => t.Identifier, nameof(SelectedTempSource));
+        }
+
         /// <summary>
         /// The view model implements the config interface itself, so the serialized config reflects
         /// current property values.

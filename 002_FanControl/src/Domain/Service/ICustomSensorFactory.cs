@@ -1,0 +1,14 @@
+using FanControl.Domain.Interfaces;
+using FanControl.Serializable.Interfaces;
+using FanControl.ViewModels;
+
+namespace FanControl.Domain.Service;
+
+/// <summary>
+/// Picks the card view model for a domain custom sensor by the sensor's type. What the cards share (the main
+/// window's lists, the dialogs, the clock) comes from <paramref name="context"/>.
+/// </summary>
+public interface ICustomSensorFactory
+{
+    ISensorSourceViewModel CreateViewModel(IConfigured<ISensorConfig> customSensor, CustomSensorViewModelFactory context);
+}
