@@ -95,16 +95,13 @@ public class TemperatureAndCustomSensorsCollectionSynchronizer<TViewModel> : IDi
                     }
                     break;
                 case OrderedCollectionChangeAction.Reset:
-                    foreach (var item in _targetCollection)
-                    {
-                        (item as IDisposable)?.Dispose();
-                    }
-
-                    // Only the first _combinedStartIndex entries are removed, so combined items
-                    // stay in the target.
+                    // Only the first _combinedStartIndex entries are removed and disposed, so
+                    // combined items stay in the target and keep running.
                     for (int i = 0; i < _combinedStartIndex; i++)
                     {
+                        var removedItem = _targetCollection[0];
                         _targetCollection.RemoveAt(0);
+                        (removedItem as IDisposable)?.Dispose();
                     }
 
                     _combinedStartIndex = _source.Count;
