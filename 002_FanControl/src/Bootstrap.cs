@@ -299,8 +299,9 @@ public sealed partial class Bootstrap : IDisposable
         {
             processInfo = await client.GetProcessInfoAsync(new ProcessInfoRequest(), deadline: DateTime.UtcNow.AddSeconds(1));
         }
-        catch (Grpc.Core.RpcException)
+        catch
         {
+            // As in IsServiceRunning: any failure counts as no one answering.
             return false;
         }
 
