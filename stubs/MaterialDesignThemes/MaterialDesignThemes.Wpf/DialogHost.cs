@@ -1,7 +1,8 @@
 // Stand-in for MaterialDesignThemes.Wpf's DialogHost, which no registry serves here. A ContentControl that shows its
 // Content and, while IsOpen, a dialog (DialogContent) centred over it on a dimmed cover that takes the mouse (the
 // template is in Themes/Generic.xaml). Dialogs are opened and closed by the host's Identifier through the static
-// Show/Close; Show's task completes when the dialog closes. Only the members the program calls.
+// Show/Close, or closed from inside by CloseDialogCommand; Show's task completes when the dialog closes. Only the
+// members the program calls.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -32,6 +33,11 @@ namespace MaterialDesignThemes.Wpf
         public static readonly DependencyProperty DialogContentProperty = DependencyProperty.Register(
             nameof(DialogContent), typeof(object), typeof(DialogHost), new PropertyMetadata(null));
 
+        /// <summary>
+        /// Closes the dialog of the nearest host (up the tree from the command's source) that has one open.
+        /// </summary>
+        public static readonly RoutedCommand CloseDialogCommand = new RoutedCommand(nameof(CloseDialogCommand), typeof(DialogHost));
+
         private TaskCompletionSource<object?>? _session;
 
         static DialogHost()
@@ -41,6 +47,9 @@ namespace MaterialDesignThemes.Wpf
 
         public DialogHost()
         {
+            CommandBindings.Add(new CommandBinding(CloseDialogCommand,
+                (_, _) => SetCurrentValue(IsOpenProperty, false),
+                (_, e) => e.CanExecute = IsOpen));
             Loaded += (_, _) =>
             {
                 if (!LoadedHosts.Contains(this))
