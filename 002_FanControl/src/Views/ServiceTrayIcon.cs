@@ -107,7 +107,7 @@ internal sealed partial class ServiceTrayIcon : IDisposable
         _exitClientItem.Click += ExitClientItem_Click;
 
         _menu = new ContextMenu();
-        _menu.SetResourceReference(Control.FontFamilyProperty, "GlobalFontFamily");
+        _menu.SetResourceReference(System.Windows.Controls.Control.FontFamilyProperty, "GlobalFontFamily");
         _menu.Items.Add(_serviceStatusItem);
         _menu.Items.Add(_currentConfigItem);
         _menu.Items.Add(new Separator());

@@ -63,7 +63,7 @@ public class TrayIcon : IDisposable
         var contextMenu = new ContextMenu();
 
         contextMenu.SetResourceReference(
-                    Control.FontFamilyProperty,
+                    System.Windows.Controls.Control.FontFamilyProperty,
                     "GlobalFontFamily");
 
         MenuItem openMenuItem = new()
@@ -374,7 +374,8 @@ static class TrayIconFormatting
         var discriminator = string.IsNullOrEmpty(sensorIdentifier) ? "Main" : $"Sensor.{sensorIdentifier}";
         var input = $"FanControl.TrayIcon.{discriminator}";
         // MD5 only has to be deterministic here; its 16 bytes fill a Guid exactly.
-        var hash = MD5.HashData(Encoding.UTF8.GetBytes(input));
+        using var md5 = MD5.Create();
+        var hash = md5.ComputeHash(Encoding.UTF8.GetBytes(input));
         return new Guid(hash);
     }
 

@@ -92,7 +92,7 @@ public class TrayIconView : ITrayIcon
             remainingIcons.Remove(icon);
         }
 
-        _notifyIcons = viewModels.
+        _notifyIcons = viewModels.AsEnumerable().
             Reverse().
             Select(viewModel => remainingIcons.FirstOrDefault(icon => icon.HasSameViewModel(viewModel)) ?? new TrayIcon(viewModel, _state, _context, _show, _exit, _iconFactory, _logger))
             .ToArray();

@@ -129,7 +129,7 @@ namespace FanControl.Views.Controls
             _down.SetResourceReference(StyleProperty, "MaterialDesignPaperButton");
             // The minus button takes its colour from the text box, so the validation error brush
             // shows on it too.
-            _down.SetBinding(Control.ForegroundProperty, new Binding(nameof(Foreground)) { Source = _textBox });
+            _down.SetBinding(Control.ForegroundProperty, new Binding(nameof(TextBox.Foreground)) { Source = _textBox });
 
             _label = new TextBlock() { Text = string.Empty, Opacity = 0.56, FontSize = 10, Margin = new Thickness(0, 2, 0, 0), Padding = new Thickness(0) };
             _label.SetResourceReference(StyleProperty, "MaterialDesignTextBlock");

@@ -166,7 +166,7 @@ namespace FanControl.Views.Converters
 		{
 			// In Celsius mode the value passes through untouched whatever its type. The provider
 			// must be set before any binding runs, or this line throws.
-			if (TemperatureUnitProvider.Unit == TemperatureUnit.Celsius) return value;
+			if (TemperatureUnitProvider.Unit == TemperatureUnit.Celcius) return value;
 			// A worked example for an absolute value: 25 °C gives 25 * 9 / 5 + 32 = 77 °F. With
 			// UseRelativeScale the offset is skipped, so a 10 °C difference becomes 18 °F.
 			if (value is double celsiusValue) return (celsiusValue * 9 / 5) + (UseRelativeScale ? 0 : 32);
@@ -176,7 +176,7 @@ namespace FanControl.Views.Converters
 
 		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
 		{
-			if (TemperatureUnitProvider.Unit == TemperatureUnit.Celsius) return value;
+			if (TemperatureUnitProvider.Unit == TemperatureUnit.Celcius) return value;
 			// Inverse of Convert: 77 °F gives (77 - 32) * 5 / 9 = 25 °C. In Fahrenheit mode,
 			// non-double input gives null.
 			if (value is double fahrenheitValue) return (fahrenheitValue - (UseRelativeScale ? 0 : 32)) * 5 / 9;
