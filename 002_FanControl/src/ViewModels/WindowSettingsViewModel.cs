@@ -282,7 +282,7 @@ namespace FanControl.ViewModels
         public bool Fahrenheit
         {
             get => _fahrenheit;
-            set => SetPropertyAndDo(ref _fahrenheit, value, () => _temperatureUnit.SetUnit(value ? TemperatureUnit.Fahrenheit : TemperatureUnit.Celsius));
+            set => SetPropertyAndDo(ref _fahrenheit, value, () => _temperatureUnit.SetUnit(value ? TemperatureUnit.Fahrenheit : TemperatureUnit.Celcius));
         }
 
         /// <summary>
