@@ -56,7 +56,7 @@ namespace FanControl.ViewModels
         /// <summary>
         /// Why OK is disabled, or null while the table is valid.
         /// </summary>
-        public string Error { get => _error; private set => SetProperty(ref _error, value); }
+        public new string Error { get => _error; private set => SetProperty(ref _error, value); }
 
         /// <summary>
         /// The points ordered by command.
