@@ -8,11 +8,18 @@ namespace FanControl.Views
     /// </summary>
     public static class ViewTemplates
     {
+        private static bool _registered;
+
         /// <summary>
-        /// Called once, before the first template control is built (MainWindow's static constructor).
+        /// Runs before the first window and before the first dialog items control is built (their static
+        /// constructors), since each template control copies the registrations when it is built. Registers once.
         /// </summary>
         public static void Register()
         {
+            if (_registered)
+                return;
+
+            _registered = true;
             FanCurvesTemplateControl.RegisterTemplate<GraphFanCurveViewModel, GraphFanCurveCard>();
             FanCurvesTemplateControl.RegisterTemplate<LinearFanCurveViewModel, LinearFanCurveCard>();
             FanCurvesTemplateControl.RegisterTemplate<MixFanCurveViewModel, MixFanCurveCard>();
