@@ -23,7 +23,7 @@ public class TemperatureAndCustomSensorsCollectionSynchronizer<TViewModel> : IDi
     private readonly Func<IConfigurableSensor<ISensorConfig>, TViewModel> _viewModelFactory;
     private readonly IDispatcher _dispatcher;
     /// <summary>
-    /// Index where combined items begin; -1 until the first source change. Clear uses it as the
+    /// Index where combined items begin; -1 until the first source change. Reset uses it as the
     /// number of source entries to remove.
     /// </summary>
     private int _combinedStartIndex = -1;
@@ -94,17 +94,14 @@ public class TemperatureAndCustomSensorsCollectionSynchronizer<TViewModel> : IDi
                         _targetCollection.Move(args.OldIndex, args.NewIndex);
                     }
                     break;
-                case OrderedCollectionChangeAction.Clear:
-                    foreach (var item in _targetCollection)
-                    {
-                        (item as IDisposable)?.Dispose();
-                    }
-
-                    // Only the first _combinedStartIndex entries are removed, so combined items
-                    // stay in the target.
+                case OrderedCollectionChangeAction.Reset:
+                    // Only the first _combinedStartIndex entries are removed and disposed, so
+                    // combined items stay in the target and keep running.
                     for (int i = 0; i < _combinedStartIndex; i++)
                     {
+                        var removedItem = _targetCollection[0];
                         _targetCollection.RemoveAt(0);
+                        (removedItem as IDisposable)?.Dispose();
                     }
 
                     _combinedStartIndex = _source.Count;

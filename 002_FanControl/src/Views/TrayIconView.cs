@@ -1,4 +1,5 @@
 using FanControl.Domain;
+using FanControl.Domain.Service;
 using FanControl.ViewModels;
 using System;
 using System.Collections.Generic;
@@ -13,7 +14,7 @@ namespace FanControl.Views;
 /// Owns the main app icon and one TrayIcon per sensor view model; the main icon shows only while
 /// there are no sensor icons.
 /// </summary>
-public class TrayIconView : IDisposable
+public class TrayIconView : ITrayIcon
 {
     private readonly IconFactory _iconFactory;
     private readonly IApplicationState _state;
@@ -91,7 +92,7 @@ public class TrayIconView : IDisposable
             remainingIcons.Remove(icon);
         }
 
-        _notifyIcons = viewModels.
+        _notifyIcons = viewModels.AsEnumerable().
             Reverse().
             Select(viewModel => remainingIcons.FirstOrDefault(icon => icon.HasSameViewModel(viewModel)) ?? new TrayIcon(viewModel, _state, _context, _show, _exit, _iconFactory, _logger))
             .ToArray();
