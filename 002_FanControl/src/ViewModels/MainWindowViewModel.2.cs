@@ -637,6 +637,10 @@ namespace FanControl.ViewModels
         {
             var (reason, refresh, refreshCanceled) = args;
 
+            // While the hardware refreshes by itself, load errors bring the window up (ShowErrors).
+            _internalRefreshing = true;
+            refresh.ContinueWith(_ => _internalRefreshing = false);
+
             _dialogService.ProgressDialog((pd, t) =>
             {
                 t.Register(refreshCanceled);

@@ -19,7 +19,7 @@ namespace FanControl.ViewModels
         /// The collections, factories and synchronizers are built in dependency order. Event
         /// handlers are attached last, so no handler runs on a partly built instance.
         /// </summary>
-        public MainWindowViewModel(IFanControlEngine fanControl, IApplicationContext context, IMainWindowService mainWindowService, ILogger logger, IComputerAccessLayer computerAccessLayer, IApplicationState state, IPluginService pluginService, IApplicationClock applicationClock, IFanCurveFactory fanCurveFactory, ICustomSensorFactory customSensorFactory, IIsButtonHidden isButtonHidden, IDialogService dialogService, IWindowsSettings windowSettings, ITrayIcon trayIcon) : base(context)
+        public MainWindowViewModel(IFanControlEngine fanControl, IApplicationContext context, IMainWindowService mainWindowService, ILogger logger, IComputerAccessLayer computerAccessLayer, IApplicationState state, IPluginService pluginService, IApplicationClock applicationClock, IFanCurveFactory fanCurveFactory, ICustomSensorFactory customSensorFactory, IIsButtonHidden isButtonHidden, IDialogService dialogService, IWindowsSettings windowSettings, ITrayIcon trayIcon, IUpdaterService updaterService) : base(context)
         {
             // Read from the entry assembly's AssemblyMetadataAttribute.
             DotnetVersion = Assembly.GetEntryAssembly().GetCustomAttribute<AssemblyMetadataAttribute>().Value;
@@ -88,7 +88,7 @@ namespace FanControl.ViewModels
             }, new DomainObjectComparerById<IConfigurableSensor<ISensorConfig>, ISensorId>());
 
             VersionNumber = Assembly.GetEntryAssembly().GetName().Version.Major;
-            DropHandler = new DropHandler();
+            DropHandler = new DropHandler(_engine, Controls, FanSensors, FanCurves, CustomSensors);
 
             CreateNewConfigCommand = new Commands.CreateNewConfigCommand(_state, _dialogService, MessageQueue, context).AsCommand();
             SaveConfigCommand = new SaveCommand(_state, MessageQueue, _dialogService, context).AsCommand();
@@ -101,6 +101,7 @@ namespace FanControl.ViewModels
             IdentifyCommand = new IdentifyFansCommand(_dialogService, _state, Controls, FanSensors, ShowError, context).AsCommand();
             AssistedSetupCommand = new AsyncCommand(RunAssistedSetup);
             ExitApplicationCommand = new AsyncCommand(ExitUI);
+            CheckForUpdateCommand = new AsyncCommand(updaterService.CheckForUpdateAsync);
             OpenErrorLogCommand = new Command(_logger.OpenLog, () => _logger.HasLog);
             OpenUrlCommand = new Command<string>(OpenURLDelegate);
             OpenDonationUrlCommand = new Command(OpenDonationUrl);

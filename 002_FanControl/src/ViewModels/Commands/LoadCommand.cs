@@ -49,11 +49,10 @@ namespace FanControl.ViewModels.Commands
                 return;
             }
 
-            // May throw FileNotFoundException when neither the optional button nor OK with a
-            // selection was used.
             var configFilePath = GetConfigFilePath(viewModel);
 
-            // A null path here comes from a cancelled browse dialog.
+            // A null path here comes from a cancelled browse dialog, or from a dialog closed
+            // without OK, Cancel or Browse.
             if (configFilePath == null)
             {
                 return;
@@ -90,7 +89,7 @@ namespace FanControl.ViewModels.Commands
             }
             else
             {
-                throw new System.IO.FileNotFoundException();
+                return null;
             }
         }
     }
