@@ -274,7 +274,7 @@ public sealed partial class Bootstrap : IDisposable
         _state.CurrentConfigFileNameChanged += OnCurrentConfigFileNameChanged;
         SystemEvents.PowerModeChanged += SystemEvents_PowerModeChanged;
 
-        if (forceShowMainWindow || !(arguments.Minimized || _viewModel.WindowSettings.StartMinimized))
+        if (forceShowMainWindow || arguments.ShowMainWindow || !(arguments.Minimized || _viewModel.WindowSettings.StartMinimized))
             _mainWindowService.ShowMainWindow();
         else
             EmptyWorkingSet();
@@ -504,14 +504,14 @@ public sealed partial class Bootstrap : IDisposable
     }
 
     /// <summary>
-    /// Always holds the clock. Changes that require saving are saved now and no longer count as
+    /// Always holds the clock. A config that has no file yet is saved now and no longer counts as
     /// changed. Other pending changes also hold the state, and the returned object releases both.
     /// </summary>
     private IDisposable HoldOnResume()
     {
         var clockHold = _container.Resolve<ApplicationClock>().Hold();
-        var hasChanged = _state.HasChanged(out var saveRequired);
-        if (saveRequired)
+        var hasChanged = _state.HasChanged(out var isNew);
+        if (isNew)
         {
             _state.SaveAllConfig(null);
             hasChanged = false;
@@ -627,12 +627,13 @@ public sealed partial class Bootstrap : IDisposable
     }
 
     /// <summary>
-    /// With unsaved changes, the prompt runs on the UI thread and this method returns at once. The
-    /// cache is saved whatever the answer, and the process exits unless the user cancels.
+    /// With unsaved changes (full app mode only: the service's tray client has no view model and saves
+    /// nothing), the prompt runs on the UI thread and this method returns at once. The cache is saved
+    /// whatever the answer, and the process exits unless the user cancels.
     /// </summary>
     public void OnSessionEnding(bool isSystemShutdown)
     {
-        if (_state.HasChanged(out var _))
+        if (_viewModel != null && _state.HasChanged(out var _))
         {
             _context.InvokeAsync(async () =>
             {
