@@ -238,7 +238,6 @@ namespace FanControl.ViewModels
                 // LHM settings do.
                 settings._computerAccessLayer.SetNvAPIWrapperSettings(settings.NvApiWrapperSettings.ToSettings(settings.ZeroRPMOverride));
                 settings._computerAccessLayer.SetAdlxWrapperSettings(settings.AdlxWrapperSettings.ToSettings());
-                settings._computerAccessLayer.SetAdlxWrapperSettings(settings.AdlxWrapperSettings.ToSettings());
                 settings._computerAccessLayer.SetDisabledPlugins(settings.DisabledPlugins.ToArray());
             }
 

@@ -26,6 +26,48 @@ namespace FanControl.ViewModels.Utilities
         }
 
         /// <summary>
+        /// Part three of the text tells the usage (controls, fan curves, sensors; see
+        /// DonationUsageCounter.Count): with no fan curve in use, only the part-3d text is shown;
+        /// otherwise 3a takes the controls and 3b the curves, and 3c is added only when sensors are read.
+        /// </summary>
+        public async Task<MessageViewModel> DonationMessageDialog((int, int, int) usage)
+        {
+            var message = TextFormatter.Paragraphs(
+                Dialogs.PaypalDialogPart1,
+                Dialogs.PaypalDialogPart2,
+                usage.Item2 > 0 ? string.Format(Dialogs.PaypalDialogPart3a, usage.Item1, string.Format(Dialogs.PaypalDialogPart3b, usage.Item2), usage.Item3 > 0 ? string.Format(Dialogs.PaypalDialogPart3c, usage.Item3) : "") : Dialogs.PaypalDialogPart3d,
+                Dialogs.PaypalDialogPart4,
+                Dialogs.PaypalDialogPart5,
+                Dialogs.PaypalDialogPart6,
+                Dialogs.PaypalDialogPart7);
+
+            var dialogViewModel = new MessageViewModel(_dispatcher, _dialogService)
+            {
+                Title = AboutPage.Donate,
+                Text = message,
+                Icon = PackIconKind.HandHeart,
+                OkText = AboutPage.Donate,
+                OptionalText = HomePage.About,
+                CancelText = Common.Close,
+                CancelVisible = true
+            };
+
+            // Opt-out checkbox, unticked at the start; the caller reads it from the returned view
+            // model after the dialog has closed.
+            dialogViewModel.Items.Add(new CheckboxViewModel(_dispatcher)
+            {
+                IsChecked = false,
+                Text = Dialogs.HidePopup
+            });
+
+            // The dialog is awaited before returning, so the result and checkbox state are final
+            // once this method completes.
+            await _dialogService.ShowDialog<MessageDialog>(dialogViewModel);
+
+            return dialogViewModel;
+        }
+
+        /// <summary>
         /// Part three of the text depends on whether any fan curves exist.
         /// </summary>
         public async Task<MessageViewModel> DonationMessageDialog(bool hasFanCurves)
