@@ -61,17 +61,17 @@ namespace FanControl.ViewModels
 
         /// <summary>
         /// Records when the popup was shown on every close, whatever was pressed. With no checkbox
-        /// in the result, the popup stays enabled.
+        /// in the result, the popup stays enabled. OK opens the donation page tagged with source.
         /// </summary>
-        private async Task DonationMessage()
+        private async Task DonationMessage(string source)
         {
-            var result = await new FanControl.ViewModels.Utilities.HelpDialogs(_context, _dialogService).DonationMessageDialog(FanCurves.Count > 0);
+            var result = await new FanControl.ViewModels.Utilities.HelpDialogs(_context, _dialogService).DonationMessageDialog(Utilities.DonationUsageCounter.Count(Controls));
             var checkBox = result.Items.OfType<CheckboxViewModel>().FirstOrDefault();
             WindowSettings.PopupShownDateTime = DateTime.Now;
             WindowSettings.DisableDonationPopup = checkBox?.IsChecked ?? false;
             if (result.OkPressed)
             {
-                OpenDonationUrl();
+                OpenDonationUrl(source);
             }
             else if (result.OptionalPressed)
             {
@@ -496,9 +496,18 @@ namespace FanControl.ViewModels
 
         #endregion Imported methods
 
-        private void OpenDonationUrl()
+        /// <summary>
+        /// source is URL-escaped and appended as the src query parameter. Null or whitespace keeps
+        /// the base address.
+        /// </summary>
+        private void OpenDonationUrl(string source = null)
         {
-            _context.OpenURL("https://www.app-website.example/donation");
+            var url = "https://www.app-website.example/donation";
+
+            if (!string.IsNullOrWhiteSpace(source))
+                url += "?src=" + Uri.EscapeDataString(source);
+
+            _context.OpenURL(url);
         }
 
         private void OpenGitHubSponsor()

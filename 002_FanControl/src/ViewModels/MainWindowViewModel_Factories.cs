@@ -104,10 +104,11 @@ namespace FanControl.ViewModels
             CheckForUpdateCommand = new AsyncCommand(updaterService.CheckForUpdateAsync);
             OpenErrorLogCommand = new Command(_logger.OpenLog, () => _logger.HasLog);
             OpenUrlCommand = new Command<string>(OpenURLDelegate);
-            OpenDonationUrlCommand = new Command(OpenDonationUrl);
+            OpenDonationUrlCommand = new Command(() => OpenDonationUrl());
             OpenGitHubSponsorCommand = new Command(OpenGitHubSponsor);
             OpenEULACommand = new Command(OpenEULA);
-            ShowDonationMessageDialogCommand = new AsyncCommand(DonationMessage);
+            // The parameter is where the popup comes from (Bootstrap: "periodic_dialog"/"update_dialog"; the menu: empty).
+            ShowDonationMessageDialogCommand = new AsyncCommand<string>(DonationMessage);
             ShowControlsHelpDialogCommand = new AsyncCommand(() => new Utilities.HelpDialogs(context, _dialogService).Controls());
             ShowSpeedsHelpDialogCommand = new AsyncCommand(() => new Utilities.HelpDialogs(context, _dialogService).Speeds());
             ShowCurvesHelpDialogCommand = new AsyncCommand(() => new Utilities.HelpDialogs(context, _dialogService).Curves());
