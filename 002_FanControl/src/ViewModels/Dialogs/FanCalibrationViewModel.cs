@@ -40,6 +40,9 @@ namespace FanControl.ViewModels
                 Points.Add(new CalibrationPointViewModel(dispatcher, point.Command, point.Rpm, RemovePoint));
             }
 
+            // An empty table is not valid either: OK waits for two points.
+            Validate();
+
             AddPointCommand = new Command(AddPoint);
         }
 

@@ -68,46 +68,6 @@ namespace FanControl.ViewModels.Utilities
         }
 
         /// <summary>
-        /// Part three of the text depends on whether any fan curves exist.
-        /// </summary>
-        public async Task<MessageViewModel> DonationMessageDialog(bool hasFanCurves)
-        {
-            var message = TextFormatter.Paragraphs(
-                Dialogs.PaypalDialogPart1,
-                Dialogs.PaypalDialogPart2,
-                hasFanCurves ? Dialogs.PaypalDialogPart3a : Dialogs.PaypalDialogPart3b,
-                Dialogs.PaypalDialogPart4,
-                Dialogs.PaypalDialogPart5,
-                Dialogs.PaypalDialogPart6,
-                Dialogs.PaypalDialogPart7);
-
-            var dialogViewModel = new MessageViewModel(_dispatcher, _dialogService)
-            {
-                Title = AboutPage.Donate,
-                Text = message,
-                Icon = PackIconKind.HandHeart,
-                OkText = AboutPage.Donate,
-                OptionalText = HomePage.About,
-                CancelText = Common.Close,
-                CancelVisible = true
-            };
-
-            // Opt-out checkbox, unticked at the start; the caller reads it from the returned view
-            // model after the dialog has closed.
-            dialogViewModel.Items.Add(new CheckboxViewModel(_dispatcher)
-            {
-                IsChecked = false,
-                Text = Dialogs.HidePopup
-            });
-
-            // The dialog is awaited before returning, so the result and checkbox state are final
-            // once this method completes.
-            await _dialogService.ShowDialog<MessageDialog>(dialogViewModel);
-
-            return dialogViewModel;
-        }
-
-        /// <summary>
         /// Explains the control card settings, one bullet point per setting with its help text;
         /// only a single button is shown.
         /// </summary>
