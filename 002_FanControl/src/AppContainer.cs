@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.Reflection;
 using System.Windows;
 
@@ -35,7 +34,12 @@ public sealed class AppContainer
         var builder = new ContainerBuilder();
         var logger = new FileLogger("log");
         var applicationClock = new ApplicationClock(TimeSpan.FromSeconds(1));
-        var serializerSettings = GetSerializerSettings();
+        var serializerSettings = SerializerSettings.Create();
+        serializerSettings.Converters.Add(InterfaceDeserializationMap<SerializableMainWindow>.GetBuilder()
+            .AddType<CurrentSerializableMainWindow>()
+            .AddType<LegacySingleTrayIconSerializableMainWindow>()
+            .AddType<LegacyColorAsTextSerializableMainWindow>()
+            .Build());
         string appVersion = Assembly.GetExecutingAssembly().GetName().Version?.Major.ToString() ?? "0";
 
         builder.RegisterInstance(_application).As<Application>().ExternallyOwned();
@@ -74,74 +78,5 @@ public sealed class AppContainer
         builder.RegisterType<MainWindowViewModel>().SingleInstance();
 
         return builder.Build();
-    }
-
-    /// <summary>
-    /// The configuration files' format, the same as the service's: the saved sections are read back through their
-    /// interfaces, older formats included.
-    /// </summary>
-    private static JsonSerializerSettings GetSerializerSettings()
-    {
-        return new JsonSerializerSettings
-        {
-            TypeNameHandling = TypeNameHandling.None,
-            MissingMemberHandling = MissingMemberHandling.Ignore,
-            Formatting = Formatting.Indented,
-            Converters =
-            {
-                new G17DoubleConverter(),
-                new G9FloatConverter(),
-                new CalibrationPointJsonConverter(),
-                InterfaceDeserializationMap<IFanCurveId>.GetBuilder()
-                    .AddType<SerializableLinearFanCurveLegacy>()
-                    .AddType<SerializableLinearFanCurve>()
-                    .AddType<SerializableGraphFanCurveLegacy>()
-                    .AddType<SerializableGraphFanCurve>()
-                    .AddType<SerializableTriggerFanCurve>()
-                    .AddType<SerializableTriggerFanCurveLegacy>()
-                    .AddType<SerializableFlatFanCurve>()
-                    .AddType<SerializableMixFanCurveLegacy>()
-                    .AddType<SerializableMixFanCurve>()
-                    .AddType<SerializableSyncFanCurve>()
-                    .AddType<SerializableAutoFanCurveLegacy>()
-                    .AddType<SerializableAutoFanCurve>()
-                    .AddType<SerializableFanCurve>()
-                    .Build(),
-                InterfaceDeserializationMap<IControlConfig>.GetBuilder()
-                    .AddType<SerializableControlConfig>()
-                    .AddType<LegacySerializableControl>()
-                    .Build(),
-                InterfaceDeserializationMap<SerializableMainWindow>.GetBuilder()
-                    .AddType<CurrentSerializableMainWindow>()
-                    .AddType<LegacySingleTrayIconSerializableMainWindow>()
-                    .AddType<LegacyColorAsTextSerializableMainWindow>()
-                    .Build(),
-                new InterfaceDeserializationMap<SerializableSensorId, ISensorId>(),
-                new InterfaceDeserializationMap<SerializableHysteresisConfig, IHysteresisConfig>(),
-                new InterfaceDeserializationMap<SerializableResponseTimeConfig, IResponseTimeConfig>(),
-                InterfaceDeserializationMap<ISensorConfig>.GetBuilder()
-                    .AddType<SerializableSensorConfig>()
-                    .AddType<SerializableMixSensor>()
-                    .AddType<SerializableTimeAverageSensor>()
-                    .AddType<SerializableFileSensor>()
-                    .AddType<SerializableOffsetSensor>()
-                    .Build(),
-                new InterfaceContractJsonConverter<IGraphFanCurveConfig>(),
-                new InterfaceContractJsonConverter<ILinearFanCurveConfig>(),
-                new InterfaceContractJsonConverter<IFlatFanCurveConfig>(),
-                new InterfaceContractJsonConverter<IMixFanCurveConfig>(),
-                new InterfaceContractJsonConverter<ITriggerFanCurveConfig>(),
-                new InterfaceContractJsonConverter<ISyncFanCurveConfig>(),
-                new InterfaceContractJsonConverter<IAutoFanCurveConfig>(),
-                new InterfaceContractJsonConverter<IMixSensorConfig>(),
-                new InterfaceContractJsonConverter<ITimeAverageSensorConfig>(),
-                new InterfaceContractJsonConverter<IFileSensorConfig>(),
-                new InterfaceContractJsonConverter<IOffsetSensorConfig>(),
-                new InterfaceContractJsonConverter<IControlConfig>(),
-                new InterfaceContractJsonConverter<ISensorConfig>(),
-                new InterfaceContractJsonConverter<ISensorId>(),
-            },
-            Culture = CultureInfo.InvariantCulture
-        };
     }
 }
