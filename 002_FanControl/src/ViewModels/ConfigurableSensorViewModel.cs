@@ -17,25 +17,22 @@ namespace FanControl.ViewModels
     {
         private readonly IConfigurableSensor<TConfig> _sensor;
         private readonly IApplicationClock _applicationClock;
-        private readonly IDispatcher _dispatcher;
         private string _nickName;
         private bool _isHidden;
         private float? _value;
         private string _displayName;
         private string _displayValueAndUnit;
-        private bool _updatingFromConfig;
-        private bool _pushingConfig;
+        private readonly ConfigSync<TConfig> _config;
 
         protected ConfigurableSensorViewModel(IDispatcher dispatcher, IConfigurableSensor<TConfig> sensor, IApplicationClock applicationClock)
             : base(dispatcher)
         {
             _sensor = sensor;
             _applicationClock = applicationClock;
-            _dispatcher = dispatcher;
             // A sensor without a config is shown under its own name.
             _nickName = sensor.Name;
 
-            _sensor.ConfigChanged += Sensor_ConfigChanged;
+            _config = new ConfigSync<TConfig>(sensor, dispatcher, UpdateFromConfig, SerializeConfig);
             _applicationClock.Subscribe(Update);
         }
 
@@ -97,16 +94,11 @@ namespace FanControl.ViewModels
         /// </summary>
         protected void UpdateFromConfig(TConfig config)
         {
-            _updatingFromConfig = true;
-            try
+            _config.Read(() =>
             {
                 _nickName = string.IsNullOrWhiteSpace(config?.NickName) ? _sensor.Name : config.NickName;
                 _isHidden = config?.IsHidden ?? false;
-            }
-            finally
-            {
-                _updatingFromConfig = false;
-            }
+            });
 
             Update();
             RaisePropertyChanged(string.Empty);
@@ -114,21 +106,7 @@ namespace FanControl.ViewModels
 
         protected abstract TConfig SerializeConfig();
 
-        protected void PushConfig()
-        {
-            if (_updatingFromConfig)
-                return;
-
-            _pushingConfig = true;
-            try
-            {
-                _sensor.UpdateConfig(SerializeConfig());
-            }
-            finally
-            {
-                _pushingConfig = false;
-            }
-        }
+        protected void PushConfig() => _config.Push();
 
         /// <summary>
         /// What the line shows: the reading (at most one decimal), its unit, the nickname and where the sensor comes
@@ -154,18 +132,10 @@ namespace FanControl.ViewModels
             DisplayName = $"{DisplayValueAndUnit} - {nickName} - {origin}";
         }
 
-        private void Sensor_ConfigChanged()
-        {
-            if (_pushingConfig)
-                return;
-
-            _dispatcher.Invoke(() => UpdateFromConfig(_sensor.Config));
-        }
-
         public virtual void Dispose()
         {
             _applicationClock.Unsubscribe(Update);
-            _sensor.ConfigChanged -= Sensor_ConfigChanged;
+            _config.Dispose();
             IsDisposed = true;
         }
     }

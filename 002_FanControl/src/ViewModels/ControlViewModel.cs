@@ -49,8 +49,7 @@ namespace FanControl.ViewModels
         private bool _inAvoidMode;
         private string _displayName;
 
-        private bool _updatingFromConfig;
-        private bool _pushingConfig;
+        private readonly ConfigSync<IControlConfig> _config;
         private int _batchDepth;
         private bool _pushPending;
 
@@ -77,9 +76,9 @@ namespace FanControl.ViewModels
             CalibrateCommand = new AsyncCommand(Calibrate);
             ForceApplyCommand = new AsyncCommand(AskForceApply);
 
+            _config = new ConfigSync<IControlConfig>(control, dispatcher, UpdateFromConfig, () => this);
             UpdateFromConfig(control.Config);
 
-            _control.ConfigChanged += Control_ConfigChanged;
             _applicationClock.Subscribe(Update);
         }
 
@@ -289,8 +288,7 @@ namespace FanControl.ViewModels
 
         private void UpdateFromConfig(IControlConfig config)
         {
-            _updatingFromConfig = true;
-            try
+            _config.Read(() =>
             {
                 _nickName = string.IsNullOrWhiteSpace(config.NickName) ? Name : config.NickName;
                 _isHidden = config.IsHidden;
@@ -317,11 +315,7 @@ namespace FanControl.ViewModels
                     _setter.SetProperty(v => _pairedFanSensor = v, pairedFanSensor, _fanSensors, x => x.Identifier, nameof(PairedFanSensor));
                 else
                     _setter.Reset<FanSensorViewModel>(v => _pairedFanSensor = v, nameof(PairedFanSensor));
-            }
-            finally
-            {
-                _updatingFromConfig = false;
-            }
+            });
 
             Update();
             RaisePropertyChanged(string.Empty);
@@ -334,7 +328,7 @@ namespace FanControl.ViewModels
 
         private void PushConfig()
         {
-            if (_updatingFromConfig)
+            if (_config.IsReading)
                 return;
 
             if (_batchDepth > 0)
@@ -343,23 +337,7 @@ namespace FanControl.ViewModels
                 return;
             }
 
-            _pushingConfig = true;
-            try
-            {
-                _control.UpdateConfig(this);
-            }
-            finally
-            {
-                _pushingConfig = false;
-            }
-        }
-
-        private void Control_ConfigChanged()
-        {
-            if (_pushingConfig)
-                return;
-
-            _dispatcher.Invoke(() => UpdateFromConfig(_control.Config));
+            _config.Push();
         }
 
         private void Update()
@@ -389,7 +367,7 @@ namespace FanControl.ViewModels
         public void Dispose()
         {
             _applicationClock.Unsubscribe(Update);
-            _control.ConfigChanged -= Control_ConfigChanged;
+            _config.Dispose();
             _setter.Dispose();
             IsDisposed = true;
         }

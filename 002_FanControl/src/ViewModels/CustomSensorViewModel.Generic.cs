@@ -26,7 +26,6 @@ namespace FanControl.ViewModels
         private readonly Func<string, bool> _validateName;
         private readonly Action<ISensorId> _deleteSensor;
         private readonly ITemperatureUnitProvider _temperatureUnitProvider;
-        private readonly IDispatcher _dispatcher;
         protected readonly IDialogService DialogService;
         protected readonly IApplicationClock ApplicationClock;
         private readonly object _lock = new object();
@@ -35,8 +34,7 @@ namespace FanControl.ViewModels
         private float? _value;
         private string _displayName;
         private string _displayValueAndUnit;
-        private bool _updatingFromConfig;
-        private bool _pushingConfig;
+        private readonly ConfigSync<TConfig> _config;
 
         protected CustomSensorViewModel(
             IConfigurableSensor<TConfig> configurable,
@@ -52,15 +50,15 @@ namespace FanControl.ViewModels
             _validateName = validateName;
             _deleteSensor = deleteSensor;
             _temperatureUnitProvider = temperatureUnitProvider;
-            _dispatcher = dispatcher;
             DialogService = dialogService;
             ApplicationClock = applicationClock;
 
             DeleteCommand = new Command(() => _deleteSensor(this));
             HelpDialogCommand = new AsyncCommand(ShowHelpDialog);
 
-            // The derived card reads the config itself once its own fields are set up.
-            _configurable.ConfigChanged += Configurable_ConfigChanged;
+            // The derived card reads the config itself once its own fields are set up; a config the domain sets from
+            // elsewhere (a renamed source) is read back on the UI thread.
+            _config = new ConfigSync<TConfig>(configurable, dispatcher, UpdateFromConfig, SerializeConfig);
             ApplicationClock.Subscribe(Update);
             _temperatureUnitProvider.PropertyChanged += TemperatureUnitProvider_PropertyChanged;
         }
@@ -135,15 +133,7 @@ namespace FanControl.ViewModels
         /// </summary>
         protected void UpdateFromConfig(TConfig config)
         {
-            _updatingFromConfig = true;
-            try
-            {
-                DoUpdateFromConfig(config);
-            }
-            finally
-            {
-                _updatingFromConfig = false;
-            }
+            _config.Read(() => DoUpdateFromConfig(config));
 
             RaisePropertyChanged(string.Empty);
         }
@@ -156,21 +146,7 @@ namespace FanControl.ViewModels
 
         protected abstract TConfig SerializeConfig();
 
-        protected void PushConfig()
-        {
-            if (_updatingFromConfig)
-                return;
-
-            _pushingConfig = true;
-            try
-            {
-                _configurable.UpdateConfig(SerializeConfig());
-            }
-            finally
-            {
-                _pushingConfig = false;
-            }
-        }
+        protected void PushConfig() => _config.Push();
 
         protected bool SetPropertyAndPushConfig<T>(ref T field, T value, [CallerMemberName] string memberName = "")
         {
@@ -206,23 +182,11 @@ namespace FanControl.ViewModels
             await DialogService.ShowDialog<MessageDialog>(GetHelpDialogMessage());
         }
 
-        /// <summary>
-        /// The domain may replace the config from its own thread (a renamed source); the card reads it on the UI
-        /// thread.
-        /// </summary>
-        private void Configurable_ConfigChanged()
-        {
-            if (_pushingConfig)
-                return;
-
-            _dispatcher.Invoke(() => UpdateFromConfig(_configurable.Config));
-        }
-
         public virtual void Dispose()
         {
             ApplicationClock.Unsubscribe(Update);
             _temperatureUnitProvider.PropertyChanged -= TemperatureUnitProvider_PropertyChanged;
-            _configurable.ConfigChanged -= Configurable_ConfigChanged;
+            _config.Dispose();
         }
     }
 }

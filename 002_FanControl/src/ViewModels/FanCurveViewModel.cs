@@ -26,14 +26,7 @@ namespace FanControl.ViewModels
         private string _name;
         private bool _isHidden;
         private CommandMode _commandMode;
-        /// <summary>
-        /// True while the fields are read from a config: the setters then push nothing back.
-        /// </summary>
-        private bool _updatingFromConfig;
-        /// <summary>
-        /// True while this card pushes its config: the domain's ConfigChanged for it is not read back.
-        /// </summary>
-        private bool _pushingConfig;
+        private readonly ConfigSync<TConfig> _config;
 
         protected FanCurveViewModel(
             IConfigurableFanCurve<TConfig> configurable,
@@ -52,8 +45,9 @@ namespace FanControl.ViewModels
             DeleteCommand = new Command(() => _deleteFanCurve(this));
             HelpDialogCommand = new AsyncCommand(ShowHelpDialog);
 
-            // The derived card reads the config itself once its own fields are set up.
-            _configurable.ConfigChanged += Configurable_ConfigChanged;
+            // The derived card reads the config itself once its own fields are set up; a config the domain sets from
+            // elsewhere (a renamed sensor, a curve it follows) is read back on the UI thread.
+            _config = new ConfigSync<TConfig>(configurable, dispatcher, UpdateFromConfig, SerializeConfig);
         }
 
         public IDispatcher Dispatcher { get; }
@@ -106,15 +100,7 @@ namespace FanControl.ViewModels
         /// </summary>
         protected void UpdateFromConfig(TConfig config)
         {
-            _updatingFromConfig = true;
-            try
-            {
-                DoUpdateFromConfig(config);
-            }
-            finally
-            {
-                _updatingFromConfig = false;
-            }
+            _config.Read(() => DoUpdateFromConfig(config));
 
             RaisePropertyChanged(string.Empty);
         }
@@ -135,21 +121,7 @@ namespace FanControl.ViewModels
         /// <summary>
         /// Hands the current config to the domain curve, which computes its command from it.
         /// </summary>
-        protected void PushConfig()
-        {
-            if (_updatingFromConfig)
-                return;
-
-            _pushingConfig = true;
-            try
-            {
-                _configurable.UpdateConfig(SerializeConfig());
-            }
-            finally
-            {
-                _pushingConfig = false;
-            }
-        }
+        protected void PushConfig() => _config.Push();
 
         protected bool SetPropertyAndPushConfig<T>(ref T field, T value, [CallerMemberName] string memberName = "")
         {
@@ -167,21 +139,9 @@ namespace FanControl.ViewModels
             await _dialogService.ShowDialog<MessageDialog>(viewModel);
         }
 
-        /// <summary>
-        /// The domain may replace the config from its own thread (a renamed sensor, a curve it follows); the card
-        /// reads it on the UI thread.
-        /// </summary>
-        private void Configurable_ConfigChanged()
-        {
-            if (_pushingConfig)
-                return;
-
-            Dispatcher.Invoke(() => UpdateFromConfig(_configurable.Config));
-        }
-
         public virtual void Dispose()
         {
-            _configurable.ConfigChanged -= Configurable_ConfigChanged;
+            _config.Dispose();
         }
     }
 }
