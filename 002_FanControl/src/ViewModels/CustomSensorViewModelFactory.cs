@@ -15,19 +15,13 @@ namespace FanControl.ViewModels
     public class CustomSensorViewModelFactory
     {
         private readonly IApplicationContext _context;
-        private readonly IWindowsSettings _windowsSettings;
-        private readonly IApplicationState _state;
         private readonly MainWindowViewModel _mainWindowViewModel;
-        private readonly ILogger _logger;
         private readonly ICustomSensorFactory _customSensorFactory;
 
         public CustomSensorViewModelFactory(IApplicationContext context, IWindowsSettings windowsSettings, IApplicationState state, IApplicationClock applicationClock, MainWindowViewModel mainWindowViewModel, IDialogService dialogService, ILogger logger, ICustomSensorFactory customSensorFactory)
         {
             _context = context;
-            _windowsSettings = windowsSettings;
-            _state = state;
             _mainWindowViewModel = mainWindowViewModel;
-            _logger = logger;
             _customSensorFactory = customSensorFactory;
             ApplicationClock = applicationClock;
             DialogService = dialogService;

@@ -15,19 +15,13 @@ namespace FanControl.ViewModels
     public class FanCurveViewModelFactory
     {
         private readonly IApplicationContext _context;
-        private readonly IWindowsSettings _windowsSettings;
-        private readonly IApplicationState _state;
         private readonly MainWindowViewModel _mainWindowViewModel;
-        private readonly ILogger _logger;
         private readonly IFanCurveFactory _fanCurveFactory;
 
         public FanCurveViewModelFactory(IApplicationContext context, IWindowsSettings windowsSettings, IApplicationState state, IApplicationClock applicationClock, MainWindowViewModel mainWindowViewModel, IDialogService dialogService, ILogger logger, IFanCurveFactory fanCurveFactory)
         {
             _context = context;
-            _windowsSettings = windowsSettings;
-            _state = state;
             _mainWindowViewModel = mainWindowViewModel;
-            _logger = logger;
             _fanCurveFactory = fanCurveFactory;
             ApplicationClock = applicationClock;
             DialogService = dialogService;
