@@ -45,7 +45,11 @@ namespace FanControl.ViewModels
             // sensors added later.
             TempSensors = new System.Collections.ObjectModel.ObservableCollection<ISensorSourceViewModel>();
 
-            WindowSettings = new WindowSettingsViewModel(context, _dialogService, isButtonHidden, windowSettings, trayIcon, MessageQueue, this, _state, TempSensors.OfType<TemperatureSensorViewModel>());
+            VersionNumber = Assembly.GetEntryAssembly().GetName().Version.Major;
+            WindowSettings = new WindowSettingsViewModel(context, _dialogService, isButtonHidden, windowSettings, MessageQueue, this, _state, TempSensors.OfType<TemperatureSensorViewModel>());
+            // The tray icons show the title from the start, so it is set before they get their data context.
+            SetWindowTitle(_state.CurrentConfigFileName);
+            trayIcon.SetDataContext(WindowSettings);
             SensorSettings = new SensorSettingsViewModel(_dialogService, context, _computerAccessLayer, _state, TempSensors, _pluginService, MessageQueue);
 
             _fanCurveViewModelFactory = new FanCurveViewModelFactory(context, windowSettings, _state, _applicationClock, this, _dialogService, _logger, fanCurveFactory);
@@ -87,7 +91,6 @@ namespace FanControl.ViewModels
                 return new FanSensorViewModel(_context, domainSensor, _applicationClock);
             }, new DomainObjectComparerById<IConfigurableSensor<ISensorConfig>, ISensorId>());
 
-            VersionNumber = Assembly.GetEntryAssembly().GetName().Version.Major;
             DropHandler = new DropHandler(_engine, Controls, FanSensors, FanCurves, CustomSensors);
 
             CreateNewConfigCommand = new Commands.CreateNewConfigCommand(_state, _dialogService, MessageQueue, context).AsCommand();

@@ -41,7 +41,6 @@ namespace FanControl.ViewModels
         private readonly IDialogService _dialogService;
         private readonly IIsButtonHidden _isButtonHidden;
         private readonly IWindowsSettings _windowsSettings;
-        private readonly ITrayIcon _trayIcon;
         private readonly ISnackbarMessageQueue _messageQueue;
         private readonly MainWindowViewModel _mainWindowViewModel;
         private readonly IApplicationState _state;
@@ -84,7 +83,6 @@ namespace FanControl.ViewModels
             IDialogService dialogService,
             IIsButtonHidden isButtonHidden,
             IWindowsSettings windowsSettings,
-            ITrayIcon trayIcon,
             ISnackbarMessageQueue messageQueue,
             MainWindowViewModel mainWindowViewModel,
             IApplicationState state,
@@ -94,7 +92,6 @@ namespace FanControl.ViewModels
             _dialogService = dialogService;
             _isButtonHidden = isButtonHidden;
             _windowsSettings = windowsSettings;
-            _trayIcon = trayIcon;
             _messageQueue = messageQueue;
             _mainWindowViewModel = mainWindowViewModel;
             _state = state;
@@ -116,8 +113,6 @@ namespace FanControl.ViewModels
             _cacheRegistration = _state.RegisterToCache(CACHE_KEY, SerializeCache);
 
             _uiSettings.ColorValuesChanged += UISettings_ColorValuesChanged;
-
-            _trayIcon.SetDataContext(this);
         }
 
         public string Title { get => _title; set => SetProperty(ref _title, value); }

@@ -261,7 +261,7 @@ namespace FanControl.ViewModels.Utilities
         private async Task<IDictionary<ControlViewModel, Calibration>> FanCalibrationUtility(IProgress progress, System.Threading.CancellationToken cancellationToken)
         {
             progress.Title = Resources.AssistedSetup.ControlSpeedCalibration;
-            var result = new FanCalibrationUtility(_controls);
+            var result = new FanCalibrationUtility(_controls.Where(c => c.PairedFanSensor is not null).ToArray());
             return await result.Run(progress, cancellationToken);
         }
     }
