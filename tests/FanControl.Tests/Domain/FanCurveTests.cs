@@ -158,6 +158,7 @@ namespace FanControl.Tests.Domain
             Assert.Equal(60, Next(curve, _cpu, 55));
             Assert.Equal(65, Next(curve, _cpu, 55));
             Assert.Equal(80, Next(curve, _cpu, 71));
+            Assert.Equal(60, Next(curve, _cpu, 50));  // back in between: on the line again
         }
 
         [Fact]

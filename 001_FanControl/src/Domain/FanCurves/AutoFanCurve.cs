@@ -75,7 +75,8 @@ namespace FanControl.Domain.FanCurves
 
             if (temperature <= Config.IdleTemperature || temperature >= Config.LoadTemperature || !previousCommand.HasValue || !_referenceTemperature.HasValue)
             {
-                _referenceTemperature = temperature;
+                // At or beyond idle or load there is no reference: the next update in between starts on the line.
+                _referenceTemperature = temperature > Config.IdleTemperature && temperature < Config.LoadTemperature ? temperature : null;
                 _responseTime.Reset();
                 // E.g. 35..70 degrees over 50..80 percent gives 65 at 52.5 degrees.
                 var ratio = ((temperature - Config.IdleTemperature) / (Config.LoadTemperature - Config.IdleTemperature)).Clamp(0, 1);
