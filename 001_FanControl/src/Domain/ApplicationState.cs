@@ -772,6 +772,13 @@ namespace FanControl.Domain
 						state = objectState;
 						return true;
 					}
+					else if (objectValue != null && !(objectValue is JObject))
+					{
+						// Other JSON values, such as integers read as long or arrays read as
+						// JArray, are converted into T.
+						state = JToken.FromObject(objectValue, _jsonSerializer).ToObject<T>(_jsonSerializer);
+						return true;
+					}
 				}
 			}
 			catch (Exception ex)
