@@ -342,12 +342,15 @@ namespace FanControl.Domain.BackendProviders.LHM
 
         public void Update()
         {
-            // Checked outside the lock. After Close sets _computer to null, Update does nothing.
+            // Checked outside and again inside the lock. After Close sets _computer to null, Update does nothing.
             if (_computer == null || _visitor == null)
                 return;
             
             lock (_lock)
             {
+                if (_computer == null || _visitor == null)
+                    return;
+
                 try
                 {
                     // A pending NVIDIA hot-add skips reading entirely. The owner is asked to
@@ -358,6 +361,18 @@ namespace FanControl.Domain.BackendProviders.LHM
                         _logger.Log("LHM is in failed state, requesting refresh");
                         RefreshRequested?.Invoke(this, EventArgs.Empty);
                         return;
+                    }
+
+                    if (_sensorsRemoved.Count > 0)
+                    {
+                        var removedIds = new HashSet<string>(_sensorsRemoved.Select(x => new LHMSensor(x).Identifier));
+                        _sensorsRemoved.Clear();
+                        var removedCount = _controlSensors.RemoveAll(x => removedIds.Contains(x.Identifier));
+                        removedCount += _allSensors.RemoveAll(x => removedIds.Contains(x.Identifier));
+                        if (removedCount > 0)
+                        {
+                            SensorChanged?.Invoke();
+                        }
                     }
 
                     // Newly queued sensors take the whole cycle: they are registered and no
