@@ -95,9 +95,9 @@ namespace FanControl.Domain
             cts.Token.Register(() => tcs.TrySetCanceled());
             InternalRefresh?.Invoke((source, tcs.Task, cts.Cancel));
             // A subscriber may cancel synchronously inside the event; the registered callback has
-            // then already cancelled tcs, so SetResult would throw. Return without running the
-            // action.
-            if (cts.IsCancellationRequested) { cts.Dispose(); tcs.SetResult(false); return; }
+            // then already cancelled tcs, so TrySetResult leaves it cancelled. Return without
+            // running the action.
+            if (cts.IsCancellationRequested) { cts.Dispose(); tcs.TrySetResult(false); return; }
 
             // The continuation runs on success, fault or cancellation alike; tcs is completed with
             // true only if no cancellation already settled it.
