@@ -547,10 +547,18 @@ namespace FanControl.Domain
         #region Public Properties
 
         /// <summary>
-        /// This is evaluated lazily over the live provider list. AllSensors, by contrast, takes a
-        /// snapshot under the lock.
+        /// Like AllSensors, this takes a snapshot under the lock.
         /// </summary>
-        public IEnumerable<IControlSensorSource> ControlSensors => _backendProviders.SelectMany(x => x.ControlSensors);
+        public IEnumerable<IControlSensorSource> ControlSensors
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    return _backendProviders.SelectMany(x => x.ControlSensors).ToArray();
+                }
+            }
+        }
 
         public IEnumerable<ISensorSource> AllSensors
         {
