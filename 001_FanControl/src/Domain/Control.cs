@@ -70,9 +70,10 @@ namespace FanControl.Domain
                 // Enable false and hands the output back through Reset.
                 var wasEnabled = _enabled && config?.Enable == false;
 
+                var previousConfig = _config;
                 _config = config;
 
-                // Each dependent piece is re-resolved only when its id actually changed, so an
+                // Each dependent piece is re-resolved only when its id or inputs actually changed, so an
                 // unrelated config edit keeps calibration and curve subscriptions intact.
                 if ((config.PairedFanSensor ?? _sensor.PairedFanSensor)?.IsEquivalentTo(_currentPairedFanSensor) != true)
                     UpdatePairedSensor();
@@ -80,7 +81,9 @@ namespace FanControl.Domain
                 if (config.SelectedFanCurve?.IsEquivalentTo(_currentfanCurve) != true)
                     UpdateFanCurve();
 
-                if (config.Calibration?.IsEquivalentTo(_calibration?.Map) != true)
+                if (config.Calibration?.IsEquivalentTo(_calibration?.Map) != true
+                    || previousConfig?.SelectedStart != config.SelectedStart
+                    || previousConfig?.SelectedStop != config.SelectedStop)
                     UpdateCalibration();
 
                 if (wasEnabled)

@@ -123,6 +123,22 @@ namespace FanControl.Tests.Domain
             Assert.Equal(expectedRpm, Rpm(CpuFan));
         }
 
+        [Fact]
+        public void Control_StopAndStartEditedAlone_ReachTheCalibration()
+        {
+            var calibration = new[] { new CalibrationPoint(0, 0), new CalibrationPoint(50, 1000), new CalibrationPoint(100, 2000) };
+            var curve = Flat("Flat", 60);
+            Drive(CpuFanControl, curve, c => c.Calibration = calibration);
+            _clock.Tick(2);
+
+            Control(CpuFanControl).UpdateConfig(new SerializableControlConfig(Control(CpuFanControl).Config) { SelectedStop = 30, SelectedStart = 40 });
+            ((IConfigurable<IFlatFanCurveConfig>)curve).UpdateConfig(new SerializableFlatFanCurve { Name = "Flat", Percent = 20 });
+            _clock.Tick(2);
+
+            // 20 % lies in the stopped band up to 30 %, so the turning fan is held at its start.
+            Assert.Equal(40, Control(CpuFanControl).Value);
+        }
+
         [Theory]
         [InlineData(true, 70f)]    // manual control ignores the curve
         [InlineData(false, 40f)]   // a curve that no longer exists leaves the fan to its default
