@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using FanControl.Domain.CustomSensors;
 using FanControl.Serializable;
@@ -88,6 +89,24 @@ namespace FanControl.Tests.Domain
             }
             finally
             {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void File_ReadsADotDecimalUnderACommaCulture()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".sensor");
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                File.WriteAllText(path, "42.5");
+                Assert.Equal(42.5f, new FileSensor(new SerializableFileSensor { NickName = "File", FileFullName = path }, new NullLogger()).Value);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
                 File.Delete(path);
             }
         }

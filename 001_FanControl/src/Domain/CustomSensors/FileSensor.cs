@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using FanControl.Domain.Engine;
 using FanControl.Models;
@@ -77,7 +78,8 @@ namespace FanControl.Domain.CustomSensors
                 {
                     // Unparsable content, including the empty file created above, yields null
                     // rather than the previous value.
-                    float? result = float.TryParse(System.IO.File.ReadAllText(File.FullName), out float value) ? value : default(float?);
+                    string text = System.IO.File.ReadAllText(File.FullName);
+                    float? result = float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out float value) || float.TryParse(text, out value) ? value : default(float?);
                     _lastWriteTime = lastWriteTimeUtc;
 
                     return result;
