@@ -38,6 +38,18 @@ namespace FanControl.Tests.Domain
             Assert.Equal(expected, mix.Value);
         }
 
+        [Fact]
+        public void Mix_MinOfFanSpeeds_GivesTheSlowest()
+        {
+            var mix = new MixSensor(new SerializableMixSensor
+            {
+                NickName = "Mix", SelectedMixFunction = SensorMixFunction.Min,
+                SelectedSensors = new ISensorId[] { _temperatures.Add("/lpc/fan/0", 1500), _temperatures.Add("/lpc/fan/1", 1200) },
+            }, _temperatures.Repository);
+
+            Assert.Equal(1200f, mix.Value);
+        }
+
         [Theory]
         [InlineData(false, null)]
         [InlineData(true, 60f)]

@@ -19,6 +19,8 @@ namespace FanControl.Domain.CustomSensors
 
         private IConfiguredSensor<ISensorConfig>[] _sensorSources;
 
+        private IConfiguredSensor<ISensorConfig>[] _selectedSources = Array.Empty<IConfiguredSensor<ISensorConfig>>();
+
         private bool _missingSensor = false;
 
         #region Constructors
@@ -84,8 +86,8 @@ namespace FanControl.Domain.CustomSensors
                     newSpeed = currentMax != -999f ? currentMax : default(float?);
                     break;
                 case SensorMixFunction.Min:
-                    // Same sentinel scheme as Max, with 999 as the marker.
-                    float currentMin = 999f;
+                    // Like Max, but starts from float.MaxValue and is null when no source had a value.
+                    float currentMin = float.MaxValue;
 
                     foreach (IConfiguredSensor<ISensorConfig> tempSource in _sensorSources)
                     {
@@ -96,7 +98,7 @@ namespace FanControl.Domain.CustomSensors
                         }
                     }
 
-                    newSpeed = currentMin != 999f ? currentMin : default(float?);
+                    newSpeed = newSource != null ? currentMin : default(float?);
                     break;
 
                 case SensorMixFunction.Sum:
@@ -150,6 +152,7 @@ namespace FanControl.Domain.CustomSensors
                         temp.ConfigChanged -= SelectedSensor_ConfigChanged;
 
             _sensorSources = Config.SelectedSensors?.Select(_sensorRepository.Get)?.ToArray() ?? Array.Empty<IConfiguredSensor<ISensorConfig>>();
+            _selectedSources = _sensorSources;
             _missingSensor = _sensorSources.Any(x => x == null) || _sensorSources.Length == 0;
             // Missing entries are noted above and then dropped, so the array indices no longer
             // match SelectedSensors if any source was unresolved.
@@ -164,14 +167,14 @@ namespace FanControl.Domain.CustomSensors
 
         /// <summary>
         /// When a source's config changes, for example through a rename, the stored selection is
-        /// rewritten to point at it. This stops at the first differing entry and relies on the
-        /// index alignment above.
+        /// rewritten to point at it. This stops at the first differing entry and uses the
+        /// uncompacted resolution, whose indices match the selection.
         /// </summary>
         private void SelectedSensor_ConfigChanged()
         {
             foreach (var (selected, i) in Config.SelectedSensors.Select((s, i) => (s, i)))
             {
-                var temp = _sensorSources[i];
+                var temp = _selectedSources[i];
                 if (temp is not null && !temp.IsEquivalentTo(selected))
                 {
                     UpdateConfig(new SerializableMixSensor(Config) { SelectedSensors = Config.SelectedSensors.Select((s, index) => index == i ? temp : s).ToArray() });
