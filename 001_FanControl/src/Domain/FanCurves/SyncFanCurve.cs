@@ -78,6 +78,8 @@ namespace FanControl.Domain.FanCurves
                 // again whenever that config changes.
                 _selectedControl.ConfigChanged += UpdateSpeed;
             }
+
+            UpdateSpeed();
         }
 
         private void UpdateSpeed()
