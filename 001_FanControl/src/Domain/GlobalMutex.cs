@@ -11,6 +11,7 @@ namespace FanControl.Domain
         private const string APP_GUID = "F76DEFF6-EF11-4400-AF2F-60673B743C07";
         private static readonly Mutex _mutex;
 
+        [ThreadStatic]
         private static bool _hasHandle;
 
         static GlobalMutex()
