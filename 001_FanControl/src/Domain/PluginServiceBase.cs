@@ -79,9 +79,17 @@ namespace FanControl.Domain
                 var directory = Directory.CreateDirectory(Path.Combine(ROOT, PluginDirectoryPath, pluginNameResult.Content));
                 return Result.Do(() =>
                 {
-                    // ExtractToDirectory throws if a file already exists in the target; Result.Do
-                    // turns that into a failed result.
-                    archive.ExtractToDirectory(directory.FullName);
+                    // Existing files in the target are overwritten; an entry outside the folder or
+                    // any other extraction error is turned into a failed result by Result.Do.
+                    foreach (var entry in archive.Entries)
+                    {
+                        var path = Path.GetFullPath(Path.Combine(directory.FullName, entry.FullName));
+                        if (!path.StartsWith(directory.FullName + Path.DirectorySeparatorChar))
+                            throw new IOException($"{entry.FullName} is outside the plugin folder.");
+                        Directory.CreateDirectory(Path.GetDirectoryName(path));
+                        if (entry.Name.Length > 0)
+                            entry.ExtractToFile(path, true);
+                    }
                     return pluginNameResult.Content;
                 });
             }
@@ -171,7 +179,17 @@ namespace FanControl.Domain
             var type = typeof(T);
             // Concrete implementations only: T itself and interfaces are excluded. Abstract
             // classes still pass and then fail in CreateInstance, where they are logged.
-            var types = assembly.GetTypes()
+            Type[] allTypes;
+            try
+            {
+                allTypes = assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException ex)
+            {
+                _logger.Log(ex, nameof(LoadTypes));
+                return Result.Fail<IEnumerable<T>>(null);
+            }
+            var types = allTypes
                 .Where(type.IsAssignableFrom)
                 .Where(t => t != type)
                 .Where(t => !t.IsInterface);
