@@ -13,7 +13,7 @@ namespace FanControl.Domain
         /// WMI based process monitor
         /// </summary>
         ///
-        private readonly Dictionary<string, ProcessSubscription> _processActions = new Dictionary<string, ProcessSubscription>();
+        private readonly Dictionary<string, ProcessSubscription> _processActions = new Dictionary<string, ProcessSubscription>(StringComparer.OrdinalIgnoreCase);
         private ManagementEventWatcher _startWatcher;
         private ManagementEventWatcher _stopWatcher;
 
