@@ -70,11 +70,18 @@ public sealed partial class Bootstrap : IDisposable
         }
         catch (Exception e)
         {
-            // A failure in InitCore before the logger is resolved leaves _logger null, so this
-            // line would throw too.
-            _logger!.Log(e, nameof(Startup));
+            // A failure in InitCore before the logger is resolved leaves _logger null, so the
+            // log call is skipped then.
+            _logger?.Log(e, nameof(Startup));
             MessageBox.Show(e is PlatformNotSupportedException ? Dialogs.PlatformNotSupported : Dialogs.UnexpectedErrorSeeLog, "Fan Control", MessageBoxButton.OK, MessageBoxImage.Error);
-            _context!.Exit();
+            if (_context is not null)
+            {
+                _context.Exit();
+            }
+            else
+            {
+                _application.Shutdown();
+            }
         }
     }
 
