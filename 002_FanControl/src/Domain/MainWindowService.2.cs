@@ -195,7 +195,7 @@ namespace FanControl.Domain
                 }
             });
 
-            _closingTask = task.Task;
+            _closingTask = task.Task.Unwrap();
         }
 
         private static void SetWindowPosition(Window window, ViewModels.WindowSettingsViewModel settings)
