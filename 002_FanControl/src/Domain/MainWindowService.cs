@@ -243,7 +243,7 @@ public sealed class MainWindowService : IMainWindowService
                 _closingTask = null;
             }
         });
-        _closingTask = task.Task;
+        _closingTask = task.Task.Unwrap();
     }
 
     private static void SetWindowPosition(Window window, WindowSettingsViewModel settings)
