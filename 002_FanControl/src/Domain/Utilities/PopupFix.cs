@@ -12,7 +12,7 @@ namespace FanControl.Domain.Utilities
         /// </summary>
         public static Popup GetPopup(this DialogHost host)
         {
-            return host.GetType().GetField("_popup").GetValue(host) as Popup;
+            return typeof(DialogHost).GetField("_popup", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(host) as Popup;
         }
 
         /// <summary>
