@@ -1,5 +1,6 @@
 using FanControl.Domain;
 using System;
+using System.Globalization;
 using System.IO;
 using System.Windows;
 
@@ -48,7 +49,8 @@ namespace FanControl.Models
                 if (_lastWriteTime != _fileInfo.LastWriteTimeUtc)
                 {
                     _lastWriteTime = _fileInfo.LastWriteTimeUtc;
-                    Value = Convert.ToSingle(File.ReadAllText(_fileInfo.FullName));
+                    var text = File.ReadAllText(_fileInfo.FullName);
+                    Value = float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out var value) ? value : Convert.ToSingle(text);
                 }
             }
             catch (Exception e)
