@@ -29,11 +29,12 @@ namespace FanControl.ViewModels.Commands
         {
             bool success = this._state.SaveAllConfig();
 
-            // The error dialog is not awaited, so the cache save and the "saved as" message still
-            // run even when saving the configuration failed.
+            // The error dialog is not awaited; when saving the configuration failed, the cache save
+            // and the "saved as" message are skipped.
             if (!success)
             {
                 this._dialogService.ShowDialog<MessageDialog>(MessageViewModel.Error(this._dispatcher, this._dialogService, ConfigDialogs.ConfigCouldNotBeSaved));
+                return;
             }
 
             this._state.SaveCache();
