@@ -120,9 +120,9 @@ namespace FanControl.ViewModels
                     }
                 case OrderedCollectionChangeAction.Reset:
                     {
-                        // All view models are disposed, combined ones included, but only the first
-                        // _combinedStartIndex entries are removed below.
-                        foreach (TViewModel item in _targetCollection)
+                        // Only the first _combinedStartIndex entries (the source view models) are
+                        // disposed, and those same entries are removed below.
+                        foreach (TViewModel item in _targetCollection.Take(_combinedStartIndex))
                         {
                             (item as IDisposable)?.Dispose();
                         }
