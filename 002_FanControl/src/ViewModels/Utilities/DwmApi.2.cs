@@ -10,10 +10,10 @@ namespace FanControl.ViewModels.Utilities
     public static class DwmApi
     {
         /// <summary>
-        /// PreserveSig is false, so a failing HRESULT surfaces as an exception instead of a return
-        /// code.
+        /// PreserveSig is true, so a failing HRESULT is returned as a code instead of surfacing as
+        /// an exception.
         /// </summary>
-        [DllImport("dwmapi.dll", PreserveSig = false)]
+        [DllImport("dwmapi.dll", PreserveSig = true)]
         public static extern int DwmSetWindowAttribute(IntPtr hwnd, DWMWINDOWATTRIBUTE dwAttribute, ref uint pvAttribute, uint cbAttribute);
 
         public static void SetTitleBarDarkMode(IntPtr hwnd, bool isDarkMode)
