@@ -22,7 +22,7 @@ namespace FanControl.ViewModels.Utilities
             float currentVal = 0;
             // Refreshes the status text every half second while the sweep runs; it stops once on
             // is cleared.
-            async Task UpdateStateLoop() { while (on) { setState($"Testing at {currentVal}% ({control.PairedFanSensor.Value} RPM)"); await Task.Delay(500); } }
+            async Task UpdateStateLoop() { while (on && !cancellationToken.IsCancellationRequested) { setState($"Testing at {currentVal}% ({control.PairedFanSensor.Value} RPM)"); await Task.Delay(500); } }
             Task updateStateTask = UpdateStateLoop();
             // Steps through 0, 10, ... 100, giving eleven samples.
             for (; currentVal <= 100; currentVal += 10)
@@ -30,7 +30,7 @@ namespace FanControl.ViewModels.Utilities
                 await control.SetFanSpeed(currentVal);
                 // Waits eight seconds at each step before reading the speed, so a full sweep takes
                 // about 88 seconds.
-                await Task.Delay(8000);
+                await Task.Delay(8000, cancellationToken);
                 commandToRpms.Add((currentVal, (int)fan.Value));
             }
             on = false;
