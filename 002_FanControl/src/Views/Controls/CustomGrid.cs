@@ -46,6 +46,13 @@ namespace FanControl.Views.Controls
                     // removed before the new ones are added.
                     incc.CollectionChanged += (s, ev) =>
                     {
+                        if (ev.Action == NotifyCollectionChangedAction.Reset)
+                        {
+                            cg.Items.Clear();
+                            foreach (var item in items)
+                                cg.Add(item);
+                        }
+
                         foreach (var item in ev.OldItems ?? Array.Empty<object>())
                         {
                             var cont = cg.ItemContainerGenerator.ContainerFromItem(item) as UIElement;
@@ -179,6 +186,7 @@ namespace FanControl.Views.Controls
             _dragging = sender as UIElement;
             _dragging.MouseMove += Item_MouseMove;
             _dragging.MouseUp += Item_MouseUp;
+            _dragging.CaptureMouse();
 
             var p = e.GetPosition(this);
             // Stores where the card was grabbed, so the card does not jump to put its corner under
@@ -190,6 +198,7 @@ namespace FanControl.Views.Controls
         {
             _dragging.MouseMove -= Item_MouseMove;
             _dragging.MouseUp -= Item_MouseUp;
+            _dragging.ReleaseMouseCapture();
 
             _dragging = null;
         }
