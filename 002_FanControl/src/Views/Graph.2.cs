@@ -236,8 +236,11 @@ namespace FanControl.Views
             {
                 // Inserting raised CollectionChanged, which rebuilt Children synchronously. The
                 // ellipse at the insert index is therefore the new point's handle.
-                var createdEllipse = Children.OfType<Ellipse>().ElementAt(index);
-                SetMovingPoint(createdEllipse);
+                var createdEllipse = Children.OfType<Ellipse>().ElementAtOrDefault(index);
+                if (createdEllipse != null)
+                {
+                    SetMovingPoint(createdEllipse);
+                }
             }
             base.OnMouseDown(e);
 
@@ -287,7 +290,7 @@ namespace FanControl.Views
 
             // This assumes Points is sorted by X. With no point to the left, LastOrDefault gives
             // the default Point, IndexOf normally returns -1, and the new point goes to index 0.
-            index = Points.IndexOf(Points.LastOrDefault(p => p.X < mousePosition.X)) + 1;
+            index = Points.IndexOf(Points.LastOrDefault(p => p.X < original.X)) + 1;
             Points.Insert(index, original);
             return true;
         }
