@@ -271,8 +271,9 @@ public partial class Graph : Canvas
             // The insert already rebuilt the children through CollectionChanged, so this finds the
             // new point's ellipse; ellipses for points come before _highlightedPoint, so Ellipse
             // index i is Points[i].
-            var newEllipse = Children.OfType<Ellipse>().ElementAt(newIndex);
-            SetMovingPoint(newEllipse, e.GetPosition(this));
+            var newEllipse = Children.OfType<Ellipse>().ElementAtOrDefault(newIndex);
+            if (newEllipse != null)
+                SetMovingPoint(newEllipse, e.GetPosition(this));
         }
 
         base.OnMouseDown(e);
@@ -320,8 +321,8 @@ public partial class Graph : Canvas
     {
         index = -1;
 
-        // Rounding is used only for the duplicate check and the insert position; the unrounded
-        // click is what gets stored.
+        // Rounding is used only for the duplicate check; the unrounded click is what gets placed
+        // and stored.
         var clickPosition = ViewPointToPoint(e.GetPosition(this));
         var originalClickPosition = clickPosition;
 
@@ -336,7 +337,7 @@ public partial class Graph : Canvas
         // goes to index 2, while a click at 39.6 rounds to 40 and is rejected. With no point to
         // the left, default(Point) is looked up; when it is absent IndexOf returns -1 and the
         // point goes to index 0.
-        index = graphPoints.IndexOf(graphPoints.LastOrDefault(p => p.X < clickPosition.X)) + 1;
+        index = graphPoints.IndexOf(graphPoints.LastOrDefault(p => p.X < originalClickPosition.X)) + 1;
 
         graphPoints.Insert(index, originalClickPosition);
         return true;
