@@ -57,6 +57,12 @@ public class TrayIconView : ITrayIcon
             _dataContext.PropertyChanged -= DataContext_PropertyChanged;
         }
 
+        foreach (var icon in _notifyIcons)
+        {
+            icon.Visible = false;
+            icon.Dispose();
+        }
+
         _dataContext = dataContext;
         // Icons are built in reverse collection order; TrayIcons_CollectionChanged rebuilds them
         // in the same order.
