@@ -17,6 +17,11 @@ namespace FanControl.Views.Utilities
 
         public ExtendedObservableCollection(IEnumerable<T> collection) : base(collection)
         {
+            foreach (T item in this)
+            {
+                item.PropertyChanged += Item_PropertyChanged;
+            }
+
             UpdateHasVisibleItems();
         }
 
