@@ -76,11 +76,12 @@ namespace FanControl.Service
 			{
 				try
 				{
+					ExitCode = 1;
 					Stop();
 				}
 				catch
 				{
-					Environment.Exit(0);
+					Environment.Exit(1);
 				}
 			});
 		}
