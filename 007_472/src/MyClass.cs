@@ -83,6 +83,8 @@ namespace _472正式窗口
                 }
                 byte[] data = Encoding.UTF8.GetBytes(sb.ToString());
                 buffer.WriteArray(0, data, 0, data.Length);
+                // A zero byte ends the text so bytes of a longer earlier pass are not read.
+                if (data.Length < buffer.Capacity) buffer.Write(data.Length, (byte)0);
                 sb.Clear();
                 // Blocks the caller another half second on every pass.
                 Thread.Sleep(500);

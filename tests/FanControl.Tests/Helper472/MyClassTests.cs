@@ -16,13 +16,21 @@ namespace FanControl.Tests.Helper472
     {
         public void Dispose() => MyClass.CloseComputer();
 
-        /// <summary>One pass of the worker: the text written into the shared memory (Mono crashes on unnamed maps).</summary>
-        private static string Text()
+        /// <summary>
+        /// One pass of the worker, or two with <paramref name="between"/> run between them: the text in the shared memory
+        /// (Mono crashes on unnamed maps).
+        /// </summary>
+        private static string Text(Action between = null)
         {
             using (var map = MemoryMappedFile.CreateNew("MySharedMemory", 12240))
             using (MemoryMappedViewAccessor view = map.CreateViewAccessor())
             {
                 MyClass.GetMonitoringData(view);
+                if (between != null)
+                {
+                    between();
+                    MyClass.GetMonitoringData(view);
+                }
                 var bytes = new byte[12240];
                 view.ReadArray(0, bytes, 0, bytes.Length);
                 return Encoding.UTF8.GetString(bytes, 0, Array.IndexOf(bytes, (byte)0));
@@ -52,6 +60,18 @@ namespace FanControl.Tests.Helper472
                 "CPU K=1\nSystem Fan #1=600\nSystem Fan #1=40\n" +
                 "[NVIDIA GeForce RTX 3070]\nGPU Core=52\nGPU Fan=900\nGPU Fan=30\nGPU K=1\nGPU Core=12\n",
                 Text());
+        }
+
+        [Fact]
+        public void GetMonitoringData_AShorterTextEndsWhereItEnds()
+        {
+            MyClass.OpenComputer(14);
+            MyClass.Senint(10, 75);
+
+            // 1500 RPM becomes 800: the second pass is one byte shorter.
+            var text = Text(() => MyClass.Senint(10, 101));
+
+            Assert.Equal(Text(), text);
         }
 
         // The simulated CPU fan turns at duty % of 2000 RPM (default 40 %), the GPU fan at duty % of 3000 (default 30 %).
