@@ -79,9 +79,13 @@ public sealed partial class Bootstrap : IDisposable
         }
         catch (Exception ex)
         {
-            _logger.Log(ex, nameof(Startup));
+            // A failure in InitCore before the logger or context is resolved leaves them null.
+            _logger?.Log(ex, nameof(Startup));
             MessageBox.Show(ex is PlatformNotSupportedException ? FanControl.Resources.Dialogs.PlatformNotSupported : FanControl.Resources.Dialogs.UnexpectedErrorSeeLog, "Fan Control", MessageBoxButton.OK, MessageBoxImage.Error);
-            _context.Exit();
+            if (_context is not null)
+                _context.Exit();
+            else
+                _application.Shutdown();
         }
     }
 
