@@ -30,9 +30,9 @@ namespace FanControl.ViewModels.Utilities
     public static class DwmApi
     {
         /// <summary>
-        /// With PreserveSig false, a failing HRESULT is raised as an exception.
+        /// With PreserveSig true, a failing HRESULT is returned as a code.
         /// </summary>
-        [DllImport("dwmapi.dll", CharSet = CharSet.Unicode, PreserveSig = false)]
+        [DllImport("dwmapi.dll", CharSet = CharSet.Unicode, PreserveSig = true)]
         public static extern int DwmSetWindowAttribute(nint hwnd, DWMWINDOWATTRIBUTE dwAttribute, ref uint pvAttribute, uint cbAttribute);
 
         public static void SetTitleBarDarkMode(nint hwnd, bool isDarkMode)
