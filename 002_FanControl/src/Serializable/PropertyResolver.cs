@@ -9,7 +9,7 @@ namespace FanControl.Serializable
 {
     public class PropertyResolver : DefaultContractResolver
     {
-        private readonly Dictionary<Type, string[]> _dictionary = new Dictionary<Type, string[]>();
+        private readonly Dictionary<Type, string[]> _propertyNamesByType = new Dictionary<Type, string[]>();
 
         /// <summary>
         /// Limits what is serialized for TReal to the property names found on TContract and the
@@ -26,7 +26,7 @@ namespace FanControl.Serializable
                 .OrderBy(x => x)
                 .ToArray();
 
-            _dictionary.Add(typeof(TReal), props);
+            _propertyNamesByType.Add(typeof(TReal), props);
 
             return this;
         }
@@ -35,12 +35,12 @@ namespace FanControl.Serializable
         {
             // Types with no registered contract get an empty list, and an empty list lets every
             // writable property through.
-            var arr = _dictionary.TryGetValue(type, out var dictValue) ? dictValue : Array.Empty<string>();
+            var allowedNames = _propertyNamesByType.TryGetValue(type, out var dictValue) ? dictValue : Array.Empty<string>();
             // Read-only properties are always dropped, and properties are sorted by name, so
             // output order does not depend on declaration order.
             return base.CreateProperties(type, memberSerialization)
                 .Where(p => p.Writable)
-                .Where(p => arr.Length == 0 || arr.Contains(p.PropertyName))
+                .Where(p => allowedNames.Length == 0 || allowedNames.Contains(p.PropertyName))
                 .OrderBy(x => x.PropertyName)
                 .ToList();
         }

@@ -19,9 +19,9 @@ internal static class Extensions
     public static SolidColorBrush WithOpacity(this SolidColorBrush solidColorBrush, double opacity)
     {
         // Clone gives a modifiable copy, so a frozen or shared brush stays unchanged.
-        var color = solidColorBrush.Clone();
-        color.Opacity = opacity;
-        return color;
+        var copy = solidColorBrush.Clone();
+        copy.Opacity = opacity;
+        return copy;
     }
 
     /// <summary>

@@ -651,11 +651,11 @@ public partial class Graph : Canvas
 
     private void AddTextBlock(Brush color, string text, Point point, double margin = 0.0)
     {
-        var textBox = new TextBlock { Text = text, Foreground = color };
-        Children.Add(textBox);
+        var textBlock = new TextBlock { Text = text, Foreground = color };
+        Children.Add(textBlock);
 
-        Canvas.SetLeft(textBox, point.X + margin);
-        Canvas.SetTop(textBox, point.Y - 15 - margin);
+        Canvas.SetLeft(textBlock, point.X + margin);
+        Canvas.SetTop(textBlock, point.Y - 15 - margin);
     }
 
     /// <summary>

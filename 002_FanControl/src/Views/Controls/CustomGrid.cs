@@ -14,8 +14,8 @@ namespace FanControl.Views.Controls
 {
     public abstract class CustomGrid<T> : ItemsControl
     {
-        public static readonly DependencyProperty LOLItemsItemsProperty =
-            DependencyProperty.Register("LOLItems", typeof(IList), typeof(CustomGrid<T>),
+        public static readonly DependencyProperty SourceItemsProperty =
+            DependencyProperty.Register(nameof(SourceItems), typeof(IList), typeof(CustomGrid<T>),
                 new FrameworkPropertyMetadata(new ObservableCollection<T>(), ItemsChangedCallback));
 
         /// <summary>
@@ -203,7 +203,7 @@ namespace FanControl.Views.Controls
             _dragging = null;
         }
 
-        public IList LOLItems { get => (IList)GetValue(LOLItemsItemsProperty); set => SetValue(LOLItemsItemsProperty, value); }
+        public IList SourceItems { get => (IList)GetValue(SourceItemsProperty); set => SetValue(SourceItemsProperty, value); }
 
         public CustomGrid()
         {

@@ -19,8 +19,8 @@ namespace FanControl.Views.Converters
 				throw new InvalidOperationException("The target must be a boolean or nullable boolean");
 
 			// A null value gives false rather than null. A non-bool value throws here on the cast.
-			bool? temp = (bool?)value;
-			return temp.HasValue && !temp.Value;
+			bool? boolValue = (bool?)value;
+			return boolValue.HasValue && !boolValue.Value;
 		}
 
 		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

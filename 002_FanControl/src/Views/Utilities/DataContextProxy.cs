@@ -15,12 +15,12 @@ namespace FanControl.Views.Utilities
 
         public object Data
         {
-            get => GetValue(DataContextProperty);
-            set => SetValue(DataContextProperty, value);
+            get => GetValue(DataProperty);
+            set => SetValue(DataProperty, value);
         }
 
         // Using a DependencyProperty as the backing store for Data.  This enables animation, styling, binding, etc...
-        public static readonly DependencyProperty DataContextProperty =
+        public static readonly DependencyProperty DataProperty =
             DependencyProperty.Register("Data", typeof(object), typeof(DataContextProxy), new PropertyMetadata(null));
     }
 }
