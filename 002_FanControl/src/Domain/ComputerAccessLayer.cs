@@ -202,22 +202,22 @@ public class ComputerAccessLayer : IComputerAccessLayer, IDisposable
         // Skips updates that arrive after Dispose.
         if (_disposed || _visitor == null) return;
 
-        string[] oldValues;
+        string[] changedIdentifiers;
         lock (_lock)
         {
             var sensors = TempSensors.Concat(FanSensors).Concat(ControlSensors).ToArray();
             // Throws on duplicate identifiers across the three lists.
             var oldValueMap = sensors.ToDictionary(s => s.Identifier, s => s.Value);
             UpdateSensors();
-            // Holds the identifiers whose values changed, despite the name; the event fires only
+            // Holds the identifiers whose values changed; the event fires only
             // when at least one changed.
-            oldValues = sensors.Where(s => !s.Value.Equals(oldValueMap[s.Identifier])).Select(s => s.Identifier)
+            changedIdentifiers = sensors.Where(s => !s.Value.Equals(oldValueMap[s.Identifier])).Select(s => s.Identifier)
                 .ToArray();
         }
 
         // Raised outside the lock so handlers can read the sensor lists without deadlocking.
-        if (oldValues.Length > 0)
-            OnUpdate?.Invoke(oldValues);
+        if (changedIdentifiers.Length > 0)
+            OnUpdate?.Invoke(changedIdentifiers);
     }
 
     public void Dispose()

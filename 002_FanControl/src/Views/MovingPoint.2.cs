@@ -49,13 +49,13 @@ namespace FanControl.Views
 			}
 			else if (_pointLineIndex == _curveLine.Points.Count - 2)
 			{
-				var curveEndY = _curveLine.Points.Count - 1;
-				_curveLine.Points[curveEndY] = new Point(_curveLine.Points[curveEndY].X, clampedPoint.Y);
+				var curveEndIndex = _curveLine.Points.Count - 1;
+				_curveLine.Points[curveEndIndex] = new Point(_curveLine.Points[curveEndIndex].X, clampedPoint.Y);
 
 				// The fill has three more points after its copy of the curve's end, so count - 4
 				// is that copy.
-				var fillEndY = _fillLine.Points.Count - 4;
-				_fillLine.Points[fillEndY] = new Point(_fillLine.Points[fillEndY].X, clampedPoint.Y);
+				var fillCurveEndIndex = _fillLine.Points.Count - 4;
+				_fillLine.Points[fillCurveEndIndex] = new Point(_fillLine.Points[fillCurveEndIndex].X, clampedPoint.Y);
 			}
 		}
 

@@ -176,19 +176,19 @@ namespace FanControl.Views
                 // The submenu is found by position, so this depends on CreateContextMenu adding
                 // Open, Configurations and Exit in that order. DisposeContextMenu uses the same
                 // indices.
-                MenuItem config = contextMenu.Items[1] as MenuItem;
+                MenuItem configsMenu = contextMenu.Items[1] as MenuItem;
                 // Click handlers are detached before Clear so discarded items stay unsubscribed.
-                foreach (MenuItem item in config.Items.OfType<MenuItem>())
+                foreach (MenuItem item in configsMenu.Items.OfType<MenuItem>())
                 {
                     item.Click -= MenuItem_Click;
                 }
 
-                config.Items.Clear();
-                foreach (var o in configs)
+                configsMenu.Items.Clear();
+                foreach (var configName in configs)
                 {
                     // Ordinal string equality, so only an exact file name match gets the check
                     // mark.
-                    var isCurrent = o == _state.CurrentConfigFileName;
+                    var isCurrent = configName == _state.CurrentConfigFileName;
                     var stackPanel = new StackPanel()
                     {
                         Orientation = Orientation.Horizontal,
@@ -204,7 +204,7 @@ namespace FanControl.Views
                             },
                             new TextBlock()
                             {
-                                Text = o
+                                Text = configName
                             }
                         }
                     };
@@ -212,10 +212,10 @@ namespace FanControl.Views
                     var item = new MenuItem()
                     {
                         Header = stackPanel,
-                        Tag = o
+                        Tag = configName
                     };
 
-                    config.Items.Add(item);
+                    configsMenu.Items.Add(item);
                     item.Click += MenuItem_Click;
                 }
             });

@@ -69,15 +69,15 @@ namespace FanControl.Views
                 return "--";
 
             var trimmedName = displayName.Trim();
-            var decimalSeparatorIndex = trimmedName.IndexOfAny(ValueStopCharacters);
-            if (decimalSeparatorIndex < 0)
+            var stopIndex = trimmedName.IndexOfAny(ValueStopCharacters);
+            if (stopIndex < 0)
                 return trimmedName;
 
             // A name starting with a space, dot or comma after trimming (e.g. ".5") has no leading
             // digits, so a single dash is shown.
-            return decimalSeparatorIndex == 0
+            return stopIndex == 0
                 ? "-"
-                : trimmedName.Substring(0, decimalSeparatorIndex);
+                : trimmedName.Substring(0, stopIndex);
         }
 
         /// <summary>
@@ -186,14 +186,14 @@ namespace FanControl.Views
             var viewModels = _dataContext!.TrayIcons.ToArray();
             var remainingIcons = _notifyIcons.ToList();
 
-            foreach (var notifyIcons in _notifyIcons)
+            foreach (var notifyIcon in _notifyIcons)
             {
-                if (!viewModels.Any(notifyIcons.HasSameViewModel))
+                if (!viewModels.Any(notifyIcon.HasSameViewModel))
                 {
                     // Hidden before disposing so the icon leaves the tray at once.
-                    notifyIcons.Visible = false;
-                    notifyIcons.Dispose();
-                    remainingIcons.Remove(notifyIcons);
+                    notifyIcon.Visible = false;
+                    notifyIcon.Dispose();
+                    remainingIcons.Remove(notifyIcon);
                 }
             }
 
