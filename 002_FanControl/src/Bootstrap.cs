@@ -668,16 +668,14 @@ public sealed partial class Bootstrap : IDisposable
 
         _application.DispatcherUnhandledException += (s, e) =>
         {
-            var ex = e.Exception;
-            LogUnhandledException(_logger, _dialogService, _context, ex, "Application.Current.DispatcherUnhandledException");
+            LogUnhandledException(_logger, _dialogService, _context, e.Exception, "Application.Current.DispatcherUnhandledException");
             // Marking the exception handled keeps the dispatcher, and so the app, running.
             e.Handled = true;
         };
 
         TaskScheduler.UnobservedTaskException += (s, e) =>
         {
-            var ex = e.Exception;
-            LogUnhandledException(_logger, _dialogService, _context, ex, "TaskScheduler.UnobservedTaskException");
+            LogUnhandledException(_logger, _dialogService, _context, e.Exception, "TaskScheduler.UnobservedTaskException");
             e.SetObserved();
         };
     }

@@ -715,8 +715,7 @@ public partial class Graph : Canvas
     private void SetSelectedIndexFromEllipse(Ellipse ellipse, out Ellipse newEllipseAtIndex)
     {
         var ellipses = Children.OfType<Ellipse>().ToList();
-        var newSelectedIndex = ellipses.IndexOf(ellipse);
-        SelectedIndex = newSelectedIndex;
+        SelectedIndex = ellipses.IndexOf(ellipse);
         // Looked up after the assignment because the change redraws the graph and replaces every
         // ellipse.
         newEllipseAtIndex = Children.OfType<Ellipse>().ToList().ElementAt(SelectedIndex);

@@ -103,8 +103,7 @@ namespace FanControl.Views
             _graphics.DrawString(text, f, brush, p.X, p.Y);
             // Each icon gets its own handle from the bitmap, so later draws do not alter icons
             // already cached.
-            var ptr = _bitmapText.GetHicon();
-            var icon = Icon.FromHandle(ptr);
+            var icon = Icon.FromHandle(_bitmapText.GetHicon());
 
             _iconCache.Add(iconKey, icon);
             return icon;

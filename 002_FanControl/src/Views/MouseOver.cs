@@ -54,8 +54,7 @@ internal static class MouseOver
 
     public static Brush GetForegroundColor(Control target)
     {
-        object value = target.GetValue(ForegroundColor);
-        return (Brush)value;
+        return (Brush)target.GetValue(ForegroundColor);
     }
 
     public static void SetForegroundColor(Control target, Brush value)

@@ -294,8 +294,7 @@ public class TrayIcon : IDisposable
     internal void RefreshContextMenu()
     {
         DisposeContextMenu(_notifyIcon.ContextMenu!);
-        var menu = CreateContextMenu();
-        _notifyIcon.ContextMenu = menu;
+        _notifyIcon.ContextMenu = CreateContextMenu();
         UpdateConfigMenu(_notifyIcon.ContextMenu);
     }
 }
@@ -375,8 +374,7 @@ static class TrayIconFormatting
         var input = $"FanControl.TrayIcon.{discriminator}";
         // MD5 only has to be deterministic here; its 16 bytes fill a Guid exactly.
         using var md5 = MD5.Create();
-        var hash = md5.ComputeHash(Encoding.UTF8.GetBytes(input));
-        return new Guid(hash);
+        return new Guid(md5.ComputeHash(Encoding.UTF8.GetBytes(input)));
     }
 
     public static void SetNotifyIconText(Win32NotifyIcon notifyIcon, string text)

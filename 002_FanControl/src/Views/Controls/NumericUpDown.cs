@@ -317,9 +317,7 @@ namespace FanControl.Views.Controls
                 _label.ClearValue(TextBlock.ForegroundProperty);
                 _label.Opacity = 0.56;
 
-                var value = GetValueOrDefault(t, Value);
-
-                Value = value;
+                Value = GetValueOrDefault(t, Value);
                 // When the committed value equals the old one, ValueChanged never fires and the
                 // unit stays stripped, so it is restored here.
                 if (!string.IsNullOrEmpty(Unit) && !t.Text.EndsWith(Unit))
@@ -453,9 +451,7 @@ namespace FanControl.Views.Controls
             var valueLargerThanMin = MinValue is double min ? value >= min : true;
             var valueSmallerThanMax = MaxValue is double max ? max >= value : true;
             var isValidDecimal = DecimalEnabled || isWhole;
-            var result = valueLargerThanMin && valueSmallerThanMax && isValidDecimal;
-
-            return result;
+            return valueLargerThanMin && valueSmallerThanMax && isValidDecimal;
         }
 
         /// <summary>
