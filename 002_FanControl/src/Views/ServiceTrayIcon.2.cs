@@ -458,8 +458,8 @@ namespace FanControl.Views
             // The tooltip is cut to 127 characters, which fits the Win32 notify-icon tooltip
             // buffer of 128 characters including the terminator. For example, a 140-character name
             // and origin line loses its last 13 characters.
-            return tooltip.Length > 127
-                ? tooltip.Substring(0, 127)
+            return tooltip.Length > TrayIconFormatting.MaxNotifyIconTextLength
+                ? tooltip.Substring(0, TrayIconFormatting.MaxNotifyIconTextLength)
                 : tooltip;
         }
 

@@ -199,8 +199,7 @@ internal sealed partial class ServiceTrayIcon : IDisposable
 
         try
         {
-            var client = IPCFactory.GetFanControlClient();
-            var reply = await client.ListAvailableConfigsAsync(
+            var reply = await IPCFactory.GetFanControlClient().ListAvailableConfigsAsync(
                 new ListAvailableConfigsRequest(),
                 deadline: DateTime.UtcNow.AddSeconds(10));
 
@@ -646,9 +645,7 @@ internal sealed partial class ServiceTrayIcon : IDisposable
             // enumerating it would throw.
             foreach (var id in _traySensorIcons.Keys.Where(id => !idsToKeep.Contains(id)).ToArray())
             {
-                var entry = _traySensorIcons[id];
-                var notifyIcon = entry.NotifyIcon;
-                DisposeNotifyIcon(notifyIcon);
+                DisposeNotifyIcon(_traySensorIcons[id].NotifyIcon);
                 _traySensorIcons.Remove(id);
             }
 
@@ -737,9 +734,9 @@ internal sealed partial class ServiceTrayIcon : IDisposable
 
         // Keeps at most 127 characters, which fits the 128-character notify-icon tooltip buffer of
         // Windows with its terminator.
-        return tooltip.Length <= 127
+        return tooltip.Length <= TrayIconFormatting.MaxNotifyIconTextLength
             ? tooltip
-            : tooltip[..127];
+            : tooltip[..TrayIconFormatting.MaxNotifyIconTextLength];
     }
 
     private static string GetSensorTooltipDetails(SensorMessage sensor, bool fahrenheit)
