@@ -1660,8 +1660,7 @@ namespace FanControl.Resources
 
             using var reader = new StreamReader(resourceStream);
 
-            var resourceString = reader.ReadToEnd();
-            _currentResource = JObject.Parse(resourceString);
+            _currentResource = JObject.Parse(reader.ReadToEnd());
         }
 
         private void LoadDefaultResource()
@@ -1671,8 +1670,7 @@ namespace FanControl.Resources
                 throw new FileNotFoundException($"Default resource file '{_resourcePath}' not found.");
 
             using var reader = new StreamReader(resourceStream);
-            var resourceString = reader.ReadToEnd();
-            _defaultResource = JObject.Parse(resourceString);
+            _defaultResource = JObject.Parse(reader.ReadToEnd());
         }
 
     }
