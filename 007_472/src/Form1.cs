@@ -18,7 +18,7 @@ namespace _472正式窗口
         /// This is WM_APP + 1, the number the host sends its commands with. WParam 10 or 20 sets a
         /// fan, and 100 changes the sensor groups.
         /// </summary>
-        private const int WM_MY_MESSAGE = 0x8001;
+        private const int WM_HOST_COMMAND = 0x8001;
         private int shifouguanbi = 0;
         private int kaiqixiang = 0;
         int myMessageId = RegisterWindowMessage("MyMessage");
@@ -93,8 +93,7 @@ namespace _472正式窗口
             System.Diagnostics.Debug.WriteLine("创建完成");
             // The helper only runs alongside the host. Without the host window it quits before
             // opening sensors or shared memory.
-            IntPtr windowHandle = FindWindow(null, "草特码任务栏bin666");
-            if (windowHandle == IntPtr.Zero)
+            if (FindWindow(null, "草特码任务栏bin666") == IntPtr.Zero)
             {
                 System.Environment.Exit(1);
             }
@@ -102,7 +101,7 @@ namespace _472正式窗口
             //创建共享内存
             sharedMemory = MemoryMappedFile.CreateOrOpen(SHARED_MEMORY_NAME, SHARED_MEMORY_SIZE);
             buffer = sharedMemory.CreateViewAccessor();
-            MyClass.OpenComputer(0);
+            HardwareMonitor.OpenComputer(0);
             StartThread();
         }
 
@@ -110,13 +109,13 @@ namespace _472正式窗口
         {
             switch (m.Msg)
             {
-                case WM_MY_MESSAGE:
+                case WM_HOST_COMMAND:
                     System.Diagnostics.Debug.WriteLine("接收到自定义消息");
                     if (m.WParam.ToInt32() == 10 | m.WParam.ToInt32() == 20)
                     {
                         // WParam picks the fan (10 CPU, 20 GPU) and LParam is the duty in percent;
                         // above 100 returns the fan to default.
-                        MyClass.Senint(m.WParam.ToInt32(), m.LParam.ToInt32());
+                        HardwareMonitor.SetFanDuty(m.WParam.ToInt32(), m.LParam.ToInt32());
                     }
                     else if (m.WParam.ToInt32() == 100)
                     {
@@ -139,7 +138,7 @@ namespace _472正式窗口
             // Join first so the worker has stopped reading before the Computer and the views are
             // released.
             StopThread();
-            MyClass.CloseComputer();
+            HardwareMonitor.CloseComputer();
             buffer.Dispose();
             sharedMemory.Dispose();
         }
@@ -156,14 +155,14 @@ namespace _472正式窗口
         private void ThreadProc()
         {
             //开始写入数据
-            MemoryMappedFile sharedMemory11 = MemoryMappedFile.CreateOrOpen(SHARED_MEMORY_NAME, SHARED_MEMORY_SIZE);
+            MemoryMappedFile workerSharedMemory = MemoryMappedFile.CreateOrOpen(SHARED_MEMORY_NAME, SHARED_MEMORY_SIZE);
             // The worker uses its own view of the same mapping.
-            MemoryMappedViewAccessor buffer11 = sharedMemory11.CreateViewAccessor();
+            MemoryMappedViewAccessor workerView = workerSharedMemory.CreateViewAccessor();
             byte[] zeroBuffer = new byte[SHARED_MEMORY_SIZE];
 
             while (isRunning)
             {
-                MyClass.GetMonitoringData(buffer11);
+                HardwareMonitor.GetMonitoringData(workerView);
                 // With the sleep inside GetMonitoringData a pass takes about one second, so the
                 // collect below runs about once a minute.
                 Thread.Sleep(500);
@@ -178,27 +177,26 @@ namespace _472正式窗口
                 }
 
                 //每次循环查找宿主窗口,看是否关闭,已关闭则退出
-                IntPtr windowHandle = FindWindow(null, "草特码任务栏bin666");
-                if (windowHandle == IntPtr.Zero)
+                if (FindWindow(null, "草特码任务栏bin666") == IntPtr.Zero)
                 {
-                    MyClass.CloseComputer();
+                    HardwareMonitor.CloseComputer();
                     // Zero the shared text before exiting so no reader takes the last readings as
                     // current.
-                    buffer11.WriteArray(0, zeroBuffer, 0, zeroBuffer.Length);
+                    workerView.WriteArray(0, zeroBuffer, 0, zeroBuffer.Length);
                     System.Environment.Exit(1);
                     return;
                 }
                 if (shifouguanbi == 1)
                 {
                     shifouguanbi = 0;
-                    MyClass.CloseComputer();
-                    MyClass.OpenComputer(kaiqixiang);
+                    HardwareMonitor.CloseComputer();
+                    HardwareMonitor.OpenComputer(kaiqixiang);
                     // Clear text left over from the groups that were read before the change.
-                    buffer11.WriteArray(0, zeroBuffer, 0, zeroBuffer.Length);
+                    workerView.WriteArray(0, zeroBuffer, 0, zeroBuffer.Length);
                 }
             }
-            MyClass.CloseComputer();
-            buffer11.WriteArray(0, zeroBuffer, 0, zeroBuffer.Length);
+            HardwareMonitor.CloseComputer();
+            workerView.WriteArray(0, zeroBuffer, 0, zeroBuffer.Length);
         }
 
         private void StopThread()

@@ -7,28 +7,28 @@ using System.IO.MemoryMappedFiles;
 
 namespace _472正式窗口
 {
-    public static class MyClass
+    public static class HardwareMonitor
     {
         private static Computer computer;
 
         /// <summary>
-        /// Each decimal digit 1-7 in a enables one group: 25 enables CPU and storage, and 0 enables
+        /// Each decimal digit 1-7 in groupDigits enables one group: 25 enables CPU and storage, and 0 enables
         /// none. This does nothing while a Computer is open, so CloseComputer must come first to
         /// change groups.
         /// </summary>
-        public static void OpenComputer(int a)
+        public static void OpenComputer(int groupDigits)
         {
             if (computer == null)
             {
                 computer = new Computer
                 {
-                    IsMotherboardEnabled = ContainsDigit(a, 1),
-                    IsCpuEnabled = ContainsDigit(a, 2),
-                    IsMemoryEnabled = ContainsDigit(a, 3),
-                    IsGpuEnabled = ContainsDigit(a, 4),
-                    IsStorageEnabled = ContainsDigit(a, 5),
-                    IsNetworkEnabled = ContainsDigit(a, 6),
-                    IsControllerEnabled = ContainsDigit(a, 7)
+                    IsMotherboardEnabled = ContainsDigit(groupDigits, 1),
+                    IsCpuEnabled = ContainsDigit(groupDigits, 2),
+                    IsMemoryEnabled = ContainsDigit(groupDigits, 3),
+                    IsGpuEnabled = ContainsDigit(groupDigits, 4),
+                    IsStorageEnabled = ContainsDigit(groupDigits, 5),
+                    IsNetworkEnabled = ContainsDigit(groupDigits, 6),
+                    IsControllerEnabled = ContainsDigit(groupDigits, 7)
                 };
                 computer.Open();
             }
@@ -64,8 +64,7 @@ namespace _472正式窗口
                         foreach (var sensor in subhardware.Sensors)
                         {
                             sb.AppendFormat("{0}={1}\n", sensor.Name, sensor.Value);
-                            string name = sensor.Name;
-                            if (name.Contains("CPU Fan") && sensor.Control != null)
+                            if (sensor.Name.Contains("CPU Fan") && sensor.Control != null)
                             {
                                 // Marks that a CPU fan with a control was found.
                                 sb.AppendFormat("{0}={1}\n", "CPU K", "1");
@@ -76,8 +75,7 @@ namespace _472正式窗口
                     foreach (var sensor in hardware.Sensors)
                     {
                         sb.AppendFormat("{0}={1}\n", sensor.Name, sensor.Value);
-                        string name = sensor.Name;
-                        if (name.Contains("GPU Fan") && sensor.Control != null)
+                        if (sensor.Name.Contains("GPU Fan") && sensor.Control != null)
                             sb.AppendFormat("{0}={1}\n", "GPU K", "1");
                     }
                 }
@@ -91,7 +89,7 @@ namespace _472正式窗口
             }
         }
 
-        public static void Senint(int zf,int Z)
+        public static void SetFanDuty(int fan, int duty)
         {
             computer.Accept(new UpdateVisitor());
             foreach (IHardware hardware in computer.Hardware)
@@ -99,25 +97,25 @@ namespace _472正式窗口
                 // Covers the device's own sensors and those of its sub-devices.
                 foreach (var sensor in hardware.Sensors.Concat(hardware.SubHardware.SelectMany(subhardware => subhardware.Sensors)))
                 {
-                    string a = sensor.Name;
-                    if (zf == 10 && a.Contains("CPU Fan")&& sensor.Control != null)
+                    string sensorName = sensor.Name;
+                    if (fan == 10 && sensorName.Contains("CPU Fan")&& sensor.Control != null)
                     {
                         // 0-100 sets a fixed duty, and anything above 100 hands the fan back to
                         // default control.
-                        if(!(Z > 100)) sensor.Control.SetSoftware(Z);
+                        if(!(duty > 100)) sensor.Control.SetSoftware(duty);
                         else sensor.Control.SetDefault();
                         // For the CPU only the first matching fan of each device is set, while
                         // every matching GPU or system fan is set.
                         break;
                     }
-                    else if(zf == 20 && a.Contains("GPU Fan") && sensor.Control != null)
+                    else if(fan == 20 && sensorName.Contains("GPU Fan") && sensor.Control != null)
                     {
-                        if(!(Z > 100)) sensor.Control.SetSoftware(Z);
+                        if(!(duty > 100)) sensor.Control.SetSoftware(duty);
                         else sensor.Control.SetDefault();
                     }
-                    else if(zf == 30 && a.Contains("System Fan") && sensor.Control != null)
+                    else if(fan == 30 && sensorName.Contains("System Fan") && sensor.Control != null)
                     {
-                        if (!(Z > 100)) sensor.Control.SetSoftware(Z);
+                        if (!(duty > 100)) sensor.Control.SetSoftware(duty);
                         else sensor.Control.SetDefault();
                     }
                 }

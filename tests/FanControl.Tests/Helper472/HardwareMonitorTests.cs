@@ -12,9 +12,9 @@ namespace FanControl.Tests.Helper472
     /// text, WndProc sets the fans. The exit when the host window is missing ends the process; the README's command
     /// shows it.
     /// </summary>
-    public class MyClassTests : IDisposable
+    public class HardwareMonitorTests : IDisposable
     {
-        public void Dispose() => MyClass.CloseComputer();
+        public void Dispose() => HardwareMonitor.CloseComputer();
 
         /// <summary>
         /// One pass of the worker, or two with <paramref name="between"/> run between them: the text in the shared memory
@@ -25,11 +25,11 @@ namespace FanControl.Tests.Helper472
             using (var map = MemoryMappedFile.CreateNew("MySharedMemory", 12240))
             using (MemoryMappedViewAccessor view = map.CreateViewAccessor())
             {
-                MyClass.GetMonitoringData(view);
+                HardwareMonitor.GetMonitoringData(view);
                 if (between != null)
                 {
                     between();
-                    MyClass.GetMonitoringData(view);
+                    HardwareMonitor.GetMonitoringData(view);
                 }
                 var bytes = new byte[12240];
                 view.ReadArray(0, bytes, 0, bytes.Length);
@@ -37,14 +37,14 @@ namespace FanControl.Tests.Helper472
             }
         }
 
-        // H1 opens group 0 at start; H3's "100 N" reopens with N's digits.
+        // Form1_Load opens group 0 at start; the host's "100 N" reopens with N's digits.
         [Theory]
         [InlineData(0, "")]
         [InlineData(2, "[Intel Core i7-12700K]")]
         [InlineData(1247, "[Simulated Z690 Motherboard][Intel Core i7-12700K][NVIDIA GeForce RTX 3070][Simulated AIO Cooler]")]
         public void OpenComputer_EachDigitOpensOneGroup(int groups, string hardware)
         {
-            MyClass.OpenComputer(groups);
+            HardwareMonitor.OpenComputer(groups);
 
             Assert.Equal(hardware, string.Concat(Text().Split('\n').Where(line => line.StartsWith("["))));
         }
@@ -52,7 +52,7 @@ namespace FanControl.Tests.Helper472
         [Fact]
         public void GetMonitoringData_WritesHardwareSubHardwareSensorsAndControlMarks()
         {
-            MyClass.OpenComputer(14);
+            HardwareMonitor.OpenComputer(14);
 
             // The GPU's last line, its power reading, depends on whether the domain library has turned NVML off.
             Assert.StartsWith(
@@ -65,11 +65,11 @@ namespace FanControl.Tests.Helper472
         [Fact]
         public void GetMonitoringData_AShorterTextEndsWhereItEnds()
         {
-            MyClass.OpenComputer(14);
-            MyClass.Senint(10, 75);
+            HardwareMonitor.OpenComputer(14);
+            HardwareMonitor.SetFanDuty(10, 75);
 
             // 1500 RPM becomes 800: the second pass is one byte shorter.
-            var text = Text(() => MyClass.Senint(10, 101));
+            var text = Text(() => HardwareMonitor.SetFanDuty(10, 101));
 
             Assert.Equal(Text(), text);
         }
@@ -78,14 +78,14 @@ namespace FanControl.Tests.Helper472
         [Theory]
         [InlineData(10, "CPU Fan=1500\n", "CPU Fan=800\n")]
         [InlineData(20, "GPU Fan=2250\n", "GPU Fan=900\n")]
-        public void Senint_SetsTheDutyAndAbove100ReturnsToDefault(int fan, string at75, string atDefault)
+        public void SetFanDuty_SetsTheDutyAndAbove100ReturnsToDefault(int fan, string at75, string atDefault)
         {
-            MyClass.OpenComputer(14);
+            HardwareMonitor.OpenComputer(14);
 
-            MyClass.Senint(fan, 75);
+            HardwareMonitor.SetFanDuty(fan, 75);
             Assert.Contains(at75, Text());
 
-            MyClass.Senint(fan, 101);
+            HardwareMonitor.SetFanDuty(fan, 101);
             Assert.Contains(atDefault, Text());
         }
     }
