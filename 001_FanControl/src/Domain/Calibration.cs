@@ -155,13 +155,13 @@ namespace FanControl.Domain
     /// </summary>
     public class CalibrationCheck
     {
-        private readonly int _criticalCommand;
+        private readonly int _criticalDiffCount;
         private int _count;
 
-        /// <param name="criticalCommand">How many updates in a row must disagree.</param>
-        public CalibrationCheck(int criticalCommand)
+        /// <param name="criticalDiffCount">How many updates in a row must disagree.</param>
+        public CalibrationCheck(int criticalDiffCount)
         {
-            _criticalCommand = criticalCommand;
+            _criticalDiffCount = criticalDiffCount;
         }
 
         public bool RpmSensorHasDiscrepancy(Calibration calibration, Serializable.Interfaces.ISensorSource pairedFanSensor, Serializable.Interfaces.ISensorSource controlSensor)
@@ -179,7 +179,7 @@ namespace FanControl.Domain
             else
                 _count = 0;
 
-            return _count >= _criticalCommand;
+            return _count >= _criticalDiffCount;
         }
 
         public void Reset()

@@ -44,7 +44,7 @@ namespace FanControl.Domain
             _fanCurveRepository = fanCurveRepository;
             _sensorRepository = sensorRepository;
 
-            _calibrationCheck = new CalibrationCheck(criticalCommand: 7);
+            _calibrationCheck = new CalibrationCheck(criticalDiffCount: 7);
             _commandCheck = new CommandCheck(criticalDiffCount: 10);
 
             // These handlers re-resolve by id when the repositories change; Dispose must
@@ -68,7 +68,7 @@ namespace FanControl.Domain
             {
                 // True only on an enabled-to-disabled transition; the Update call below then sees
                 // Enable false and hands the output back through Reset.
-                var wasEnabled = _enabled && config?.Enable == false;
+                var isBeingDisabled = _enabled && config?.Enable == false;
 
                 var previousConfig = _config;
                 _config = config;
@@ -86,7 +86,7 @@ namespace FanControl.Domain
                     || previousConfig?.SelectedStop != config.SelectedStop)
                     UpdateCalibration();
 
-                if (wasEnabled)
+                if (isBeingDisabled)
                     Update();
 
                 _enabled = _config.Enable;

@@ -118,12 +118,12 @@ namespace FanControl.Domain
         /// </summary>
         private static IResult<string> ValidatePluginFileName(string fileName)
         {
-            var pluginSanityCheck = fileName.Split('.');
-            if (pluginSanityCheck.Length == 2 && pluginSanityCheck[0] == "LibreHardwareMonitorLib")
-                return Result.Success(pluginSanityCheck[0]);
-            if (pluginSanityCheck.Length != 3)
+            var nameParts = fileName.Split('.');
+            if (nameParts.Length == 2 && nameParts[0] == "LibreHardwareMonitorLib")
+                return Result.Success(nameParts[0]);
+            if (nameParts.Length != 3)
                 return Result.Fail<string>(fileName, new Exception("Wrong plugin format, expected FanControl.PluginName.dll in the zip archive, got " + fileName));
-            return Result.Success(pluginSanityCheck[1]);
+            return Result.Success(nameParts[1]);
         }
 
         /// <summary>

@@ -68,7 +68,7 @@ public class InterfaceDeserializationMap<TAbstract> : JsonConverter, IDeserializ
         // Most matching properties wins, ties go to the type with fewest absent ones, and any tie
         // left goes to the type registered first. E.g. keys {Name, Points}: a type with 3
         // properties matching both beats one with 5 properties matching both.
-        var exact = _types
+        var bestMatchType = _types
             .Select(t => new
             {
                 type = t,
@@ -81,13 +81,13 @@ public class InterfaceDeserializationMap<TAbstract> : JsonConverter, IDeserializ
             .FirstOrDefault();
 
         // Only reached when no types were registered, since any registered type otherwise scores.
-        if(exact == null)
+        if(bestMatchType == null)
         {
             throw new Exception("No target type found for item with the following properties: " +
                 string.Join(", ", jsonObject.Properties()) + " ");
         }
 
-        return jsonObject.ToObject(exact, jser);
+        return jsonObject.ToObject(bestMatchType, jser);
     }
 
     public override void WriteJson(JsonWriter writer, object? value, JsonSerializer serializer)

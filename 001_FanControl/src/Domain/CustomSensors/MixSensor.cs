@@ -25,13 +25,13 @@ namespace FanControl.Domain.CustomSensors
 
         #region Constructors
 
-        public MixSensor(IMixSensorConfig _mixSensor, ISensorRepository<IConfiguredSensor<ISensorConfig>> sensorRepository)
-            : base(_mixSensor)
+        public MixSensor(IMixSensorConfig mixSensorConfig, ISensorRepository<IConfiguredSensor<ISensorConfig>> sensorRepository)
+            : base(mixSensorConfig)
         {
             _sensorRepository = sensorRepository;
             _sensorRepository.AvailableEntitiesChanged += UpdateSensors;
 
-            OnUpdateConfig(_mixSensor);
+            OnUpdateConfig(mixSensorConfig);
         }
 
         protected override void OnUpdateConfig(IMixSensorConfig config)
@@ -48,7 +48,7 @@ namespace FanControl.Domain.CustomSensors
 
         public override float? UpdateValue(float? previousValue)
         {
-            float? newSpeed = null;
+            float? newValue = null;
             ISensorSource newSource = null;
 
             // An empty selection or an unresolved source counts as missing. Unless missing sensors
@@ -57,14 +57,14 @@ namespace FanControl.Domain.CustomSensors
             {
                 Current = null;
 
-                return newSpeed;
+                return newValue;
             }
 
             switch (Config.SelectedMixFunction)
             {
                 case SensorMixFunction.Average:
                     // Average skips null source values. It is null when none has a value.
-                    newSpeed = _sensorSources.Average(s => s.Value);
+                    newValue = _sensorSources.Average(s => s.Value);
                     Current = null;
                     break;
                 case SensorMixFunction.Max:
@@ -83,7 +83,7 @@ namespace FanControl.Domain.CustomSensors
                         }
                     }
 
-                    newSpeed = currentMax != -999f ? currentMax : default(float?);
+                    newValue = currentMax != -999f ? currentMax : default(float?);
                     break;
                 case SensorMixFunction.Min:
                     // Like Max, but starts from float.MaxValue and is null when no source had a value.
@@ -98,26 +98,26 @@ namespace FanControl.Domain.CustomSensors
                         }
                     }
 
-                    newSpeed = newSource != null ? currentMin : default(float?);
+                    newValue = newSource != null ? currentMin : default(float?);
                     break;
 
                 case SensorMixFunction.Sum:
                     // Sum treats nulls as zero, unlike Subtract below.
-                    newSpeed = _sensorSources.Sum(x => x.Value);
+                    newValue = _sensorSources.Sum(x => x.Value);
                     newSource = null;
                     break;
                 case SensorMixFunction.Subtract:
                     if (_sensorSources.Length < 2)
                     {
-                        newSpeed = default;
+                        newValue = default;
                     }
                     else
                     {
                         // The first source minus all the others, for example 70, 20 and 5 give 45.
                         // Any null source makes the whole result null.
-                        newSpeed = _sensorSources[0].Value;
+                        newValue = _sensorSources[0].Value;
                         for (int i = 1; i < _sensorSources.Length; i++)
-                            newSpeed -= _sensorSources[i].Value;
+                            newValue -= _sensorSources[i].Value;
                     }
                     newSource = null;
                     break;
@@ -126,16 +126,16 @@ namespace FanControl.Domain.CustomSensors
             // Current names the source that supplied a Max or Min result. It stays null for the
             // other functions.
             Current = newSource;
-            return newSpeed;
+            return newValue;
         }
 
         public void Dispose()
         {
             _sensorRepository.AvailableEntitiesChanged -= UpdateSensors;
             if (_sensorSources != null)
-                foreach (var temp in _sensorSources)
-                    if (temp != null)
-                        temp.ConfigChanged -= SelectedSensor_ConfigChanged;
+                foreach (var source in _sensorSources)
+                    if (source != null)
+                        source.ConfigChanged -= SelectedSensor_ConfigChanged;
         }
 
         public ISensorSource Current { get; private set; }
@@ -147,9 +147,9 @@ namespace FanControl.Domain.CustomSensors
         private void UpdateSensors()
         {
             if (_sensorSources != null)
-                foreach (var temp in _sensorSources)
-                    if (temp != null)
-                        temp.ConfigChanged -= SelectedSensor_ConfigChanged;
+                foreach (var source in _sensorSources)
+                    if (source != null)
+                        source.ConfigChanged -= SelectedSensor_ConfigChanged;
 
             _sensorSources = Config.SelectedSensors?.Select(_sensorRepository.Get)?.ToArray() ?? Array.Empty<IConfiguredSensor<ISensorConfig>>();
             _selectedSources = _sensorSources;
@@ -158,9 +158,9 @@ namespace FanControl.Domain.CustomSensors
             // match SelectedSensors if any source was unresolved.
             _sensorSources = _sensorSources.Where(x => x != null).ToArray();
 
-            foreach (var temp in _sensorSources)
-                if (temp != null)
-                    temp.ConfigChanged += SelectedSensor_ConfigChanged;
+            foreach (var source in _sensorSources)
+                if (source != null)
+                    source.ConfigChanged += SelectedSensor_ConfigChanged;
 
             Update();
         }
@@ -174,10 +174,10 @@ namespace FanControl.Domain.CustomSensors
         {
             foreach (var (selected, i) in Config.SelectedSensors.Select((s, i) => (s, i)))
             {
-                var temp = _selectedSources[i];
-                if (temp is not null && !temp.IsEquivalentTo(selected))
+                var resolved = _selectedSources[i];
+                if (resolved is not null && !resolved.IsEquivalentTo(selected))
                 {
-                    UpdateConfig(new SerializableMixSensor(Config) { SelectedSensors = Config.SelectedSensors.Select((s, index) => index == i ? temp : s).ToArray() });
+                    UpdateConfig(new SerializableMixSensor(Config) { SelectedSensors = Config.SelectedSensors.Select((s, index) => index == i ? resolved : s).ToArray() });
                     return;
                 }
             }

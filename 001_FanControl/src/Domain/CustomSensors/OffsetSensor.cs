@@ -79,10 +79,10 @@ namespace FanControl.Domain.CustomSensors
 
         public override float? UpdateValue(float? previousValue)
         {
-            float? speedValue = _selectedTempSource?.Value;
+            float? sourceValue = _selectedTempSource?.Value;
 
             // No source or no reading gives null, not the previous value.
-            if (!speedValue.HasValue)
+            if (!sourceValue.HasValue)
                 return default;
 
             if (Config.Proportional)
@@ -91,12 +91,12 @@ namespace FanControl.Domain.CustomSensors
                 // turns it into 45.
                 float proportion = 1f + (float)Config.Offset / 100f;
 
-                return speedValue * proportion;
+                return sourceValue * proportion;
             }
             else
             {
                 float offset = (float)Config.Offset;
-                return speedValue + offset;
+                return sourceValue + offset;
             }
         }
     }

@@ -58,21 +58,21 @@ namespace FanControl.Domain.CustomSensors
 
         public override float? UpdateValue(float? previousValue)
         {
-            float? speedValue = _selectedTempSource?.Value;
+            float? sourceValue = _selectedTempSource?.Value;
 
             // With no reading or a window below 1, the raw value passes through and the history is
             // cleared, so averaging restarts after a gap.
-            if (!speedValue.HasValue || Config == null || Config.SelectedTime < 1)
+            if (!sourceValue.HasValue || Config == null || Config.SelectedTime < 1)
             {
                 _currentIndex = 0;
                 _averageBuffer = null;
-                return speedValue;
+                return sourceValue;
             }
 
             if (_averageBuffer == null)
                 _averageBuffer = Enumerable.Repeat((float?)null, Config.SelectedTime).ToArray();
 
-            _averageBuffer[_currentIndex] = speedValue;
+            _averageBuffer[_currentIndex] = sourceValue;
 
             // Wraps the write index back to 0 after the last slot.
             _currentIndex = _currentIndex == _averageBuffer.Length - 1 ? 0 : (_currentIndex + 1);

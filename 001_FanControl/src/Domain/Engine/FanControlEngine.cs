@@ -318,7 +318,7 @@ namespace FanControl.Domain.Engine
                 _tempSensors.AddRange(tempSensors);
 
                 // Speed sensors and controls get default configs, so they are always saved.
-                var fanSensors = _computerAccessLayer.AllSensors.Where(s => s.Type == BackendSensorType.RPM).Select(speedSesor => new Sensor(speedSesor, SerializableSensorConfig.DefaultConfig(speedSesor))).ToList();
+                var fanSensors = _computerAccessLayer.AllSensors.Where(s => s.Type == BackendSensorType.RPM).Select(speedSensor => new Sensor(speedSensor, SerializableSensorConfig.DefaultConfig(speedSensor))).ToList();
                 _speedSensors.AddRange(fanSensors);
 
                 var controls = _computerAccessLayer.ControlSensors.Select(controlSensor => new Control(controlSensor, SerializableControlConfig.DefaultConfig(controlSensor), _fanCurvesRepository, _fanSensorRepository)).ToList();
@@ -635,11 +635,11 @@ namespace FanControl.Domain.Engine
         /// hardware's queued task finishes, then released in the continuation, so whatever was
         /// deferred is applied only after the task completes.
         /// </summary>
-        private void ComputerAccessLayer_InternalRefresh((string sensorHash, System.Threading.Tasks.Task queuedTask, System.Action raiseEndEvent) args)
+        private void ComputerAccessLayer_InternalRefresh((string source, System.Threading.Tasks.Task queuedTask, System.Action cancel) args)
         {
-            if (_state.HasChanged(out bool configChanged))
+            if (_state.HasChanged(out bool isNew))
             {
-                if (configChanged)
+                if (isNew)
                 {
                     _state.SaveAllConfig(null);
                 }

@@ -69,7 +69,7 @@ namespace FanControl.Domain.FanCurves
             }
         }
 
-        protected override float? UpdateCommand(float? _previousCommand)
+        protected override float? UpdateCommand(float? previousCommand)
         {
             if (!_temperatureSensor.IsValid())
             {
@@ -79,13 +79,13 @@ namespace FanControl.Domain.FanCurves
 
             // With no previous command, the computed value is always returned, so the first run is
             // never held back by hysteresis.
-            if (_hysteresis!.Trigger(_temperatureSensor.Value!.Value, isOutsideLimits) || !_previousCommand.HasValue)
+            if (_hysteresis!.Trigger(_temperatureSensor.Value!.Value, isOutsideLimits) || !previousCommand.HasValue)
             {
                 return command;
             }
             else
             {
-                return _previousCommand;
+                return previousCommand;
             }
         }
 

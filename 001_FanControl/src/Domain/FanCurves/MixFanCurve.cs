@@ -66,7 +66,7 @@ namespace FanControl.Domain.FanCurves
             switch (Config.SelectedMixFunction)
             {
                 case MixFunction.Max:
-                    float val = minSpeed;
+                    float maxCommand = minSpeed;
                     bool anyCurveDefined = false;
 
                     foreach (IFanCurveCommand c in _selectedFanCurves)
@@ -74,9 +74,9 @@ namespace FanControl.Domain.FanCurves
                         float? speed = c.GetCommand();
                         // A null speed fails this comparison, so undefined inputs are skipped.
                         // Ties go to the later curve because of >=.
-                        if (speed >= val)
+                        if (speed >= maxCommand)
                         {
-                            val = (float)speed;
+                            maxCommand = (float)speed;
                             Current = c;
                             anyCurveDefined = true;
                         }
@@ -87,55 +87,55 @@ namespace FanControl.Domain.FanCurves
                     }
                     else
                     {
-                        return val;
+                        return maxCommand;
                     }
 
                 case MixFunction.Min:
-                    float val1 = maxSpeed;
-                    bool anyCurveDefined1 = false;
+                    float minCommand = maxSpeed;
+                    bool anyMinCurveDefined = false;
 
                     foreach (IFanCurveCommand c in _selectedFanCurves)
                     {
                         float? speed = c.GetCommand();
                         // Starts at the upper bound, so an input above maxSpeed is never picked.
-                        if (speed <= val1)
+                        if (speed <= minCommand)
                         {
-                            val1 = (float)speed!;
+                            minCommand = (float)speed!;
                             Current = c;
-                            anyCurveDefined1 = true;
+                            anyMinCurveDefined = true;
                         }
                     }
-                    if (!anyCurveDefined1)
+                    if (!anyMinCurveDefined)
                     {
                         return null;
                     }
                     else
                     {
-                        return val1;
+                        return minCommand;
                     }
 
                 case MixFunction.Sum:
                     Current = null;
-                    float valueS = 0;
-                    bool anyCurveDefined2 = false;
+                    float sumCommand = 0;
+                    bool anySumCurveDefined = false;
                     foreach (var c in _selectedFanCurves)
                     {
                         float? speed = c.GetCommand();
                         if (speed is not null)
                         {
-                            anyCurveDefined2 = true;
-                            valueS += (float)speed;
+                            anySumCurveDefined = true;
+                            sumCommand += (float)speed;
                         }
                     }
 
-                    if (!anyCurveDefined2)
+                    if (!anySumCurveDefined)
                     {
                         return null;
                     }
                     else
                     {
                         // Example: 60 + 70 = 130 in percent mode is clamped to 100.
-                        return valueS.Clamp(minSpeed, maxSpeed);
+                        return sumCommand.Clamp(minSpeed, maxSpeed);
                     }
 
                 case MixFunction.Average:
@@ -146,11 +146,11 @@ namespace FanControl.Domain.FanCurves
 
                 case MixFunction.Subtract:
                     Current = null;
-                    float? value0 = _selectedFanCurves.FirstOrDefault()!.GetCommand();
+                    float? firstCommand = _selectedFanCurves.FirstOrDefault()!.GetCommand();
                     // Sum over nullable values skips nulls, so a null subtrahend adds nothing. The
                     // first curve's value minus the rest, e.g. 80 - 30 - 10 = 40. The result is
                     // not clamped and can be negative.
-                    float? value1 = _selectedFanCurves.Skip(1).Sum((fc) =>
+                    float? negatedRestSum = _selectedFanCurves.Skip(1).Sum((fc) =>
                     {
                         float? speed = fc.GetCommand();
                         if (speed is null)
@@ -163,9 +163,9 @@ namespace FanControl.Domain.FanCurves
                         }
                     });
 
-                    if (value0 != null && value1 != null)
+                    if (firstCommand != null && negatedRestSum != null)
                     {
-                        return (float)value0 + (float)value1;
+                        return (float)firstCommand + (float)negatedRestSum;
                     }
                     else
                     {

@@ -23,21 +23,21 @@ namespace FanControl.Domain.Utilities
         /// </summary>
         public bool Trigger(float _currentValue, bool _forceTrigger = false)
         {
-            var trigger1 = false;
-            var trigger2 = false;
+            var up = false;
+            var down = false;
 
             if (_forceTrigger)
             {
-                trigger2 = _down.Trigger();
+                down = _down.Trigger();
             }
             else if (_currentValue > _previousValue)
             {
-                trigger1 = true;
+                up = true;
                 _down.Reset();
             }
             else if (_previousValue - _currentValue >= HysteresisValue)
             {
-                trigger2 = _down.Trigger();
+                down = _down.Trigger();
             }
             else
             {
@@ -45,7 +45,7 @@ namespace FanControl.Domain.Utilities
             }
 
             // The MinValue check lets the first reading after Reset through unconditionally.
-            if (trigger1 || trigger2 || _previousValue == float.MinValue)
+            if (up || down || _previousValue == float.MinValue)
             {
                 _previousValue = _currentValue;
 
@@ -96,22 +96,22 @@ namespace FanControl.Domain.Utilities
 
         public bool Trigger(float _currentValue, bool _forceTrigger = false)
         {
-            var trigger1 = false;
-            var trigger2 = false;
+            var up = false;
+            var down = false;
 
             if (_forceTrigger)
             {
-                trigger1 = _up.Trigger();
-                trigger2 = _down.Trigger();
+                up = _up.Trigger();
+                down = _down.Trigger();
             }
             else if (_currentValue - _previousValue >= HysteresisValue)
             {
-                trigger1 = _up.Trigger();
+                up = _up.Trigger();
                 _down.Reset();
             }
             else if (_previousValue - _currentValue >= HysteresisValue)
             {
-                trigger2 = _down.Trigger();
+                down = _down.Trigger();
                 _up.Reset();
             }
             else
@@ -119,7 +119,7 @@ namespace FanControl.Domain.Utilities
                 ResetResponseTime();
             }
 
-            if (trigger1 || trigger2 || _previousValue == float.MinValue)
+            if (up || down || _previousValue == float.MinValue)
             {
                 _previousValue = _currentValue;
 

@@ -12,9 +12,9 @@ namespace FanControl.Domain.Utilities
             // throws.
             var weights = fanCurves.ToDictionary(x => x.Name ?? string.Empty, _ => 0);
 
-            foreach (var sensorConfig in fanCurves)
+            foreach (var fanCurve in fanCurves)
             {
-                UpdateWeightsRecursive(weights, sensorConfig, fanCurves, 1);
+                UpdateWeightsRecursive(weights, fanCurve, fanCurves, 1);
             }
 
             // Curves with higher weight, the ones others depend on, come out first.

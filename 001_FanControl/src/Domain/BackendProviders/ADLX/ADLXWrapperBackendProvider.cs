@@ -21,7 +21,7 @@ namespace FanControl.Domain.BackendProviders.ADLX
         bool _initialized = false;
         bool? _isAvailable;
         bool _requestRefresh;
-        bool _imcompatibleDriver = false;
+        bool _incompatibleDriver = false;
         private readonly ILogger _logger;
 
         public SerializableAdlxWrapperSettings Settings { get; set; } = new SerializableAdlxWrapperSettings() { Enabled = true };
@@ -106,7 +106,7 @@ namespace FanControl.Domain.BackendProviders.ADLX
                 try
                 {
                     _wrapper = new ADLXWrapper.ADLXWrapper();
-                    if (_imcompatibleDriver)
+                    if (_incompatibleDriver)
                         _wrapper.InitializeWithIncompatibleDriver();
                     else
                         _wrapper.Initialize();
@@ -151,19 +151,19 @@ namespace FanControl.Domain.BackendProviders.ADLX
 
                     var fanSensors = gpusWithIndexes.Zip(_metricsProviders, (gpuWithI, m) => new ADLXFanSensor(gpuWithI, m)).ToArray();
                     // Fan control exists only for GPUs that have an entry in _fans.
-                    var sv = gpusWithIndexes.Zip(_metricsProviders, (a, b) => new {gpuWithIndexes = a, metricsProvider = b}).Where(x => _fans.ContainsKey(x.gpuWithIndexes.Item1.UniqueId)).Select(x => new ADLXControl(x.gpuWithIndexes, _fans[x.gpuWithIndexes.Item1.UniqueId], fanSensors[x.gpuWithIndexes.Item2], x.metricsProvider)).ToArray();
-                    ADLXTemperatureSensor[] hs = gpusWithIndexes.Zip(_metricsProviders, (gpuWithI, m) => new HotspotTemperatureSensor(gpuWithI, m)).ToArray();
-                    ADLXTemperatureSensor[] gs = gpusWithIndexes.Zip(_metricsProviders, (gpuWithI, m) => new GPUTemperatureSensor(gpuWithI, m)).ToArray();
-                    var ms = gpusWithIndexes.Zip(_metricsProviders, (a, b) => new {gpuWithIndexes = a, metricsProvider = b}).Where(x => x.metricsProvider.SupportsMemoryTemperature).Select(x => new GPUMemoryTemperatureSensor(x.gpuWithIndexes, x.metricsProvider)).ToArray();
-                    var its = gpusWithIndexes.Zip(_metricsProviders, (a, b) => new {gpuWithIndexes = a, metricsProvider = b}).Where(x => x.metricsProvider.SupportsIntakeTemperature).Select(x => new GPUIntakeTemperatureSensor(x.gpuWithIndexes, x.metricsProvider)).ToArray();
+                    var controls = gpusWithIndexes.Zip(_metricsProviders, (a, b) => new {gpuWithIndexes = a, metricsProvider = b}).Where(x => _fans.ContainsKey(x.gpuWithIndexes.Item1.UniqueId)).Select(x => new ADLXControl(x.gpuWithIndexes, _fans[x.gpuWithIndexes.Item1.UniqueId], fanSensors[x.gpuWithIndexes.Item2], x.metricsProvider)).ToArray();
+                    ADLXTemperatureSensor[] hotspotSensors = gpusWithIndexes.Zip(_metricsProviders, (gpuWithI, m) => new HotspotTemperatureSensor(gpuWithI, m)).ToArray();
+                    ADLXTemperatureSensor[] gpuTemperatureSensors = gpusWithIndexes.Zip(_metricsProviders, (gpuWithI, m) => new GPUTemperatureSensor(gpuWithI, m)).ToArray();
+                    var memoryTemperatureSensors = gpusWithIndexes.Zip(_metricsProviders, (a, b) => new {gpuWithIndexes = a, metricsProvider = b}).Where(x => x.metricsProvider.SupportsMemoryTemperature).Select(x => new GPUMemoryTemperatureSensor(x.gpuWithIndexes, x.metricsProvider)).ToArray();
+                    var intakeTemperatureSensors = gpusWithIndexes.Zip(_metricsProviders, (a, b) => new {gpuWithIndexes = a, metricsProvider = b}).Where(x => x.metricsProvider.SupportsIntakeTemperature).Select(x => new GPUIntakeTemperatureSensor(x.gpuWithIndexes, x.metricsProvider)).ToArray();
 
-                    foreach (var x in sv)
+                    foreach (var x in controls)
                         _controlSensors.Add(x);
 
                     foreach (var x in fanSensors)
                         _speedSensors.Add(x);
                     
-                    foreach (var x in hs.Concat(gs).Concat(ms).Concat(its))
+                    foreach (var x in hotspotSensors.Concat(gpuTemperatureSensors).Concat(memoryTemperatureSensors).Concat(intakeTemperatureSensors))
                         _tempSensors.Add(x);
 
                     return true;
@@ -174,7 +174,7 @@ namespace FanControl.Domain.BackendProviders.ADLX
                     // Orphaned objects get a terminate-only shutdown. Resetting the driver mode
                     // makes the next Open use the normal Initialize.
                     DisposeAll(e is ADLXResultException aDLXEx && aDLXEx.ADLXResult == ADLX_RESULT.ADLX_ORPHAN_OBJECTS);
-                    _imcompatibleDriver = false;
+                    _incompatibleDriver = false;
                     return false;
                 }
             }
@@ -205,11 +205,11 @@ namespace FanControl.Domain.BackendProviders.ADLX
                 RefreshRequested?.Invoke(this, EventArgs.Empty);
         }
 
-        internal bool IsAvailable(bool imcompatibleDriver = false)
+        internal bool IsAvailable(bool incompatibleDriver = false)
         {
             // Probes again unless the provider is open or a previous probe succeeded, and always
             // when the requested driver mode differs from the recorded one.
-            if (!(_initialized || _isAvailable == true) || imcompatibleDriver != _imcompatibleDriver)
+            if (!(_initialized || _isAvailable == true) || incompatibleDriver != _incompatibleDriver)
             {
                 bool supported = false;
                 bool initialized = false;
@@ -219,7 +219,7 @@ namespace FanControl.Domain.BackendProviders.ADLX
                     // Disposed at the end of the try block, so the ADLX objects are released
                     // before Terminate runs in finally.
                     using var disposable = new CompositeDisposable();
-                    if (imcompatibleDriver)
+                    if (incompatibleDriver)
                         wrapper.InitializeWithIncompatibleDriver();
                     else
                         wrapper.Initialize();
@@ -253,7 +253,7 @@ namespace FanControl.Domain.BackendProviders.ADLX
                     // The result and driver mode are recorded even when the probe throws.
                     // Terminate is called only if Initialize succeeded.
                     _isAvailable = supported;
-                    _imcompatibleDriver = imcompatibleDriver;
+                    _incompatibleDriver = incompatibleDriver;
                     if (initialized)
                         wrapper.Terminate();
                     wrapper.Dispose();

@@ -33,7 +33,7 @@ namespace FanControl.Domain.BackendProviders.LHM
         /// Private value list of the library's Sensor type, resolved once for all instances.
         /// DisableSensorHistory overwrites it so earlier readings are dropped.
         /// </summary>
-        private static FieldInfo _fieldInfo = Assembly.GetAssembly(typeof(Computer)).GetTypes().FirstOrDefault(x => x.Name.Equals("Sensor")).GetField("_values", BindingFlags.Instance | BindingFlags.NonPublic);
+        private static FieldInfo _sensorValuesField = Assembly.GetAssembly(typeof(Computer)).GetTypes().FirstOrDefault(x => x.Name.Equals("Sensor")).GetField("_values", BindingFlags.Instance | BindingFlags.NonPublic);
         private List<ISensor> _sensorsAdded = new List<ISensor>();
         private List<ISensor> _sensorsRemoved = new List<ISensor>();
 
@@ -291,7 +291,7 @@ namespace FanControl.Domain.BackendProviders.LHM
         {
             // A zero window together with a fresh empty list leaves the sensor holding no history.
             sensor.ValuesTimeWindow = TimeSpan.Zero;
-            _fieldInfo.SetValue(sensor, new List<SensorValue>());
+            _sensorValuesField.SetValue(sensor, new List<SensorValue>());
         }
 
         private void RemoveNvidiaGroup()
@@ -382,16 +382,16 @@ namespace FanControl.Domain.BackendProviders.LHM
                     if (_sensorsAdded.Count > 0)
                     {
                         var sensors = GetNonControlSensors(_sensorsAdded).ToArray();
-                        var fans = GetControlSensors(_sensorsAdded, sensors.Where(s => s.Type == BackendSensorType.RPM).ToArray()).ToArray();
+                        var controls = GetControlSensors(_sensorsAdded, sensors.Where(s => s.Type == BackendSensorType.RPM).ToArray()).ToArray();
                         _sensorsAdded.Clear();
-                        if (!fans.Any() && !sensors.Any())
+                        if (!controls.Any() && !sensors.Any())
                         {
                             return;
                         }
 
-                        var allSensors = string.Join(Environment.NewLine, fans.Concat(sensors).Select(x => x.Identifier));
-                        _logger.Log($"LHM detected new sensors and asked for a refresh: {allSensors}");
-                        _controlSensors.AddRange(fans);
+                        var newIdentifiers = string.Join(Environment.NewLine, controls.Concat(sensors).Select(x => x.Identifier));
+                        _logger.Log($"LHM detected new sensors and asked for a refresh: {newIdentifiers}");
+                        _controlSensors.AddRange(controls);
                         _allSensors.AddRange(sensors);
                         SensorChanged?.Invoke();
                         return;
@@ -408,11 +408,11 @@ namespace FanControl.Domain.BackendProviders.LHM
         private void DeactivateTimeStampCounter()
         {
             // Applies to every GenericCpu found.
-            var amdCPus = _computer.Hardware.OfType<GenericCpu>();
-            var hasTimeStampCounter = typeof(GenericCpu).GetField(GetBackingFieldName(nameof(GenericCpu.HasTimeStampCounter)), BindingFlags.Instance | BindingFlags.NonPublic);
-            foreach (var amdCpu in amdCPus)
+            var cpus = _computer.Hardware.OfType<GenericCpu>();
+            var hasTimeStampCounterField = typeof(GenericCpu).GetField(GetBackingFieldName(nameof(GenericCpu.HasTimeStampCounter)), BindingFlags.Instance | BindingFlags.NonPublic);
+            foreach (var cpu in cpus)
             {
-                hasTimeStampCounter.SetValue(amdCpu, false);
+                hasTimeStampCounterField.SetValue(cpu, false);
             }
         }
 
@@ -510,12 +510,12 @@ namespace FanControl.Domain.BackendProviders.LHM
                     // "control" becoming "fan", for example ".../control/1" with ".../fan/1". Only
                     // NVIDIA, AMD GPU and Cooler hardware are paired; all others keep
                     // PairedFanSensor null.
-                    string fanSensor = sensor.Identifier.ToString().Replace(SensorType.Control.ToString().ToLowerInvariant(), SensorType.Fan.ToString().ToLowerInvariant());
-                    foreach (LHMSensor fanSensor2 in fanSensors)
+                    string fanSensorIdentifier = sensor.Identifier.ToString().Replace(SensorType.Control.ToString().ToLowerInvariant(), SensorType.Fan.ToString().ToLowerInvariant());
+                    foreach (LHMSensor fanSensor in fanSensors)
                     {
-                        if (fanSensor2.Identifier.ToString() == fanSensor && fanSensor2.Type == BackendSensorType.RPM)
+                        if (fanSensor.Identifier.ToString() == fanSensorIdentifier && fanSensor.Type == BackendSensorType.RPM)
                         {
-                            PairedFanSensor = fanSensor2;
+                            PairedFanSensor = fanSensor;
                             return;
                         }
                     }
@@ -556,8 +556,8 @@ namespace FanControl.Domain.BackendProviders.LHM
         {
             // Shifts the value by one step so it never equals the requested one: 50 becomes 51,
             // while 99 and 100 both become 98.
-            var value2 = value >= 99 ? 98 : value + 1;
-            _sensor.Control.SetSoftware(value2);
+            var shiftedValue = value >= 99 ? 98 : value + 1;
+            _sensor.Control.SetSoftware(shiftedValue);
         }
     }
 }
