@@ -87,8 +87,7 @@ namespace FanControl.Domain
 			// Only top-level JSON files count, minus runtime files that may share the folder; the
 			// list is sorted by name.
 			var files = directory.GetFiles("*.json", SearchOption.TopDirectoryOnly).Select((f) => f.Name).Except(systemJsonFiles).Select(s => s).ToList();
-			IReadOnlyCollection<string> allConfigs = files.OrderBy(s => s).ToList();
-			return allConfigs;
+			return files.OrderBy(s => s).ToList();
 		}
 
 		/// <summary> Given a valid state name, deletes it and triggers an event to inform others that the available configs changed.
@@ -364,9 +363,7 @@ namespace FanControl.Domain
 				// With no cache registrations nothing is written, and false is returned.
 				if (cacheDictionary.Any())
 				{
-					var serialized = JsonConvert.SerializeObject(cacheDictionary, _jsonSerializerSettings);
-
-					File.WriteAllText(Path.Combine(_cacheFolder, CACHE_FILE), serialized);
+					File.WriteAllText(Path.Combine(_cacheFolder, CACHE_FILE), JsonConvert.SerializeObject(cacheDictionary, _jsonSerializerSettings));
 					return true;
 				}
 			}
@@ -391,9 +388,7 @@ namespace FanControl.Domain
 				}
 
 				cacheDictionary[key] = value;
-				var serialized = JsonConvert.SerializeObject(cacheDictionary, _jsonSerializerSettings);
-
-				File.WriteAllText(filePath, serialized);
+				File.WriteAllText(filePath, JsonConvert.SerializeObject(cacheDictionary, _jsonSerializerSettings));
 				return true;
 			}
 			catch (Exception ex) { _logger.Log(ex, $"{nameof(SavePartialCache)}"); }
@@ -519,9 +514,7 @@ namespace FanControl.Domain
 		public bool TryLoadFromCache<T>(string key, out T state)
 		{
 			state = default;
-			var filePath = Path.Combine(_cacheFolder, CACHE_FILE);
-
-			return TryReadState(filePath, out Dictionary<string, object> stateDictionary)
+			return TryReadState(Path.Combine(_cacheFolder, CACHE_FILE), out Dictionary<string, object> stateDictionary)
 				&& TryLoadApplicationState(stateDictionary, key, out state);
 		}
 
@@ -645,9 +638,7 @@ namespace FanControl.Domain
 
 		private bool TryReadStateFromCurrentFolder(string fileName, out Dictionary<string, object> state)
 		{
-			var filePath = Path.Combine(ConfigFolder, fileName);
-
-			return TryReadState(filePath, out state);
+			return TryReadState(Path.Combine(ConfigFolder, fileName), out state);
 		}
 
 

@@ -206,20 +206,17 @@ namespace FanControl.Domain
                     // interfaces overlap.
                     foreach (var plugin in plugins3)
                     {
-                        var pluginBackend = new PluginBackendProvider(plugin, _logger);
-                        _plugins.Add(pluginBackend);
+                        _plugins.Add(new PluginBackendProvider(plugin, _logger));
                     }
 
                     foreach (var plugin in plugins2.Except(plugins3))
                     {
-                        var pluginBackend = new PluginBackendProvider(plugin, _logger);
-                        _plugins.Add(pluginBackend);
+                        _plugins.Add(new PluginBackendProvider(plugin, _logger));
                     }
 
                     foreach (var plugin in loadedPlugins.Except(plugins2))
                     {
-                        var pluginBackend = new PluginBackendProvider(plugin, _logger);
-                        _plugins.Add(pluginBackend);
+                        _plugins.Add(new PluginBackendProvider(plugin, _logger));
                     }
 
                     foreach (var plugin in _plugins)

@@ -302,18 +302,15 @@ namespace FanControl.Domain
 
                     foreach (var plugin3 in plugins3)
                     {
-                        var driver = new PluginBackendProvider(plugin3, _logger);
-                        _plugins.Add(driver);
+                        _plugins.Add(new PluginBackendProvider(plugin3, _logger));
                     }
                     foreach (var plugin2 in plugins2.Except(plugins3))
                     {
-                        var driver = new PluginBackendProvider(plugin2, _logger);
-                        _plugins.Add(driver);
+                        _plugins.Add(new PluginBackendProvider(plugin2, _logger));
                     }
                     foreach (var plugin in allPluginProviders.Except(plugins2))
                     {
-                        var driver = new PluginBackendProvider(plugin, _logger);
-                        _plugins.Add(driver);
+                        _plugins.Add(new PluginBackendProvider(plugin, _logger));
                     }
 
                     // Disabled plugins stay in _plugins, so they still appear in LoadedPlugins,
@@ -574,8 +571,7 @@ namespace FanControl.Domain
         public IEnumerable<(string PluginName, ISensorProvider SensorProvider)> LoadedPlugins => _plugins.Select(plugin =>
         {
             ISensorProvider sensorProvider = plugin;
-            var result = (plugin.Name, sensorProvider);
-            return result;
+            return (plugin.Name, sensorProvider);
         }).ToArray();
 
         public string GetReport()

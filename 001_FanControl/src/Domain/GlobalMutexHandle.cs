@@ -10,14 +10,12 @@ namespace FanControl.Domain
     {
         public static GlobalMutexHandle CreateEngineMutex()
         {
-            var mutexId = Prefix(GlobalMutexHandle.MUTEX_ID);
-            return new GlobalMutexHandle(mutexId);
+            return new GlobalMutexHandle(Prefix(GlobalMutexHandle.MUTEX_ID));
         }
 
         public static GlobalMutexHandle CreateServiceTrayMutex()
         {
-            var mutexId = Prefix(GetServiceTrayMutexId());
-            return new GlobalMutexHandle(mutexId);
+            return new GlobalMutexHandle(Prefix(GetServiceTrayMutexId()));
         }
 
         /// <summary>

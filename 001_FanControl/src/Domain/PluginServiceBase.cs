@@ -198,8 +198,7 @@ namespace FanControl.Domain
             {
                 try
                 {
-                    var instance = CreateInstance<T>(typ);
-                    instances.Add(instance);
+                    instances.Add(CreateInstance<T>(typ));
                 }
                 catch (Exception ex)
                 {

@@ -21,7 +21,6 @@ public class G17DoubleConverter : JsonConverter<double>
     {
         // G17 keeps enough digits that the written text parses back to the same double, in
         // invariant culture so the decimal point is always a dot.
-        var stringValue = value.ToString("G17", CultureInfo.InvariantCulture);
-        writer.WriteRawValue(stringValue);
+        writer.WriteRawValue(value.ToString("G17", CultureInfo.InvariantCulture));
     }
 }

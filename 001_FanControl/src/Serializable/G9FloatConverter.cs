@@ -20,7 +20,6 @@ public class G9FloatConverter : JsonConverter<float>
     {
         // G9 is enough digits for a float to parse back to the same value, e.g. 0.1f writes as
         // 0.100000001.
-        var stringValue = value.ToString("G9", CultureInfo.InvariantCulture);
-        writer.WriteRawValue(stringValue);
+        writer.WriteRawValue(value.ToString("G9", CultureInfo.InvariantCulture));
     }
 }

@@ -91,8 +91,7 @@ public class InterfaceContractJsonConverter : JsonConverter
         {
             // Nested interface-typed values recurse with a converter for that interface instead of
             // using the runtime class.
-            var converter = new InterfaceContractJsonConverter(declaredType);
-            converter.WriteJson(writer, value, serializer);
+            new InterfaceContractJsonConverter(declaredType).WriteJson(writer, value, serializer);
         }
         else
         {

@@ -95,8 +95,7 @@ namespace FanControl.Domain.CustomSensors
             }
             else
             {
-                float offset = (float)Config.Offset;
-                return sourceValue + offset;
+                return sourceValue + (float)Config.Offset;
             }
         }
     }

@@ -314,15 +314,12 @@ namespace FanControl.Domain.Engine
             {
                 // Temperature sensors start with no config; ShouldSaveSensor relies on that to
                 // skip them.
-                var tempSensors = _computerAccessLayer.AllSensors.Where(s => s.Type == BackendSensorType.Temperature).Select(tempSensor => new Sensor(tempSensor, config: null)).ToList();
-                _tempSensors.AddRange(tempSensors);
+                _tempSensors.AddRange(_computerAccessLayer.AllSensors.Where(s => s.Type == BackendSensorType.Temperature).Select(tempSensor => new Sensor(tempSensor, config: null)).ToList());
 
                 // Speed sensors and controls get default configs, so they are always saved.
-                var fanSensors = _computerAccessLayer.AllSensors.Where(s => s.Type == BackendSensorType.RPM).Select(speedSensor => new Sensor(speedSensor, SerializableSensorConfig.DefaultConfig(speedSensor))).ToList();
-                _speedSensors.AddRange(fanSensors);
+                _speedSensors.AddRange(_computerAccessLayer.AllSensors.Where(s => s.Type == BackendSensorType.RPM).Select(speedSensor => new Sensor(speedSensor, SerializableSensorConfig.DefaultConfig(speedSensor))).ToList());
 
-                var controls = _computerAccessLayer.ControlSensors.Select(controlSensor => new Control(controlSensor, SerializableControlConfig.DefaultConfig(controlSensor), _fanCurvesRepository, _fanSensorRepository)).ToList();
-                _controls.AddRange(controls);
+                _controls.AddRange(_computerAccessLayer.ControlSensors.Select(controlSensor => new Control(controlSensor, SerializableControlConfig.DefaultConfig(controlSensor), _fanCurvesRepository, _fanSensorRepository)).ToList());
             }
         }
 
@@ -589,14 +586,11 @@ namespace FanControl.Domain.Engine
             // is not changed while it is enumerated.
             foreach (TConfigurable item in targetCollection.Where(s => config.All(t => !t.IsEquivalentTo(s))).ToArray())
             {
-                TConfigurable h = item;
-                TConfigType newConfig = new TConfigType
+                item.UpdateConfig(new TConfigType
                 {
-                    NickName = h.Name,
-                    Identifier = h.Identifier,
-                };
-
-                h.UpdateConfig(newConfig);
+                    NickName = item.Name,
+                    Identifier = item.Identifier,
+                });
             }
         }
 
@@ -604,7 +598,7 @@ namespace FanControl.Domain.Engine
         {
             lock (_lock)
             {
-                var fsc = new SerializableFanControlConfig
+                return new SerializableFanControlConfig
                 {
                     Controls = _controls.Select(c => c.Config).ToArray(),
                     FanCurves = _fanCurves.Select(fc => fc.Config).ToArray(),
@@ -614,7 +608,6 @@ namespace FanControl.Domain.Engine
                     TemperatureSensors = _tempSensors.Where(ShouldSaveSensor).Select(x => x.Config).ToArray(),
                     FanSensors = _speedSensors.Select(x => x.Config).ToArray(),
                 };
-                return fsc;
             }
         }
 

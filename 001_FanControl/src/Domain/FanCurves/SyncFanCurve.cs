@@ -54,8 +54,7 @@ namespace FanControl.Domain.FanCurves
             {
                 // Proportional offset is a percentage, e.g. offset -20 gives 0.8, so 50 becomes
                 // 40.
-                var x = 1 + (Config.SelectedOffset / 100f);
-                return originalSpeed * x;
+                return originalSpeed * (1 + (Config.SelectedOffset / 100f));
             }
             else
             {

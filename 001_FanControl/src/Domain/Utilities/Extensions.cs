@@ -124,8 +124,7 @@ namespace FanControl.Domain.Utilities
                 // is added.
                 if (result.Content?.FailedProviders.Count > 0)
                 {
-                    var msg = string.Join(Environment.NewLine, result.Content.FailedProviders.Select(fp => $"{fp} could not initialize or has no sensors."));
-                    return nice + Environment.NewLine + msg;
+                    return nice + Environment.NewLine + string.Join(Environment.NewLine, result.Content.FailedProviders.Select(fp => $"{fp} could not initialize or has no sensors."));
                 }
                 return nice;
             }
@@ -213,8 +212,7 @@ namespace FanControl.Domain.Utilities
 
         public static void HandleConfigIdentifierChange<TConfig, TId>(this IConfigurable<TConfig> configurable, TId newId, Func<TConfig, TId, TConfig> cloneAndSet)
         {
-            var newConfig = cloneAndSet.Invoke(configurable.Config, newId);
-            configurable.UpdateConfig(newConfig);
+            configurable.UpdateConfig(cloneAndSet.Invoke(configurable.Config, newId));
         }
 
         private static bool AreGPUSensors(ISensorId self, ISensorId other)

@@ -61,8 +61,7 @@ namespace FanControl.Domain.BackendProviders.ADLX
             {
                 if (value == Value)
                     return;
-                var range = _manualFanTuning.TargetFanSpeed.MinimumFanSpeedRange;
-                var tuning = GetRPM(value, range);
+                var tuning = GetRPM(value, _manualFanTuning.TargetFanSpeed.MinimumFanSpeedRange);
                 _manualFanTuning.TargetFanSpeed.SetMinimumFanSpeed(tuning);
                 // The target is also lowered only when decreasing, because a new minimum alone
                 // does not pull the speed down.

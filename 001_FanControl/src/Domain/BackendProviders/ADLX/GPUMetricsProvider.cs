@@ -198,20 +198,17 @@ namespace FanControl.Domain.BackendProviders.ADLX
 
         private void UpdateFromStruct3()
         {
-            GPUMetricsStruct3 metrics = _performanceMonitor.GetGPUMetricsStruct3(_gpu);
-            Update(metrics);
+            Update(_performanceMonitor.GetGPUMetricsStruct3(_gpu));
         }
 
         private void UpdateFromTrackingStruct3()
         {
-            GPUMetricsStruct3 metrics = _performanceMonitor.GetGPUMetricsStruct3FromTracking(_gpu);
-            Update(metrics);
+            Update(_performanceMonitor.GetGPUMetricsStruct3FromTracking(_gpu));
         }
 
         private void UpdateFromStruct()
         {
-            ADLXWrapper.GPUMetricsStruct metrics = _performanceMonitor.GetGPUMetricsStruct(_gpu);
-            Update(metrics);
+            Update(_performanceMonitor.GetGPUMetricsStruct(_gpu));
         }
 
         /// <summary>
@@ -241,14 +238,12 @@ namespace FanControl.Domain.BackendProviders.ADLX
 
         private void UpdateFromTrackingStruct()
         {
-            ADLXWrapper.GPUMetricsStruct metrics = _performanceMonitor.GetGPUMetricsStructFromTracking(_gpu);
-            Update(metrics);
+            Update(_performanceMonitor.GetGPUMetricsStructFromTracking(_gpu));
         }
 
         private void UpdateFromStruct1()
         {
-            ADLXWrapper.GPUMetricsStruct1 metrics = _performanceMonitor.GetGPUMetricsStruct1(_gpu);
-            Update(metrics);
+            Update(_performanceMonitor.GetGPUMetricsStruct1(_gpu));
         }
 
         private void Update(ADLXWrapper.GPUMetricsStruct1 metrics)
@@ -263,8 +258,7 @@ namespace FanControl.Domain.BackendProviders.ADLX
 
         private void UpdateFromTrackingStruct1()
         {
-            ADLXWrapper.GPUMetricsStruct1 metrics = _performanceMonitor.GetGPUMetricsStruct1FromTracking(_gpu);
-            Update(metrics);
+            Update(_performanceMonitor.GetGPUMetricsStruct1FromTracking(_gpu));
         }
     }
 }

@@ -123,8 +123,7 @@ namespace FanControl.Domain.BackendProviders.LHM
                 // Fan sensors must be collected before controls are built so they can be paired.
                 // Controls are also appended to _allSensors, so AllSensors includes them.
                 var fanSensors = _allSensors.Where(x => x.Type == BackendSensorType.RPM).ToList();
-                var controlSensors = GetControlSensors(allSensors, fanSensors);
-                _controlSensors.AddRange(controlSensors);
+                _controlSensors.AddRange(GetControlSensors(allSensors, fanSensors));
                 _allSensors.AddRange(_controlSensors);
             }
             catch (Exception ex)
