@@ -284,7 +284,7 @@ namespace FanControl.Domain
                 else if (_currentPairedFanSensor?.Value == 0)
                 {
                     // After the timeout, a still-stalled fan gets +3% per update until it turns.
-                    return (previousCommand + 3).Clamp(0, COMMAND_MAX);
+                    return (previousCommand + 3).Clamp(COMMAND_MIN, COMMAND_MAX);
                 }
             }
             else

@@ -23,13 +23,13 @@ public class SerializableGraphFanCurve : SerializableFanCurve, IGraphFanCurveCon
 
     public ISensorId SelectedTempSource { get; set; } = default!;
 
-    public double MaximumTemperature { get; set; } = 120;
+    public double MaximumTemperature { get; set; } = GraphConsts.DEFAULT_MAXIMUM_TEMPERATURE;
 
-    public double MinimumTemperature { get; set; } = 20;
+    public double MinimumTemperature { get; set; } = GraphConsts.DEFAULT_MINIMUM_TEMPERATURE;
 
     public IHysteresisConfig HysteresisConfig { get; set; } = new SerializableHysteresisConfig();
 
-    public int MaximumCommand { get; set; } = 100;
+    public int MaximumCommand { get; set; } = GraphConsts.DEFAULT_MAXIMUM_PERCENT;
 
     public bool IsHidden { get; set; }
 

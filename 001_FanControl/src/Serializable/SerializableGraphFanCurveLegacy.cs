@@ -26,15 +26,15 @@ public class SerializableGraphFanCurveLegacy : SerializableFanCurve, IGraphFanCu
 
     public int SelectedResponseTime { get; set; }
 
-    public double MaximumTemperature { get; set; } = 120;
+    public double MaximumTemperature { get; set; } = GraphConsts.DEFAULT_MAXIMUM_TEMPERATURE;
 
-    public double MinimumTemperature { get; set; } = 20;
+    public double MinimumTemperature { get; set; } = GraphConsts.DEFAULT_MINIMUM_TEMPERATURE;
 
     public bool IgnoreHysteresisAtLimits { get; set; } = true;
 
     public bool OneWayHysteresis { get; set; }
 
-    public int MaximumCommand { get; set; } = 100;
+    public int MaximumCommand { get; set; } = GraphConsts.DEFAULT_MAXIMUM_PERCENT;
 
     public bool IsHidden { get; set; }
 

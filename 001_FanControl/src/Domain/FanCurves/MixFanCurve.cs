@@ -61,7 +61,7 @@ namespace FanControl.Domain.FanCurves
             // otherwise.
             var cm = _selectedFanCurves[0].CommandMode;
             var minSpeed = 0f;
-            var maxSpeed = cm == CommandMode.RPM ? 10000 : 100;
+            var maxSpeed = cm == CommandMode.RPM ? Constants.MAXIMUM_COMMAND_RPM : Constants.MAXIMUM_COMMAND_PERCENT;
 
             switch (Config.SelectedMixFunction)
             {
