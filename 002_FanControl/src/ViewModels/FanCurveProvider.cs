@@ -19,18 +19,18 @@ namespace FanControl.ViewModels
 
         public class FanCurveChoice : IFanCurveChoice<TContext>
         {
-            private readonly Func<string> _customSensorTypeName;
+            private readonly Func<string> _fanCurveTypeName;
             private readonly PackIconKind _packIconKind;
             private readonly Func<TContext, IFanCurveViewModel> _defaultFactory;
 
             public FanCurveChoice(Func<string> name, PackIconKind packIconKind, Func<TContext, IFanCurveViewModel> defaultFactory)
             {
-                _customSensorTypeName = name;
+                _fanCurveTypeName = name;
                 _packIconKind = packIconKind;
                 _defaultFactory = defaultFactory;
             }
 
-            public string Name => _customSensorTypeName.Invoke();
+            public string Name => _fanCurveTypeName.Invoke();
             public PackIconKind Icon => _packIconKind;
             public IFanCurveViewModel CreateNew(TContext context)
             {
@@ -52,12 +52,12 @@ namespace FanControl.ViewModels
             // With no ordering delegate set, records are read in their stored order.
             var orderedAndCombined = _orderingDelegate?.Invoke(fanCurves) ?? fanCurves;
 
-            foreach (var fanCurveSeriable in orderedAndCombined)
+            foreach (var storedFanCurve in orderedAndCombined)
             {
                 // Lookup is by the exact runtime type, so a subclass of a registered type is
                 // skipped, as is any unregistered type, and nothing is yielded for it.
-                if (_deserializeFactories.TryGetValue(fanCurveSeriable.GetType(), out var func))
-                    yield return func.Invoke(context, fanCurveSeriable);
+                if (_deserializeFactories.TryGetValue(storedFanCurve.GetType(), out var func))
+                    yield return func.Invoke(context, storedFanCurve);
             }
         }
 

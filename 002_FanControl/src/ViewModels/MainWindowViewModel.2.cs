@@ -385,7 +385,7 @@ namespace FanControl.ViewModels
             // Unhooks every handler added in the constructor, so the long-lived services hold no
             // reference to this instance.
             _computerAccessLayer.InternalRefresh -= ComputerAccessLayer_InternalRefresh;
-            _state.CurrentConfigFileNameChanged -= ApplicationContext_CurrentApplicationStateFileNameChanged;
+            _state.CurrentConfigFileNameChanged -= State_CurrentConfigFileNameChanged;
             _applicationClock.EnabledChanged -= ApplicationClock_EnabledChanged;
             _engine.ConfigLoaded -= Engine_ConfigLoaded;
 
@@ -669,7 +669,7 @@ namespace FanControl.ViewModels
             _context.Invoke(OpenErrorLogCommand.RaiseCanExecuteChanged);
         }
 
-        private void ApplicationContext_CurrentApplicationStateFileNameChanged(string newFileName)
+        private void State_CurrentConfigFileNameChanged(string newFileName)
         {
             _context.Invoke(() => // Invoke to ensure we're not blocking IO thread
             {

@@ -348,7 +348,7 @@ namespace FanControl.ViewModels
 			FanSensors.Clear();
 
 			_computerAccessLayer.InternalRefresh -= ComputerAccessLayer_InternalRefresh;
-			_state.CurrentConfigFileNameChanged -= ApplicationContext_CurrentApplicationStateFileNameChanged;
+			_state.CurrentConfigFileNameChanged -= State_CurrentConfigFileNameChanged;
 			_applicationClock.EnabledChanged -= ApplicationClock_EnabledChanged;
 			_engine.ConfigLoaded -= Engine_ConfigLoaded;
 
@@ -651,7 +651,7 @@ namespace FanControl.ViewModels
 		/// The title always updates, but the "loaded" snackbar appears only while the window is
 		/// visible.
 		/// </summary>
-		private void ApplicationContext_CurrentApplicationStateFileNameChanged(string newFileName)
+		private void State_CurrentConfigFileNameChanged(string newFileName)
 		{
 			_context.Invoke(() =>
 			{

@@ -67,9 +67,9 @@ namespace FanControl.ViewModels
                 return _fanCurveViewModelFactory.CreateViewModel(domainCurve);
             }, new DomainObjectComparerById<IConfiguredFanCurve<IFanCurveConfig>, IFanCurveId>());
 
-            _customSensorSynchronizer = new CollectionSynchronizer<IConfigured<ISensorConfig>, ISensorSourceViewModel>(fanControl.CustomSensors, CustomSensors, (domainCurve) =>
+            _customSensorSynchronizer = new CollectionSynchronizer<IConfigured<ISensorConfig>, ISensorSourceViewModel>(fanControl.CustomSensors, CustomSensors, (domainSensor) =>
             {
-                return _customSensorViewModelFactory.CreateViewModel(domainCurve);
+                return _customSensorViewModelFactory.CreateViewModel(domainSensor);
             }, new DomainObjectComparerById<IConfigured<ISensorConfig>, ISensorId>());
 
             // FanCurves and FanSensors must exist first, because each ControlViewModel is given
@@ -118,7 +118,7 @@ namespace FanControl.ViewModels
             ShowSensorsHelpDialogCommand = new AsyncCommand(() => new Utilities.HelpDialogs(context, _dialogService).CustomSensors());
 
             _computerAccessLayer.InternalRefresh += ComputerAccessLayer_InternalRefresh;
-            _state.CurrentConfigFileNameChanged += ApplicationContext_CurrentApplicationStateFileNameChanged;
+            _state.CurrentConfigFileNameChanged += State_CurrentConfigFileNameChanged;
             _applicationClock.EnabledChanged += ApplicationClock_EnabledChanged;
             _engine.ConfigLoaded += Engine_ConfigLoaded;
             _logger.OnLog += Logger_OnLog;

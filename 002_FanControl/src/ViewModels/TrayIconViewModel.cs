@@ -57,9 +57,7 @@ public class TrayIconViewModel : ViewModel
         var nameParts = parts[0].Trim().Split(' ');
         // The first piece needs at least two space-separated words, otherwise the label is empty.
         if (nameParts.Length < 2) return string.Empty;
-        var sensor = nameParts[1];
-
-        return string.Join("-", parts.Skip(1)).Trim() + $" ({sensor})";
+        return string.Join("-", parts.Skip(1)).Trim() + $" ({nameParts[1]})";
     }
 
     internal TrayIconSettings Serialize()

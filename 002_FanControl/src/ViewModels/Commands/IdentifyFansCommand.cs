@@ -56,9 +56,9 @@ namespace FanControl.ViewModels.Commands
             }
 
             // Empty when the dialog was cancelled, so nothing is renamed.
-            foreach (var name in names)
+            foreach (var pair in names)
             {
-                name.Key.NickName = name.Value;
+                pair.Key.NickName = pair.Value;
             }
         }
     }

@@ -81,13 +81,13 @@ namespace FanControl.ViewModels.Utilities
                 return;
             }
 
-            var descriptionResult = await GetSettings();
-            if (!descriptionResult.IsSuccess)
+            var settingsResult = await GetSettings();
+            if (!settingsResult.IsSuccess)
             {
                 return;
             }
 
-            var settings = descriptionResult.Content;
+            var settings = settingsResult.Content;
 
 
             var identificationResult = await GetIdentifiedNames();
@@ -124,7 +124,7 @@ namespace FanControl.ViewModels.Utilities
                 await _dialogService.ShowDialog<MessageDialog>(MessageViewModel.Error(_applicationContext, _dialogService, Resources.AssistedSetup.ExceptionDuringSetup));
                 return;
             }
-            var congrats = await _dialogService.ShowDialog<MessageDialog>(new MessageViewModel(_applicationContext, _dialogService)
+            await _dialogService.ShowDialog<MessageDialog>(new MessageViewModel(_applicationContext, _dialogService)
             {
                 Title = Resources.AssistedSetup.AllDone,
                 Icon = PackIconKind.PartyPopper,
@@ -180,9 +180,7 @@ namespace FanControl.ViewModels.Utilities
             {
                 // Only controls that already have a paired fan sensor are offered for naming, and
                 // the state is held while naming runs.
-                var result = new FanIdentificationUtility(_applicationContext, _controls.Where(x => x.PairedFanSensor != null));
-
-                return await result.Run(_dialogService);
+                return await new FanIdentificationUtility(_applicationContext, _controls.Where(x => x.PairedFanSensor != null)).Run(_dialogService);
             }
         }
         private async Task<IResult> RunSensorSettings()
@@ -209,9 +207,9 @@ namespace FanControl.ViewModels.Utilities
             var calibrations = new Dictionary<ControlViewModel, Calibration>();
             using (_state.Hold())
             {
-                pairs.AddRange(await FanPairingUtility(progress, cancellationToken));
+                pairs.AddRange(await RunFanPairing(progress, cancellationToken));
                 pairs.ToList().ForEach(kv => kv.Key.PairedFanSensor = kv.Value);
-                calibrations.AddRange(await FanCalibrationUtility(progress, cancellationToken));
+                calibrations.AddRange(await RunFanCalibration(progress, cancellationToken));
             }
             // After the hold is released, every control is rewritten. Unpaired controls are
             // hidden. Start, stop and calibration are cleared first, so a control without a
@@ -250,19 +248,17 @@ namespace FanControl.ViewModels.Utilities
 
             return Result.Success();
         }
-        private async Task<IDictionary<ControlViewModel, FanSensorViewModel>> FanPairingUtility(IProgress progress, System.Threading.CancellationToken cancellationToken)
+        private async Task<IDictionary<ControlViewModel, FanSensorViewModel>> RunFanPairing(IProgress progress, System.Threading.CancellationToken cancellationToken)
         {
             progress.Title = Resources.AssistedSetup.ControlSpeedPairing;
             // All controls are passed both as the ones to pair and as the full control set, unlike
             // single-fan pairing.
-            var result = new FanControlPairingUtility(_controls, _controls, _rpms);
-            return await result.Run(progress, cancellationToken);
+            return await new FanControlPairingUtility(_controls, _controls, _rpms).Run(progress, cancellationToken);
         }
-        private async Task<IDictionary<ControlViewModel, Calibration>> FanCalibrationUtility(IProgress progress, System.Threading.CancellationToken cancellationToken)
+        private async Task<IDictionary<ControlViewModel, Calibration>> RunFanCalibration(IProgress progress, System.Threading.CancellationToken cancellationToken)
         {
             progress.Title = Resources.AssistedSetup.ControlSpeedCalibration;
-            var result = new FanCalibrationUtility(_controls.Where(c => c.PairedFanSensor is not null).ToArray());
-            return await result.Run(progress, cancellationToken);
+            return await new FanCalibrationUtility(_controls.Where(c => c.PairedFanSensor is not null).ToArray()).Run(progress, cancellationToken);
         }
     }
 }

@@ -48,24 +48,24 @@ namespace FanControl.ViewModels.Utilities
         /// </summary>
         public async Task<ISensorSource> AutomaticPairSingleFan(ControlViewModel controlViewModel)
         {
-            var progressDialogTask = new FanControlPairingUtility(new[] { controlViewModel }, _controls, _sensors);
+            var pairingUtility = new FanControlPairingUtility(new[] { controlViewModel }, _controls, _sensors);
             //Run pairing task
 
             using (_state.Hold())
             {
-                var resultx = await _dialogService.ProgressDialog(progressDialogTask.Run);
+                var result = await _dialogService.ProgressDialog(pairingUtility.Run);
 
 
-                if (resultx.IsSuccess)
+                if (result.IsSuccess)
                 {
-                    if (resultx.Content.TryGetValue(controlViewModel, out var fs))
+                    if (result.Content.TryGetValue(controlViewModel, out var fs))
                     {
                         return fs;
                     }
                 }
                 else {
                     // Logged only when the failure carries an exception.
-                    LogResultIfFailed(resultx, "Pair single fan");
+                    LogResultIfFailed(result, "Pair single fan");
                     await _dialogService.ShowDialog<MessageDialog>(MessageViewModel.Error(_dispatcher, _dialogService, Resources.AssistedSetup.ExceptionDuringSetup));
                 }
             }
@@ -177,9 +177,9 @@ namespace FanControl.ViewModels.Utilities
                 controlToTest.SelectedCommandStepUp = 50f;
                 controlToTest.SelectedCommandStepDown = 50f;
 
-                var fanIdentificationViewModel = new ManualPairSingleFanViewModel(controlToTest, _sensors, _dispatcher);
+                var manualPairViewModel = new ManualPairSingleFanViewModel(controlToTest, _sensors, _dispatcher);
 
-                var suggestionDialog = new MessageViewModel(_dispatcher, _dialogService)
+                var manualPairDialog = new MessageViewModel(_dispatcher, _dialogService)
                 {
                     Title = Resources.ControlCard.ManualPairSingleFanDescription,
                     Icon = PackIconKind.HandPoint,
@@ -188,19 +188,19 @@ namespace FanControl.ViewModels.Utilities
 #pragma warning restore WPF0001 // Fixed
                     OkText = Resources.Common.Ok,
                     CancelVisible = true,
-                    Items = { fanIdentificationViewModel }
+                    Items = { manualPairViewModel }
                 };
 
-                await _dialogService.ShowDialog<MessageDialog>(suggestionDialog);
+                await _dialogService.ShowDialog<MessageDialog>(manualPairDialog);
 
-                if (suggestionDialog.CancelPressed)
+                if (manualPairDialog.CancelPressed)
                 {
                     return controlToTest.PairedFanSensor;
                 }
                 else
                 {
                     // May be null if no sensor was selected before OK.
-                    return fanIdentificationViewModel.SelectedFanSensor;
+                    return manualPairViewModel.SelectedFanSensor;
                 }
             }
         }

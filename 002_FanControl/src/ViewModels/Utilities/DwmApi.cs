@@ -38,8 +38,8 @@ namespace FanControl.ViewModels.Utilities
         public static void SetTitleBarDarkMode(nint hwnd, bool isDarkMode)
         {
             // DWM expects a 4-byte BOOL, so true becomes 1 and false becomes 0.
-            uint yes = Convert.ToUInt32(isDarkMode);
-            DwmSetWindowAttribute(hwnd, DWMWINDOWATTRIBUTE.DWMWA_USE_IMMERSIVE_DARK_MODE, ref yes, (uint)Marshal.SizeOf(yes));
+            uint value = Convert.ToUInt32(isDarkMode);
+            DwmSetWindowAttribute(hwnd, DWMWINDOWATTRIBUTE.DWMWA_USE_IMMERSIVE_DARK_MODE, ref value, (uint)Marshal.SizeOf(value));
         }
 
         public static void SetTitleBarBorderColor(nint hwnd, uint colorHex)
@@ -71,7 +71,7 @@ namespace FanControl.ViewModels.Utilities
         public static uint RgbToColorRef(int r, int g, int b)
         {
             // 0x00BBGGRR
-            return (uint)Convert.ToUInt32((b << 16) | (g << 8) | r);
+            return Convert.ToUInt32((b << 16) | (g << 8) | r);
         }
     }
 }

@@ -55,8 +55,7 @@ namespace FanControl.ViewModels.Utilities
             {
                 while (messageLoop)
                 {
-                    var str = string.Format(FanRes.TestingAt, currentStep, currentVal, $"{control.PairedFanSensor.Value:N0}");
-                    setState(str, null);
+                    setState(string.Format(FanRes.TestingAt, currentStep, currentVal, $"{control.PairedFanSensor.Value:N0}"), null);
                     // Cancelling the token ends this loop by throwing out of the delay.
                     await Task.Delay(500, cancellationToken);
                 }

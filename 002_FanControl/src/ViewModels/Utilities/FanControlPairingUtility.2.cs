@@ -88,10 +88,9 @@ namespace FanControl.ViewModels.Utilities
                 progress.Text = TextFormatter.TrailingPeriod($"{FanRes.Testing} \"{control.NickName}\"", 3);
                 // Sensors already paired are excluded, so no two controls receive the same sensor.
                 var currentResult = await StartSingle(control.ControlSensor, allResults.Values, cancellationToken);
-                var text = currentResult != null
+                progress.Text = currentResult != null
                            ? string.Format(FanRes.ControlSensorPairsWithSpeedSensor, control.NickName, currentResult.NickName)
                            : string.Format(FanRes.NoSpeedSensorReacted, control.NickName);
-                progress.Text = text;
 
                 if (currentResult != null)
                 {

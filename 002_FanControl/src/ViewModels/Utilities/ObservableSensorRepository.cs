@@ -38,10 +38,10 @@ namespace FanControl.ViewModels.Utilities
         {
             _sensors = sensors;
             _selector = selector;
-            _sensors.CollectionChanged += FanSensors_CollectionChanged;
+            _sensors.CollectionChanged += Sensors_CollectionChanged;
         }
 
-        private void FanSensors_CollectionChanged(object? sender, NotifyCollectionChangedEventArgs e)
+        private void Sensors_CollectionChanged(object? sender, NotifyCollectionChangedEventArgs e)
         {
             AvailableEntitiesChanged?.Invoke();
         }
@@ -50,7 +50,7 @@ namespace FanControl.ViewModels.Utilities
 
         public void Dispose()
         {
-            _sensors.CollectionChanged -= FanSensors_CollectionChanged;
+            _sensors.CollectionChanged -= Sensors_CollectionChanged;
         }
 
         /// <summary>

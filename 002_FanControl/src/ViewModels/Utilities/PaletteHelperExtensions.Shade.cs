@@ -9,7 +9,7 @@ namespace FanControl.ViewModels.Utilities
         /// A saturation or brightness (0 to 1) moved by the percent, held within 0 to 1: 0.9 moved
         /// by 15 gives 1.
         /// </summary>
-        private static double nw(double value, double percent)
+        private static double AddPercentClamped(double value, double percent)
         {
             return Math.Max(0, Math.Min(1, value + percent / 100));
         }

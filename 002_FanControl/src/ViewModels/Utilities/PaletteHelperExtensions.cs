@@ -115,7 +115,7 @@ namespace FanControl.ViewModels.Utilities
 
             var ratio = 1 / Math.Sqrt(2);
             // Saturation of a grey is left unchanged so shading cannot add colour.
-            var shadedHsb = new Hsb(hsb.Hue, nw(hsb.Saturation, hsb.Saturation == 0 ? 0 : -percent), nw(hsb.Brightness, percent));
+            var shadedHsb = new Hsb(hsb.Hue, AddPercentClamped(hsb.Saturation, hsb.Saturation == 0 ? 0 : -percent), AddPercentClamped(hsb.Brightness, percent));
 
             var percentChange = (shadedHsb.Brightness - hsb.Brightness) * 100;
             var satPercentChange = -(shadedHsb.Saturation - hsb.Saturation) * 100;
@@ -127,13 +127,13 @@ namespace FanControl.ViewModels.Utilities
             {
                 var dif = ratio * (percent - percentChange);
 
-                shadedHsb = new Hsb(hsb.Hue, nw(hsb.Saturation, -(percent + dif)), shadedHsb.Brightness);
+                shadedHsb = new Hsb(hsb.Hue, AddPercentClamped(hsb.Saturation, -(percent + dif)), shadedHsb.Brightness);
             }
             else if (Math.Abs(satPercentChange) < Math.Abs(percent))
             {
                 var dif = ratio * (percent - satPercentChange);
 
-                shadedHsb = new Hsb(hsb.Hue, shadedHsb.Saturation, nw(hsb.Brightness, percent + dif));
+                shadedHsb = new Hsb(hsb.Hue, shadedHsb.Saturation, AddPercentClamped(hsb.Brightness, percent + dif));
             }
 
             // The original alpha is kept; the HSB round trip only covers colour.

@@ -39,14 +39,12 @@ namespace FanControl.ViewModels.Utilities
         /// </summary>
         public static string Join(string join, params string[] sentences)
         {
-            var sent = sentences.Select(s =>
+            return string.Join(join, sentences.Select(s =>
             {
                 var str = s.Trim();
 
                 return str.Length == 0 ? str : str.First().ToString().ToUpper() + str.Substring(1);
-            }).ToArray();
-
-            return string.Join(join, sent);
+            }).ToArray());
         }
     }
 }
