@@ -1,5 +1,5 @@
-/* Stand-in for user32.dll, the Windows window library, for the 472 helper (007) under Mono: 007_472/App.config maps
- * "user32.dll" to this libuser32.so, which 007_472/472.csproj builds with gcc. It exports only what Form1 calls.
+/* Stand-in for user32.dll, the Windows window library, for the 472 helper (007) under Mono: 472/App.config maps
+ * "user32.dll" to this libuser32.so, which 472/472.csproj builds with gcc. It exports only what Form1 calls.
  * FindWindow answers from the titles of the X11 windows (Mono's WinForms windows are X11 windows); the others
  * answer as Windows does when nothing needs doing. */
 #include <X11/Xlib.h>
