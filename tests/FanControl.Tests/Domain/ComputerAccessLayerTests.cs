@@ -125,6 +125,47 @@ namespace FanControl.Tests.Domain
             Assert.True(Has("Flaky/Temperature"));
         }
 
+        [Fact]
+        public void Initialize_PairsAPluginControlWithItsPluginFanSensor()
+        {
+            var computer = new ComputerAccessLayer(new NullLogger(), new PluginList(new PairedPlugin()), _clock);
+            computer.Initialize();
+
+            var paired = computer.ControlSensors.Single(c => c.Identifier == "Paired/Control").PairedFanSensor;
+
+            Assert.Contains(computer.AllSensors, s => s.Type == BackendSensorType.RPM && s.Identifier == paired.Identifier);
+            computer.Dispose();
+        }
+
+        /// <summary>A plugin with one fan and one control that names that fan by the plugin's own id.</summary>
+        private class PairedPlugin : IPlugin, IPluginControlSensor2
+        {
+            private readonly FanSensor _fan = new FanSensor();
+            public string Name => "Paired";
+            public string Id => "Control";
+            public float? Value => 50;
+            public string PairedFanSensorId => _fan.Id;
+
+            public void Initialize() { }
+            public void Load(IPluginSensorsContainer container)
+            {
+                container.FanSensors.Add(_fan);
+                container.ControlSensors.Add(this);
+            }
+            public void Close() { }
+            public void Update() { }
+            public void Set(float val) { }
+            public void Reset() { }
+
+            private class FanSensor : IPluginSensor
+            {
+                public string Id => "Fan";
+                public string Name => "Fan";
+                public float? Value => 1000;
+                public void Update() { }
+            }
+        }
+
         /// <summary>A plugin with one temperature, whose start and updates fail on demand and which can ask for a refresh.</summary>
         private class FlakyPlugin : IPlugin3, IPluginSensor
         {

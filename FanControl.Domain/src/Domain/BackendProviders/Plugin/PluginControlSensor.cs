@@ -16,13 +16,13 @@ namespace FanControl.Domain.BackendProviders.Plugin
             BackendSensorType.Control)
         {
             _pluginControlSensor = pluginControlSensor;
-            // A fan is paired only through IPluginControlSensor2 with a non-empty id. Otherwise
-            // PairedFanSensor stays null.
+            // A fan is paired only through IPluginControlSensor2 with a non-empty id, which gets the
+            // same plugin-name prefix as the fan sensor's Identifier. Otherwise PairedFanSensor stays null.
             if (_pluginControlSensor is IPluginControlSensor2 controlSensor2 && !string.IsNullOrEmpty(controlSensor2.PairedFanSensorId))
             {
                 PairedFanSensor = new SerializableSensorId
                 {
-                    Identifier = controlSensor2.PairedFanSensorId
+                    Identifier = origin + "/" + controlSensor2.PairedFanSensorId
                 };
             }
         }
