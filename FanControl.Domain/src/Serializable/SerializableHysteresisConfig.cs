@@ -28,15 +28,15 @@ public class SerializableHysteresisConfig : SerializableResponseTimeConfig, IHys
     }
 
     /// <summary>
-    /// With one-way hysteresis, only the downward direction keeps the legacy values and upward uses
-    /// 1 for both. E.g. hysteresis 3, response 5, one-way: up is 1/1, down is 3/5.
+    /// With one-way hysteresis, only the downward direction keeps the legacy values and a rise
+    /// applies at once (hysteresis 0, response 1). E.g. hysteresis 3, response 5, one-way: up is 0/1, down is 3/5.
     /// </summary>
     public SerializableHysteresisConfig(ILegacyHysteresisConfig config)
     {
         HysteresisValueDown = config.SelectedHysteresis;
         ResponseTimeDown = config.SelectedResponseTime;
         ResponseTimeUp = config.OneWayHysteresis ? 1 : config.SelectedResponseTime;
-        HysteresisValueUp = config.OneWayHysteresis ? 1 : config.SelectedHysteresis;
+        HysteresisValueUp = config.OneWayHysteresis ? 0 : config.SelectedHysteresis;
         IgnoreHysteresisAtLimits = config.IgnoreHysteresisAtLimits;
     }
 

@@ -197,7 +197,7 @@ namespace FanControl.Tests.Domain
         [InlineData("{ 'FanCurves': [ { 'Name': 'L', 'SelectedTempSource': { 'Identifier': '" + CpuPackage + @"' }, 'MinimumTemperature': 30, 'MaximumTemperature': 70,
             'MinimumFanSpeed': 20, 'MaximumFanSpeed': 100, 'SelectedHysteresis': 3, 'SelectedResponseTime': 5, 'IgnoreHysteresisAtLimits': false,
             'OneWayHysteresis': true, 'IsHidden': true, 'CommandMode': 0 } ] }", "FanCurves[0]",
-            "{ 'MinimumTemperature': 30, 'IsHidden': true, 'HysteresisConfig': { 'HysteresisValueUp': 1, 'HysteresisValueDown': 3, 'ResponseTimeUp': 1, 'ResponseTimeDown': 5, 'IgnoreHysteresisAtLimits': false } }")]
+            "{ 'MinimumTemperature': 30, 'IsHidden': true, 'HysteresisConfig': { 'HysteresisValueUp': 0, 'HysteresisValueDown': 3, 'ResponseTimeUp': 1, 'ResponseTimeDown': 5, 'IgnoreHysteresisAtLimits': false } }")]
         [InlineData("{ 'FanCurves': [ { 'Name': 'G', 'Points': [ '40,20', '80,80' ], 'SelectedTempSource': { 'Identifier': '" + CpuPackage + @"' }, 'SelectedHysteresis': 2.5,
             'SelectedResponseTime': 3, 'MinimumTemperature': 20, 'MaximumTemperature': 120, 'IgnoreHysteresisAtLimits': true, 'OneWayHysteresis': false,
             'MaximumCommand': 90, 'IsHidden': false, 'CommandMode': 0 } ] }", "FanCurves[0]",
