@@ -100,11 +100,11 @@ namespace FanControl.Domain.BackendProviders.ADLX
         {
             try
             {
-                // Re-reads the zero RPM state before resetting so the cache follows what the
+                _manualFanTuning.Reset();
+                // Re-reads the zero RPM state after resetting so the cache follows what the
                 // device reports.
                 if(_manualFanTuning.SupportsZeroRPM)
                     _zeroRPMState = _manualFanTuning.GetZeroRPMState();
-                _manualFanTuning.Reset();
             }
             catch
             {
