@@ -17,12 +17,12 @@ namespace FanControl.ViewModels.Dialogs
 
         public static IReadOnlyCollection<CustomSensorChoiceViewModel> GetChoices(ICustomSensorProvider<MainWindowViewModel> provider)
         {
-            // Mirrors the fan curve choices: each entry's key becomes the display name and the
-            // tuple's second item the icon; ToArray fixes the list when it is built.
-            return provider.AvailableCustomSensors.Select(kv => new CustomSensorChoiceViewModel
+            // Mirrors the fan curve choices: each choice's name becomes the display name and its
+            // icon the icon; ToArray fixes the list when it is built.
+            return provider.AvailableCustomSensors.Select(choice => new CustomSensorChoiceViewModel
             {
-                Name = kv.Key,
-                IconKind = kv.Value.Item2
+                Name = choice.Name,
+                IconKind = choice.Icon
             }).ToArray();
         }
     }

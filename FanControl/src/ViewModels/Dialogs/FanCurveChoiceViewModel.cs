@@ -18,12 +18,12 @@ namespace FanControl.ViewModels.Dialogs
         public static IReadOnlyCollection<FanCurveChoiceViewModel> GetChoices(IFanCurveProvider<MainWindowViewModel> provider)
         {
             // ToArray snapshots the provider's entries so the dialog binds to a fixed list; the
-            // order follows the provider's enumeration, and only the key and the tuple's second
-            // item are kept.
-            return provider.AvailableFanCurves.Select(kv => new FanCurveChoiceViewModel
+            // order follows the provider's enumeration, and only each choice's name and icon are
+            // kept.
+            return provider.AvailableFanCurves.Select(choice => new FanCurveChoiceViewModel
             {
-                Name = kv.Key,
-                IconKind = kv.Value.Item2
+                Name = choice.Name,
+                IconKind = choice.Icon
             }).ToArray();
         }
     }
