@@ -70,9 +70,9 @@ public partial class GraphDialog : UserControl
             return;
 
         // Only two modes are handled, so the mode to restore is taken to be the other one:
-        // selecting DCvoltage restores Percent, and any other selection restores Percent as well.
+        // selecting Percent restores RPM, and selecting RPM restores Percent.
         var previous = selectedMode == CommandMode.Percent
-            ? CommandMode.DCvoltage
+            ? CommandMode.RPM
             : CommandMode.Percent;
 
         var confirmationViewModel = new MessageViewModel(viewModel.Dispatcher, () =>
